@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using ZenteRen;
+using IrasBasic.IrasBasicCommon.ServerBox;
+using IrasBasic.IrasBasicCommon.Utility;
+using NoRA.Controller;
+using NoRA.Model;
+using NoRA.View;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+namespace NoRA
+{
+    public partial class App : IrasFormsApp, IIrasProjectChangeListener, INoraIras
+    {
+        private IActivityState _activityState;
+
+        public static ProjectSettingsController ProjectSettingsController { get; private set; }
+        static RootPage RootPage;
+        /// <summary>
+        /// RootPage is static, so this is usable only after an App has been constructed.
+        /// </summary>
+        public static bool MenuIsPresented { get { return RootPage.IsPresented; } set { RootPage.IsPresented = value; } }
+
+        public App(IActivityState activityState) : base(activityState)
+        {
+            // Logging is set up before the pages are built. The project listener is registered
+            // only after InitMVC, because SelectedProjectChanged writes RootPage.Detail.
+            InitializeComponent();
+            _activityState = activityState;
+            SetupLog();
+            InitMVC();
+            InitProject();
+        }
+
+        private void InitMVC()
+        {
+
+            RootPage = new RootPage();
+            RootPage.Master = CreateProjectsPage();
+            // The detail page runs on the empty project until a project is selected.
+            RootPage.Detail = CreateMainPage(IrasProject.Empty);
+            MainPage = RootPage;
+        }
+        private MainPage CreateMainPage(IrasProject project)
+        {
+            BedienungSender bedienungSender = new BedienungSender(project.Api);
+            NotifierBmzModel model = new NotifierBmzModel(project.Api);
+            DisplayController controller = new DisplayController(model, bedienungSender, this);
+
+            MainViewModel viewModel = new MainViewModel(controller, project.Api);
+            // The controller and the view model reference each other, so the view is attached only
+            // after the view model exists.
+            controller.SetView(viewModel);
+            return new MainPage(viewModel);
+        }
+        private ProjectSettingsPage CreateProjectsPage()
+        {
+            ProjectSettingsController controller = new ProjectSettingsController();
+            ProjectSettingsViewModel viewModel = new ProjectSettingsViewModel(controller);
+            controller.SetViewModel(viewModel);
+            ProjectSettingsController = controller;
+
+            ProjectSettingsPage page = new ProjectSettingsPage(viewModel);
+            // Update runs after SetViewModel, so the view model receives the first data.
+            controller.Update();
+            return page;
+        }
+
+        private void InitProject() {
+            Iras.Instance.ProjectChangeListener = this;
+            Iras.Instance.GetProjects();
+        }
+        private void SetupLog()
+        {
+            string path = Path.Combine(Systemtools.GetStoragePath(), "nora.log");
+            ZenteRen.Log.AddFilter(LogCategory.ApiDetail);
+            ZenteRen.Log.AddFilter(LogCategory.Api);
+            ZenteRen.Log.AddFilter(LogCategory.EventsRecieved);
+            ZenteRen.Log.AddFilter(LogCategory.GeneralDetail);
+            ZenteRen.Log.AddFilter(LogCategory.DB);
+            ZenteRen.Log.AddFilter(LogCategory.UI);
+            ZenteRen.Log.AddFilter(LogCategory.Launch);
+            ZenteRen.Log.AddFilter(LogCategory.Project);
+        }
+
+
+
+
+        public void SelectedProjectChanged(IrasProject project)
+        {
+            // Each selection builds a new page with its own model and controller; nothing is
+            // reused from the previous page.
+            RootPage.Detail = CreateMainPage(project);
+        }
+
+        public void ProjectListChanged()
+        {
+        }
+        public void CloseNora()
+        { 
+        }
+    }
+    public class IrasFormsApp: Application {
+        private bool _appIsRunning;
+        private IActivityState _activityState;
+
+        public IrasFormsApp(IActivityState activityState) {
+            _activityState = activityState;
+        }
+        private void StartPollTask() {
+            // The loop runs while _appIsRunning is true and ends at its next check after OnSleep
+            // clears the flag.
+            Task.Factory.StartNew(async () => {
+                while (_appIsRunning) {
+                    // The delay comes first, so the first DoWork call happens half a second after
+                    // start or resume.
+                    await Task.Delay(500);
+                    Iras.Instance.DoWork();
+                }
+            });
+        }
+        public bool ActivityHasFocus {
+            get { return _activityState.ActivityHasFocus; }
+        }
+        protected override void OnStart() {
+            _appIsRunning = true;
+            this.StartPollTask();
+        }
+
+        protected override void OnSleep() {
+            _appIsRunning = false;
+        }
+
+        protected override void OnResume() {
+            _appIsRunning = true;
+            this.StartPollTask();
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace NoRA
+{
+    public interface IActivityState
+    {
+        /// <summary>
+        /// Lets services check whether the activity is in the foreground before acting.
+        /// </summary>
+        bool ActivityHasFocus { get; }
+    }
+}

@@ -1,0 +1,25 @@
+using ZenteRen;
+using ZenteRen.Db;
+using Xamarin.Forms;
+using XamarinTest.Controls;
+using Systemtools = IrasBasic.IrasBasicCommon.Utility.Systemtools;
+using Font = IrasBasic.IrasBasicCommonGrafikKomponenten.Font;
+using Image = Xamarin.Forms.Image;
+using IrasBasic.IrasBasicCommonGrafikKomponenten;
+using AudioManager;
+using IrasBasic.IrasBasicCommon.Utility;
+
+namespace XamarinTest
+{
+	public class GlobalSettings
+	{
+		/// <summary>
+		/// Caching strategy shared by the app's list views. RetainElement builds a cell for every
+		/// item rather than recycling cells.
+		/// </summary>
+		public static ListViewCachingStrategy ListViewCachingStrategy
+		{
+			get { return ListViewCachingStrategy.RetainElement; }
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace XamarinTest
+{
+    /// <summary>
+    /// Checklist header entry; Value and Time hold the entered value and its timestamp.
+    /// </summary>
+    public class Header
+    {
+        public string Text { get; set; }
+        public string Key { get; set; }
+        public int Line { get; set; }
+        public Alignment_e Alignment { get; set; }
+        public string Value { get; set; }
+        public string Time { get; set; }
+    }
+}

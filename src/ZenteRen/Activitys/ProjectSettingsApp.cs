@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace ZenteRen.Activitys
+{
+	/// <summary>
+	/// A Forms application whose root is whatever page the caller passes in.
+	/// </summary>
+	public class ProjectSettingsApp : Xamarin.Forms.Application
+	{
+		public ProjectSettingsApp(Xamarin.Forms.Page _page)
+		{
+			// The root page of your application
+			MainPage = _page;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace ZenteRen
+{
+    public static class Gadget
+    {
+        public static bool IsPhone { get; private set; }
+
+        public static void SetIsPhone()
+        {
+            IsPhone = true;
+        }
+    }
+}

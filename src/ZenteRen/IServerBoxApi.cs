@@ -1,0 +1,119 @@
+using ZenteRen.Api;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ZenteRen
+{
+    /// <summary>
+    /// Contract for one connection to a server box; the app calls it for events, history,
+    /// maintenance (revision), notes, exports and panel keys.
+    /// </summary>
+    public interface IServerBoxApi
+    {
+        int ApiVersion { get; }
+        IIrasApiAllEventsConsumer CompleteEventConsumer { get; set; }
+        int ErrorCounter { get; set; }
+        List<ExportOption> ExportoptionsHistory { get; }
+        List<ExportOption> ExportoptionsRevision { get; }
+        bool FatIsAllowed { get; }
+        bool FatIsWritable { get; }
+        IIrasApiFbfUpdateConsumer FbfUpdateConsumer { get; set; }
+        bool IsConnected { get; }
+        bool IsElevatedActivity { get; set; }
+        bool IsRevision { get; }
+        bool IsRevsionActivity { get; set; }
+        bool IsTimeoutFailure { get; set; }
+        bool IsTrustFailure { get; set; }
+        /// <summary>
+        /// Sorted by its int key, so enumeration always yields entries in ascending key order.
+        /// </summary>
+        SortedList<int, EventInfo> OverViewCache { get; }
+        IrasProject Project { get; }
+        string PushToken { get; set; }
+        bool RevisionIsAllowed { get; }
+        string ServerBoxIdentifier { get; }
+        string SessionString { get; set; }
+        ServerBoxApiSettings Settings { get; }
+        bool TextupdateRequest { get; set; }
+        int TimeoutCounter { get; set; }
+        /// <summary>
+        /// These members keep their underscore names because they belong to the interface contract;
+        /// renaming one breaks every implementation.
+        /// </summary>
+        bool _boIsDownloadManager { get; set; }
+        bool _boIsWartungsBox { get; set; }
+        Api.ObjektLizenzen _Lizenzeinfo { get; set; }
+        Api.EndState _EndState { get; set; }
+
+        void AddNewEventsReceivedConsumer(IIrasApiNewEventsReceivedConsumer consumer);
+        void ClearAllNewEventsReceivedConsumers();
+        void ContinueRevision();
+        void DoWork();
+        /// <summary>
+        /// Completes with a bool rather than throwing, so callers must check the result to learn
+        /// whether the command went through.
+        /// </summary>
+        Task<bool> ExecuteCommand(string _name, string _value, Dictionary<string, string> _params);
+        void ForceReconnect();
+        /// <summary>
+        /// Results come through the callback, not a return value; the token lets the caller stop a
+        /// long history fetch.
+        /// </summary>
+        void GetAllHistoryEvents(Action<List<ZenteRen.Api.ServerBoxHistoryEvent>> eventsReceived, CancellationToken _canceltoken);
+        Dictionary<int, List<EventInfo>> GetCurrentEvents();
+        List<ZenteRen.Api.ServerBoxCountedLevelEvent> GetLevelInfos();
+        List<JSONRevisionEvent> GetCurrentRevisionEvents();
+        JSONEventDetails GetEventDetails(int eventId);
+        List<EventInfoDetail> GetEventDetailsObject(int BMZNr, long GruppenNr, int MelderNr);
+        EventInfoDetail GetEventInfoDetail(EventInfo ev);
+        List<EventLayer> GetEventLayerDefinitions();
+        string GetHistoryExportURL(string _format, ZenteRen.Api.ExportFilter filter);
+        Task<Note> GetNoteAsync(int _bmz, long _zone, int _det);
+        List<EventInfo> GetOverviewItemCache();
+        void GetOverviewItems(Action<List<EventInfo>> eventsReceived);
+        string GetPdfUrlForEvent(JSONRevisionEvent _rev);
+        string GetPdfUrlForEvent(EventInfo ev);
+        string GetPdfUrlForMapKey(string _mediaKey, string _pathName);
+        string GetPicUrlForEvent(EventInfo ev);
+        string GetPicUrlForMapKey(string _mediaKey, string _pathName);
+        /// <summary>
+        /// Returns the label text and gives the matching background colour through the out
+        /// parameter, so both come from a single status read.
+        /// </summary>
+        string GetProjectNameAndConnectionStatusAndConnectionColor(out UniColor BackgroundColor);
+        /// <summary>
+        /// The two overloads differ by argument count: this one starts at an event id, the other
+        /// takes a from/to id range.
+        /// </summary>
+        RevisionRequestResult GetRevisionData(int startEventId, int count);
+        RevisionRequestResult GetRevisionData(int fromID, int toID, int count);
+        bool GetRevisionDataReceived();
+        string GetRevisionExportURL(string _format, ZenteRen.Api.ExportFilter filter);
+        void GetRevisionOverviewAsync(Action<List<JSONRevisionOverviewElement>> eventsReceived);
+        List<JSONRevisionOverviewElement> GetRevisionOverviewList();
+        bool GetRevisionOverviewReceived();
+        RevisionState GetRevisionState();
+        bool IsEventInfoDetailCached(EventInfo ev);
+        Dictionary<string, string> Login();
+        void Logout();
+        void Reset();
+        void ResetForcedLogout();
+        void ResetHistory();
+        bool RevisionContainsObject(int _bmz, int _gruppe, int _det);
+        void SendFatKeyPress(FatKey key);
+        void SendFbfKeyPress(FBFCellID_e key);
+        Task<bool> SendTokenAsync(string _apn_token);
+        /// <summary>
+        /// Returns void, so callers get no completion or error signal from this call.
+        /// </summary>
+        void SetNoteAsync(int _bmz, uint _zone, int _det, string _note, int[] _flags, int _id);
+        void StartElevatedFBFActivity();
+        void StartRevision();
+        void StartRevisionActivity();
+        void StopElevatedFBFActivity();
+        void StopRevision();
+        void StopRevisionActivity();
+    }
+}
