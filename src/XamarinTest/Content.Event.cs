@@ -5,24 +5,19 @@ namespace XamarinTest
 	using System.Text.RegularExpressions;
 	using System.Threading;
 	using System.Threading.Tasks;
-	using IrasBasic.LogicModels;
-	using XamarinTest.Pages;
-	using XamarinTest.Enums;
 	using Xamarin.Forms;
 	using ZenteRen;
 	using System.ComponentModel;
 	using System.Linq;
-	using IrasBasic.IrasBasicCommon.Utility;
+	using ZenteRen.IrasBasicCommon.Utility;
 	using System.Diagnostics;
 	using Plugin.Settings;
 	using Plugin.Settings.Abstractions;
 	using XamarinTest.Controls;
-	using static ZenteRen.IRevData;
 	using static ZenteRen.IrasProject;
 	using ZenteRen.Api;
 	using static Xamarin.Forms.Device;
 	using SkiaSharp;
-	using IrasBasic.DataModels;
 
 
 	internal partial class Content_Event : StackLayout, IAlarmModelView, ICachedMediaFileProgessListener, IActiveWBProjChanged

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using ZenteRen;
-using IrasBasic.IrasBasicCommon;
+using ZenteRen.IrasBasicCommon;
 using XamarinTest.Controls;
 
 namespace XamarinTest

@@ -1,7 +1,7 @@
 using System;
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasic.IrasBasicCommon;
+using ZenteRen.IrasBasicCommon;
 using Xamarin.Forms;
 
 namespace XamarinTest

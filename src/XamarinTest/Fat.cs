@@ -1,5 +1,5 @@
 using ZenteRen;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

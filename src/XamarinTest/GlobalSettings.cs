@@ -2,12 +2,9 @@ using ZenteRen;
 using ZenteRen.Db;
 using Xamarin.Forms;
 using XamarinTest.Controls;
-using Systemtools = IrasBasic.IrasBasicCommon.Utility.Systemtools;
-using Font = IrasBasic.IrasBasicCommonGrafikKomponenten.Font;
+using Systemtools = ZenteRen.IrasBasicCommon.Utility.Systemtools;
 using Image = Xamarin.Forms.Image;
-using IrasBasic.IrasBasicCommonGrafikKomponenten;
-using AudioManager;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 
 namespace XamarinTest
 {

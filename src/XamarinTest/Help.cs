@@ -2,13 +2,12 @@ using System;
 
 using System.ComponentModel;
 using Xamarin.Forms;
-using IrasBasic.IrasBasicCommon.Communication;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using XamarinTest;
 using Rg.Plugins.Popup.Services;
 
 using ZenteRen;
-using IrasBasic.IrasBasicCommon;
+using ZenteRen.IrasBasicCommon;
 
 
 namespace XamarinTest

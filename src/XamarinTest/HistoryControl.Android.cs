@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using BriteriaBasic;
-using BriteriaBasic.Api;
-using BriteriaBasic.Utility;
+using ZenteRen;
+using ZenteRen.Api;
+using ZenteRen.Utility;
 
 
 namespace XamarinTest
@@ -13,7 +13,7 @@ namespace XamarinTest
     {
 
         ListView m_listviewHistory;
-        BriteriaProject m_project;
+        IrasProject m_project;
 
         Grid m_naviGrid;
         Label m_page;
@@ -76,7 +76,7 @@ namespace XamarinTest
 
 
             //Add to base grid
-            this.AddChild(new BoxView() { BackgroundColor = BriteriaColors.GliederungselementBackground }, 0, 0, 1, 2);
+            this.AddChild(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 0, 0, 1, 2);
 
             Help.CreateHelper(this, mexport, "History_exporticon", 1, 0, 1, 1);
             Help.CreateHelper(this, m_listviewHistory, "History_historylist", 0, 1, 2, 1);
@@ -86,7 +86,7 @@ namespace XamarinTest
             m_naviGrid = new Grid
             {
                 
-                BackgroundColor = BriteriaColors.GliederungselementBackground,
+                BackgroundColor = IrasColors.GliederungselementBackground,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
@@ -130,8 +130,8 @@ namespace XamarinTest
 
             m_page = new Label
             {
-                BackgroundColor = BriteriaColors.GliederungselementBackground,
-                TextColor = BriteriaColors.GliederungselementTextcolor ,
+                BackgroundColor = IrasColors.GliederungselementBackground,
+                TextColor = IrasColors.GliederungselementTextcolor ,
                 FontSize = navigationpagesFontSize,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center
@@ -148,7 +148,7 @@ namespace XamarinTest
             m_naviGrid.Children.Add(m_page, 2, 0);
 
 
-            this.AddChild(new BoxView() { BackgroundColor = BriteriaColors.GliederungselementBackground }, 2, 0, 1, 2);
+            this.AddChild(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 2, 0, 1, 2);
 
             Help.CreateHelper(this, m_naviGrid, "ContentEventNavi", 0, 2, 1, 1);
          
@@ -181,7 +181,7 @@ namespace XamarinTest
             m_history.ShowPrev();
         }
 
-        internal void setProject(BriteriaProject _proj)
+        internal void setProject(IrasProject _proj)
         {
             m_project = _proj;
             
@@ -199,7 +199,7 @@ namespace XamarinTest
 
             List<string> exporttypes = Download.getExportOptionItems(m_project.Api.ExportoptionsHistory );
 
-            var action = await ((Page)BRITERIAMainPage.Instance).DisplayActionSheet(Txt.Get(Text.ExportiereHistDoc), Txt.Get(Text.Abbrechen), null, exporttypes.ToArray());
+            var action = await ((Page)IRASMainPage.Instance).DisplayActionSheet(Txt.Get(Text.ExportiereHistDoc), Txt.Get(Text.Abbrechen), null, exporttypes.ToArray());
 
             if (exporttypes.Contains(action))
             {
@@ -243,7 +243,7 @@ namespace XamarinTest
                     FontSize = fontSize,
                     Margin = new Thickness(3),
                     VerticalTextAlignment = TextAlignment.Start,
-                    TextColor = BriteriaColors.ListItemTextColor
+                    TextColor = IrasColors.ListItemTextColor
                 };
                 status.SetBinding(Label.TextProperty, "Text");
 
@@ -252,7 +252,7 @@ namespace XamarinTest
                     FontSize = fontSize,
                     Margin = new Thickness(3),
                     VerticalTextAlignment = TextAlignment.Start,
-                    TextColor = BriteriaColors.ListItemTextColor
+                    TextColor = IrasColors.ListItemTextColor
                 };
                 type.SetBinding(Label.TextProperty, "EventCodeName");
 
@@ -262,7 +262,7 @@ namespace XamarinTest
                     FontSize = fontSize,
                     Margin = new Thickness(3),
                     VerticalTextAlignment = TextAlignment.Start,
-                    TextColor = BriteriaColors.ListItemTextColor
+                    TextColor = IrasColors.ListItemTextColor
                 };
                 date.SetBinding(Label.TextProperty, "Date");
 
@@ -272,7 +272,7 @@ namespace XamarinTest
                     FontSize = fontSize,
                     Margin = new Thickness(3),
                     VerticalTextAlignment = TextAlignment.Start,
-                    TextColor = BriteriaColors.ListItemTextColor
+                    TextColor = IrasColors.ListItemTextColor
                 };
                 obj.SetBinding(Label.TextProperty, "Object");
 
@@ -417,7 +417,7 @@ namespace XamarinTest
         {
             get
             {
-                return BriteriaColors.ListItemBackground;
+                return IrasColors.ListItemBackground;
             }
         }
         public ImageSource ImgSource

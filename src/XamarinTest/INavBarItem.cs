@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using XamarinTest.Controls.Menu;
 
 namespace XamarinTest
 {

@@ -6,7 +6,7 @@ using ZenteRen.Db;
 using Xamarin.Forms;
 using XamarinTest.Controls;
 using XamarinTest.Lists;
-using Systemtools = IrasBasic.IrasBasicCommon.Utility.Systemtools;
+using Systemtools = ZenteRen.IrasBasicCommon.Utility.Systemtools;
 
 namespace XamarinTest
 {

@@ -196,7 +196,7 @@ namespace XamarinTest
             }
             catch (Exception _e)
             {
-                BriteriaBasic.BriteriaBasicCommon.Utility.Systemtools.ConsoleWriteLine( _e.ToString());
+                ZenteRen.IrasBasicCommon.Utility.Systemtools.ConsoleWriteLine( _e.ToString());
             }
         }
 

@@ -4,13 +4,10 @@ using ZenteRen;
 using ZenteRen.Db;
 using Xamarin.Forms;
 using XamarinTest.Controls;
-using Systemtools = IrasBasic.IrasBasicCommon.Utility.Systemtools;
-using Font = IrasBasic.IrasBasicCommonGrafikKomponenten.Font;
+using Systemtools = ZenteRen.IrasBasicCommon.Utility.Systemtools;
 using Image = Xamarin.Forms.Image;
 using System.ComponentModel;
-using IrasBasic.IrasBasicCommonGrafikKomponenten;
-using AudioManager;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using FFImageLoading.Forms;
 
 namespace XamarinTest

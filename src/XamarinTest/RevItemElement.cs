@@ -3,14 +3,13 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Xamarin.Forms;
 using ZenteRen.Api;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using ZenteRen;
 
 using ZenteRen.Db;
 
 
 
-using IrasBasic.IrasBasicCommon.UI;
 namespace XamarinTest
 {
     /// <summary>

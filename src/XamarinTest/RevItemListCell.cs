@@ -2,11 +2,9 @@ using System;
 using Xamarin.Forms;
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasic.Threads;
 
 
-using IrasBasic.IrasBasicCommon.UI;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 
 using ZenteRen.Db;
 

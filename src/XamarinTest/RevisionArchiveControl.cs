@@ -3,7 +3,7 @@ using Rg.Plugins.Popup.Contracts;
 using System;
 using Xamarin.Forms;
 using Plugin.Settings;
-using IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using XamarinTest.Controls;
 
 namespace XamarinTest

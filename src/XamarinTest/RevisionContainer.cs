@@ -1,6 +1,6 @@
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

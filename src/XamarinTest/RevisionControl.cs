@@ -2,16 +2,14 @@ using ZenteRen;
 using System;
 using Xamarin.Forms;
 
-using Geomatik;
 
 using XamarinTest.Controls;
 
 using ZenteRen.Api;
-using IrasBasic.View;
 
 
 using Xamarin.Essentials;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 
 namespace XamarinTest
 {

@@ -1,5 +1,5 @@
 using ZenteRen;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

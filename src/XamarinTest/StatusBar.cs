@@ -84,7 +84,7 @@ namespace XamarinTest
             Help.CreateHelper(this, m_lblStatusText, "StatusBarLabel",pos++,0,1,1);
 
             var labelversion = new Label() { FontSize = fontsize, HorizontalTextAlignment = TextAlignment.End, VerticalTextAlignment = TextAlignment.Center };
-            labelversion.Text = Txt.Get(Text.IrasBasic2Version) + " (" +IrasBasicCommon.Utility.Systemtools.GetVersion()+") ";
+            labelversion.Text = Txt.Get(Text.IrasBasic2Version) + " (" +ZenteRen.IrasBasicCommon.Utility.Systemtools.GetVersion()+") ";
             // Skips the empty area column (3), so the version label goes into column 4 and the
             // icon grid into column 5.
             pos++;

@@ -1,4 +1,4 @@
-using static ZenteRen.Api;
+using ZenteRen.Api;
 
 namespace ZenteRen
 {

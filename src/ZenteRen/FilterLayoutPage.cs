@@ -1,5 +1,5 @@
 using ZenteRen.Api;
-using IrasProject;
+using static ZenteRen.IrasProject;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

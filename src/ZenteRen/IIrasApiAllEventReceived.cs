@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static ZenteRen.Api;
+using ZenteRen.Api;
 using ZenteRen;
 
 

@@ -9,12 +9,10 @@ using Android.Content;
 using Android.Graphics;
 using Xamarin.Forms;
 using XamarinTest;
-using XamarinTest.Data;
 
 using ZenteRen.BackgroundService;
 using ZenteRen.Db;
-using IrasBasic.IrasBasicCommon.Utility;
-using XamarinTest.Localization;
+using ZenteRen.IrasBasicCommon.Utility;
 
 namespace ZenteRen
 {

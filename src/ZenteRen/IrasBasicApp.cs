@@ -5,7 +5,7 @@ using Android.Media;
 using Android.OS;
 using AndroidX.Core.App;
 using ZenteRen.BackgroundService;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -285,7 +285,7 @@ namespace ZenteRen
                 // The non-short-circuit & still gives the same result as &&.
                 if ((_proj != null && _proj.UserSettings.DINFeuerSound) & _isfire)
                 {
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.FireAlarmDINsound);
+                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.FireAlarmDINsound);
                     Systemtools.ConsoleWriteLine("play " + uri.ToString());
                     builder.SetSound(uri);
                 }
@@ -297,10 +297,10 @@ namespace ZenteRen
                 }
                 else
                 {
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.notification);
+                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.notification);
                     if(_proj?.UserSettings.NotificationSound == "FeuerDIN" )
                     {
-                        uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.FireAlarmDINsound);
+                        uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.FireAlarmDINsound);
                     }
                     Systemtools.ConsoleWriteLine("play " + uri.ToString());
                     builder.SetSound(uri);
@@ -336,7 +336,7 @@ namespace ZenteRen
                 {
                     channelid = "DINFeuerTon";
                     channel = new NotificationChannel(channelid, origname + " (" + channelid + ")", NotificationImportance.High);
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.FireAlarmDINsound);
+                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.FireAlarmDINsound);
                     Systemtools.ConsoleWriteLine("play " + uri.ToString());
                     channel.SetSound(
                     uri, new AudioAttributes
@@ -360,12 +360,12 @@ namespace ZenteRen
                 }
                 else
                 {
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.notification);
+                    Android.Net.Uri uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.notification);
                     if (_proj?.UserSettings.NotificationSound == "FeuerDIN")
                     {
                         channelid = "DINFeuerTon";
                         channel = new NotificationChannel(channelid, origname + " (" + channelid + ")", NotificationImportance.High);
-                        uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + ZenteRen.Droid.Resource.Raw.FireAlarmDINsound);
+                        uri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + XamarinTest.Droid.Resource.Raw.FireAlarmDINsound);
                     }
                     Systemtools.ConsoleWriteLine("play " + uri.ToString());
                     channel.SetSound(uri,

@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using ZenteRen.Api;
 using SQLite;
 using System.Timers;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using ZenteRen.Utility;
 using ZenteRen.Db;
 using XamarinTest;

@@ -1,6 +1,6 @@
 using System;
 using SQLite;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using Plugin.Settings;
 using System.Xml.Serialization;
 

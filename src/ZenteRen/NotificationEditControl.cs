@@ -30,7 +30,7 @@ namespace ZenteRen
         Grid m_notificationgrid;
 
         Note m_note;
-        BriteriaProject m_project;
+        IrasProject m_project;
         IRevItem m_revitem;
 
         Button m_ansteuern, m_erfolgreich;
@@ -51,7 +51,7 @@ namespace ZenteRen
         /// editor. The handlers are never attached and m_notiz stays null, so LoadData must not run
         /// for it.
         /// </summary>
-        public NotificationEditControl(int _bmz, long _zone, int _det, int _typ, BriteriaProject _proj, IRevItem _revitem=null, bool _elemtnInFeuer =false)
+        public NotificationEditControl(int _bmz, long _zone, int _det, int _typ, IrasProject _proj, IRevItem _revitem=null, bool _elemtnInFeuer =false)
         {
             m_bmz = _bmz;
             m_zone = _zone;
@@ -83,7 +83,7 @@ namespace ZenteRen
             m_headerpage = new XamarinFormsHeaderScrollPage("", "NoteEdit_docs", "NoteEdit_save", "NoteEdit_delete", "NoteEdit_close");
             this.Children.Add(m_headerpage);
             m_headerpage.EventHandlerAbort += M_headerpage_Abort;
-            m_headerpage.BackgroundColor = BriteriaColors.GliederungselementBackground;
+            m_headerpage.BackgroundColor = IrasColors.GliederungselementBackground;
             m_headerpage.ShowDocs = false;
             m_headerpage.EventHandlerDocs += M_headerpage_EventHandlerDocs;
             // Elements made locally by the app have no note on the box, so the constructor returns
@@ -287,7 +287,7 @@ namespace ZenteRen
         /// async void: runs in the background after the note load. Exceptions here are not caught
         /// by LoadData.
         /// </summary>
-        private async void LoadRouteCard(EventInfo _ev, BriteriaProject _project)
+        private async void LoadRouteCard(EventInfo _ev, IrasProject _project)
         {
             string url = await _project.Api.GetPicUrlForEventAsync(_ev);
             // "N/A" marks an event with no picture. In that case no detail is fetched, so docs and
@@ -320,7 +320,7 @@ namespace ZenteRen
         {
             // Asks for confirmation before the element is marked as tested. Cancelling sends
             // nothing.
-            if (await XamarinTest.BRITERIAMainPage.Instance.DisplayAlert("Bestätigen", "Soll " + Eventutils.GetName(m_note.bmz, m_note.gruppe, m_note.melder, "", m_note.DeviceType) + " wirklich als erfolgreich geprüft eingetragen werden?", Txt.Get(Text.DialogButtonJa), Txt.Get(Text.DialogButtonAbbrechen)))
+            if (await XamarinTest.IRASMainPage.Instance.DisplayAlert("Bestätigen", "Soll " + Eventutils.GetName(m_note.bmz, m_note.gruppe, m_note.melder, "", m_note.DeviceType) + " wirklich als erfolgreich geprüft eingetragen werden?", Txt.Get(Text.DialogButtonJa), Txt.Get(Text.DialogButtonAbbrechen)))
             {
                 await m_project.Api.SetTestState(m_revitem.MediaKey);
             }
@@ -371,7 +371,7 @@ namespace ZenteRen
             }
             catch (Exception e)
             {
-                ZenteRenCommon.Utility.Systemtools.ConsoleWriteLine("LoadData exception" + e.Message + " -> " + e.StackTrace);
+                IrasBasicCommon.Utility.Systemtools.ConsoleWriteLine("LoadData exception" + e.Message + " -> " + e.StackTrace);
                 throw;
             }
         }
@@ -448,7 +448,7 @@ namespace ZenteRen
             }
             catch (Exception e)
             {
-                ZenteRenCommon.Utility.Systemtools.ConsoleWriteLine(e.Message);
+                IrasBasicCommon.Utility.Systemtools.ConsoleWriteLine(e.Message);
                 throw;
             }
         }
@@ -482,7 +482,7 @@ namespace ZenteRen
         {
             if (m_note != null && isUsedNote(m_note))
             {
-                if (await XamarinTest.BRITERIAMainPage.Instance.DisplayAlert(Txt.Get(Text.Achtung), Txt.Get(Text.DialogRevisionNotizLoeschenWarnung), Txt.Get(Text.DialogButtonJa), Txt.Get(Text.DialogButtonAbbrechen)))
+                if (await XamarinTest.IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Achtung), Txt.Get(Text.DialogRevisionNotizLoeschenWarnung), Txt.Get(Text.DialogButtonJa), Txt.Get(Text.DialogButtonAbbrechen)))
                 {
                     m_note.text = "";
                     m_note.Flags = new int[] { }; ;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasic.Database;
 using Newtonsoft.Json;
 using SQLite;
 
@@ -14,11 +13,7 @@ using Plugin.Settings.Abstractions;
 using Rg.Plugins.Popup.Pages;
 
 using XamarinTest.Controls;
-using XamarinTest.Pages;
-using XamarinTest.LocalStorage;
 using SignaturePad.Forms;
-using XamarinTest.Localization;
-using XamarinTest.ViewModels;
 using System.Net.Http;
 using Uri = System.Uri;
 using System.Runtime.CompilerServices;

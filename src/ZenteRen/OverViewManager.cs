@@ -1,6 +1,5 @@
 using ZenteRen.Api;
 using ZenteRen.Db;
-using IrasBasic.MediaFiles;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using XamarinTest;
-using XamarinTest.Resx;
 
 namespace ZenteRen
 {

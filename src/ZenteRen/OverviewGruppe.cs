@@ -1,6 +1,5 @@
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasic.Database;
 using Newtonsoft.Json;
 using Plugin.Settings.Abstractions;
 using Rg.Plugins.Popup.Pages;
@@ -16,10 +15,6 @@ using Uri = System.Uri;
 using Xamarin.Forms;
 using XamarinTest;
 using XamarinTest.Controls;
-using XamarinTest.Localization;
-using XamarinTest.LocalStorage;
-using XamarinTest.Pages;
-using XamarinTest.ViewModels;
 
 namespace ZenteRen
 {

@@ -8,8 +8,6 @@ using System.Runtime.CompilerServices;
 using Uri = System.Uri;
 using Xamarin.Forms;
 using XamarinTest;
-using XamarinTest.Localization;
-using XamarinTest.Pages;
 using XamarinTest.Controls;
 
 namespace ZenteRen

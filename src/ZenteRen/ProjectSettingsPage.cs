@@ -9,7 +9,7 @@ using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
 using Grid = Xamarin.Forms.Grid;
 using ProgressBar = Xamarin.Forms.ProgressBar;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using Color = Xamarin.Forms.Color;
 using ZenteRen.Db;
 using XamarinTest;

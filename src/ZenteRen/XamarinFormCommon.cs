@@ -278,8 +278,8 @@ namespace ZenteRen
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand, 
                 VerticalOptions = LayoutOptions.CenterAndExpand, 
-                BackgroundColor = BriteriaColors.ButtonColor, 
-                TextColor = BriteriaColors.ButtonTextColor, 
+                BackgroundColor = IrasColors.ButtonColor, 
+                TextColor = IrasColors.ButtonTextColor, 
                 Text = _buttontext
             };
 
@@ -314,8 +314,8 @@ namespace ZenteRen
             _grid.Children.Add(label, 0, _row);
             _entry = new Entry
             {
-                TextColor = BriteriaColors.TextBoxText,
-                BackgroundColor = BriteriaColors.TextBoxBackground,
+                TextColor = IrasColors.TextBoxText,
+                BackgroundColor = IrasColors.TextBoxBackground,
                 IsPassword = _ispassword,
                 StyleId = _entrystyleid
             };
@@ -342,8 +342,8 @@ namespace ZenteRen
             _editor = new MyEditor()
             {
                 WidthRequest = 350,
-                BackgroundColor = BriteriaColors.TextBoxBackground,
-                TextColor = BriteriaColors.TextBoxText,
+                BackgroundColor = IrasColors.TextBoxBackground,
+                TextColor = IrasColors.TextBoxText,
                 StyleId = _editorstyleid
             };
 
@@ -354,10 +354,10 @@ namespace ZenteRen
         {
             var button = new Button()
             {
-                BackgroundColor = BriteriaColors.ButtonColor,
+                BackgroundColor = IrasColors.ButtonColor,
                 Text = _text,
                 Font = _font,
-                TextColor = BriteriaColors.ButtonTextColor,
+                TextColor = IrasColors.ButtonTextColor,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 StyleId = _styleid
@@ -382,7 +382,7 @@ namespace ZenteRen
         {
             var seperator = new BoxView()
             {
-                Color = BriteriaColors.Seperator,
+                Color = IrasColors.Seperator,
                 HeightRequest = 2
             };
             _grid.Children.Add(seperator, 0, _row);

@@ -159,7 +159,7 @@ namespace ZenteRen
             this.ColumnSpacing = 3;
             this.RowSpacing = 0;
             this.Padding = new Thickness(10, 0, 10, 10);
-            this.BackgroundColor = BriteriaColors.AppBackground;
+            this.BackgroundColor = IrasColors.AppBackground;
 
             // Row heights: 20 top spacer, 60 menu, and the rest for content.
             RowDefinitions.Add(new RowDefinition { Height = new GridLength(20, GridUnitType.Absolute) });
@@ -172,11 +172,11 @@ namespace ZenteRen
 
             if (Device.Idiom == TargetIdiom.Phone)
             {
-                m_buttonabort = new MyButton() { Text = Txt.Get(Text.DialogButtonAbbrechen),  IsVisible = false, BackgroundColor = BriteriaColors.ButtonColor,  FontSize=XamarinFormCommon.SmallFont.FontSize, Margin = new Thickness(0) };
+                m_buttonabort = new MyButton() { Text = Txt.Get(Text.DialogButtonAbbrechen),  IsVisible = false, BackgroundColor = IrasColors.ButtonColor,  FontSize=XamarinFormCommon.SmallFont.FontSize, Margin = new Thickness(0) };
             }
             else
             {
-                m_buttonabort = new MyButton() { Text = Txt.Get(Text.DialogButtonAbbrechen), IsVisible = false, BackgroundColor = BriteriaColors.ButtonColor };
+                m_buttonabort = new MyButton() { Text = Txt.Get(Text.DialogButtonAbbrechen), IsVisible = false, BackgroundColor = IrasColors.ButtonColor };
             }
             m_buttonabort.Clicked += M_buttonabort_Clicked;
 
@@ -199,7 +199,7 @@ namespace ZenteRen
             m_menugrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60, GridUnitType.Absolute) });    // Delete
             m_menugrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60, GridUnitType.Absolute) });    // Close
 
-            var spezTextcolor = BriteriaColors.GliederungselementTextcolor;
+            var spezTextcolor = IrasColors.GliederungselementTextcolor;
 
             m_headline = new Label()
             {

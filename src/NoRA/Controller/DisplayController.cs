@@ -1,6 +1,6 @@
 using ZenteRen;
 using ZenteRen.Api;
-using IrasBasic.IrasBasicCommon.ServerBox;
+using ZenteRen.IrasBasicCommon.ServerBox;
 using NoRA.Model;
 using NoRA.View;
 using System;

@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using NoRA.Model;
-using ZenteRen.Api.Bedienung;
+using Command = ZenteRen.Api.Bedienung.Command;
 using ZenteRen.Api;
 using ZenteRen;
-using IrasBasic.Helper;
 
 namespace NoRA.Controller
 {

@@ -123,7 +123,7 @@ namespace NoRA.UserControls
 			{ 0.1, 0.4, new Animation (v => backgroundBtn.Scale = v, 0.7, 1.1, Easing.CubicOut) },
 			{ 0.4, 1.0, new Animation (v => backgroundBtn.Scale = v, 1.1, 1, Easing.SpringOut) } 
 		};
-            BriteriaBasic.BriteriaBasicCommon.Utility.Systemtools.PlaySound("beep.mp3");
+            ZenteRen.IrasBasicCommon.Utility.Systemtools.PlaySound("beep.mp3");
             // The handle "A1" must match the name passed to AbortAnimation below; rate is the
             // milliseconds between frames.
             backgroundAnimation.Commit (backgroundBtn, "A1", 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using NoRA.Controller;
-using XamarinTest.Controls.Menu;
 
 namespace NoRA.View
 {

@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
-using StudieApp;
 using ZenteRen;
-using IrasBasicXam;
 using XamarinTest.Lists;
 using System.Collections.Generic;
 

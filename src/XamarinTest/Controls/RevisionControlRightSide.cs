@@ -5,7 +5,7 @@ using ZenteRen.Api;
 using ZenteRen;
 using System.Linq;
 using Plugin.Settings;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 
 namespace XamarinTest.Controls
 {
@@ -193,7 +193,7 @@ namespace XamarinTest.Controls
                 }
                 catch (Exception ex)
                 {
-                    IrasBasicCommon.Utility.Systemtools.ConsoleWriteLine(ex.ToString());
+                    ZenteRen.IrasBasicCommon.Utility.Systemtools.ConsoleWriteLine(ex.ToString());
                     await IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Achtung), Txt.Get(Text.ChecklistOpenError), Txt.Get(Text.Ok));
                 }
                 finally

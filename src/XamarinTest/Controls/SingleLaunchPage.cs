@@ -1,8 +1,6 @@
 using ZenteRen;
 using Plugin.Settings;
 using XamarinTest;
-using XamarinTest.Dialogs;
-using XamarinTest.Parameters;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 

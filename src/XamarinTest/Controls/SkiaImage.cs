@@ -1,6 +1,6 @@
 using FFImageLoading.Forms;
 using ZenteRen;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using Newtonsoft.Json;
 using RestSharp;
 using SkiaSharp.Views.Forms;
@@ -13,7 +13,6 @@ using System.Reflection;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using XamarinTest.Classes;
 
 namespace XamarinTest.Controls
 {

@@ -16,8 +16,8 @@ using AndroidX.Core.Content;
 using Firebase.Iid;
 using ZenteRen;
 using ZenteRen.BackgroundService;
-using IrasBasic.IrasBasicCommon;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon;
+using ZenteRen.IrasBasicCommon.Utility;
 
 using SQLite;
 using Xamarin.Forms;

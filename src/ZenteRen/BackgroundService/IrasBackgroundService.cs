@@ -11,7 +11,7 @@ using Firebase.Iid;
 using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.AppCenter.Crashes;
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 
 namespace ZenteRen.BackgroundService
 {

@@ -1,4 +1,4 @@
-using ZenteRen.ZenteRenCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -87,7 +87,7 @@ namespace ZenteRen.Db
                 // tables and add missing columns.
                 checkTableObject<ConfigurationID>();
                 checkTableObject<FileDBEntry>();
-                checkTableObject<BriteriaProjectUserSettingsWB>();
+                checkTableObject<IrasProjectUserSettingsWB>();
                 checkTableObject<OverviewElement>();
                 checkTableObject<UDIDElement>();
                 checkTableObject<WBConfigurationID>();
@@ -99,11 +99,11 @@ namespace ZenteRen.Db
                 var oldprojects = GetOldProjects();
                 if (oldprojects.Count > 0)
                 {
-                    List<BriteriaProjectUserSettingsWB> newprojects = new List<BriteriaProjectUserSettingsWB>();
+                    List<IrasProjectUserSettingsWB> newprojects = new List<IrasProjectUserSettingsWB>();
 
                     foreach (var item in oldprojects)
                     {
-                        newprojects.Add(new BriteriaProjectUserSettingsWB(item));
+                        newprojects.Add(new IrasProjectUserSettingsWB(item));
                     }
 
                     try
@@ -112,8 +112,8 @@ namespace ZenteRen.Db
                         DBConnection.connection.InsertAll(newprojects, true);
                         // Dropping and recreating leaves the old table empty, so the next start
                         // finds nothing to migrate.
-                        DBConnection.connection.DropTable<BriteriaProjectUserSettings_alt>();
-                        DBConnection.connection.CreateTable<BriteriaProjectUserSettings_alt>();
+                        DBConnection.connection.DropTable<IrasProjectUserSettings_alt>();
+                        DBConnection.connection.CreateTable<IrasProjectUserSettings_alt>();
                         DBConnection.connection.Commit();
                     }
                     catch (Exception ex)
@@ -202,7 +202,7 @@ namespace ZenteRen.Db
         /// "pdf", and neither gives no extension. Example: mapKey "Plan" with url ".../a.pdf"
         /// deletes key "Plan.pdf".
         /// </summary>
-        internal static void DeleteFile(BriteriaProject project, string mapKey, string url)
+        internal static void DeleteFile(IrasProject project, string mapKey, string url)
         {          
             string extension = string.Empty;
             if (url.Contains("jpg"))
@@ -231,7 +231,7 @@ namespace ZenteRen.Db
         /// _withdownload is set, the file is downloaded and stored. Returns null for an empty key,
         /// for a miss without download, or when the download fails.
         /// </summary>
-        internal static async Task<FileDBEntry> GetFileAsync(BriteriaProject project, string mapKey, bool _withdownload, string url, string _filename = "")
+        internal static async Task<FileDBEntry> GetFileAsync(IrasProject project, string mapKey, bool _withdownload, string url, string _filename = "")
         {
             if (string.IsNullOrEmpty(mapKey))
                 return null;
@@ -321,7 +321,7 @@ namespace ZenteRen.Db
         /// nothing. If a row with the same Url and BoxMac already exists, it is left as it is and
         /// the new data is not written.
         /// </summary>
-        internal static void SetFile(FileDBEntry _entry, BriteriaProject _project)
+        internal static void SetFile(FileDBEntry _entry, IrasProject _project)
         {
             if ((Systemtools.GetRemainingSpace()) > Systemtools.GetMinFreeSpace())
             {
@@ -455,7 +455,7 @@ namespace ZenteRen.Db
         /// fails to parse, so the result is 0. SQLite column names are case-insensitive, so
         /// "boxmac" matches BoxMac.
         /// </summary>
-        internal static long GetFileSizeForProject(BriteriaProject _proj)
+        internal static long GetFileSizeForProject(IrasProject _proj)
         {
             lock (DBConnection.connection)
             {
@@ -480,7 +480,7 @@ namespace ZenteRen.Db
         /// next SetConfigurationID inserts a fresh row without clearing anything. An empty
         /// identifier skips all deletes, so rows stored with an empty BoxMac are not touched.
         /// </summary>
-        internal static async Task DeleteCachedProjectFilesAsync(BriteriaProject _proj)
+        internal static async Task DeleteCachedProjectFilesAsync(IrasProject _proj)
         {
             await Task.Run(() =>
             {
@@ -724,14 +724,14 @@ namespace ZenteRen.Db
         /// Any error, including a missing table, yields an empty list, so InitDB then skips the
         /// migration.
         /// </summary>
-        private static List<BriteriaProjectUserSettings_alt> GetOldProjects()
+        private static List<IrasProjectUserSettings_alt> GetOldProjects()
         {
             lock (DBConnection.connection)
             {
-                List<BriteriaProjectUserSettings_alt> projectList = new List<BriteriaProjectUserSettings_alt>();
+                List<IrasProjectUserSettings_alt> projectList = new List<IrasProjectUserSettings_alt>();
                 try
                 {
-                    projectList = new List<BriteriaProjectUserSettings_alt>(DBConnection.connection.Table<BriteriaProjectUserSettings_alt>().ToArray());
+                    projectList = new List<IrasProjectUserSettings_alt>(DBConnection.connection.Table<IrasProjectUserSettings_alt>().ToArray());
                 }
                 catch (Exception)
                 {
@@ -744,14 +744,14 @@ namespace ZenteRen.Db
         /// <summary>
         /// Returns an empty list on error.
         /// </summary>
-        internal static List<BriteriaProjectUserSettingsWB> GetProjects()
+        internal static List<IrasProjectUserSettingsWB> GetProjects()
         {
             lock (DBConnection.connection)
             {
-                List<BriteriaProjectUserSettingsWB> projectList = new List<BriteriaProjectUserSettingsWB>();
+                List<IrasProjectUserSettingsWB> projectList = new List<IrasProjectUserSettingsWB>();
                 try
                 {
-                    projectList = new List<BriteriaProjectUserSettingsWB>(DBConnection.connection.Table<BriteriaProjectUserSettingsWB>().ToArray());
+                    projectList = new List<IrasProjectUserSettingsWB>(DBConnection.connection.Table<IrasProjectUserSettingsWB>().ToArray());
                 }
                 catch ( Exception ex)
                 {
@@ -766,15 +766,15 @@ namespace ZenteRen.Db
         /// Replaces the whole table in one transaction, and a failure rolls back to the previous
         /// rows. An empty list leaves the table empty.
         /// </summary>
-        internal static void SetProjects(List<BriteriaProjectUserSettingsWB> projects)
+        internal static void SetProjects(List<IrasProjectUserSettingsWB> projects)
         {
             lock (DBConnection.connection)
             {
                 try
                 {
                     DBConnection.connection.BeginTransaction();
-                    DBConnection.connection.DropTable<BriteriaProjectUserSettingsWB>();
-                    DBConnection.connection.CreateTable<BriteriaProjectUserSettingsWB>();
+                    DBConnection.connection.DropTable<IrasProjectUserSettingsWB>();
+                    DBConnection.connection.CreateTable<IrasProjectUserSettingsWB>();
                     DBConnection.connection.InsertAll(projects, true);
                     DBConnection.connection.Commit();
                 }
@@ -790,7 +790,7 @@ namespace ZenteRen.Db
         /// <summary>
         /// Update matches on the primary key. If no row matches, nothing changes.
         /// </summary>
-        internal static void UpdateProject(BriteriaProjectUserSettingsWB project)
+        internal static void UpdateProject(IrasProjectUserSettingsWB project)
         {
             lock (DBConnection.connection)
             {

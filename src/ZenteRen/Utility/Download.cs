@@ -5,7 +5,7 @@ namespace ZenteRen.Utility
     using Android.Net;
     using ZenteRen;
     using ZenteRen.Api;
-    using IrasBasic.IrasBasicCommon.Utility;
+    using ZenteRen.IrasBasicCommon.Utility;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
@@ -14,7 +14,6 @@ namespace ZenteRen.Utility
     using System.Linq;
     using System.Text;
     using System.Threading;
-    using IrasBasicCommon;
     using Uri = Android.Net.Uri;
 
     public class Download

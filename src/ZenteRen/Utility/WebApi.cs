@@ -1,4 +1,4 @@
-using IrasBasic.IrasBasicCommon.Utility;
+using ZenteRen.IrasBasicCommon.Utility;
 using Javax.Net.Ssl;
 using RestSharp;
 using System;
