@@ -18,9 +18,10 @@ namespace NoRA
         public static ProjectSettingsController ProjectSettingsController { get; private set; }
         static RootPage RootPage;
         /// <summary>
-        /// RootPage is static, so this is usable only after an App has been constructed.
+        /// RootPage is static and set only once an App has been constructed; before that the menu
+        /// counts as closed and setting it does nothing.
         /// </summary>
-        public static bool MenuIsPresented { get { return RootPage.IsPresented; } set { RootPage.IsPresented = value; } }
+        public static bool MenuIsPresented { get { return RootPage != null && RootPage.IsPresented; } set { if (RootPage != null) RootPage.IsPresented = value; } }
 
         public App(IActivityState activityState) : base(activityState)
         {
@@ -29,6 +30,8 @@ namespace NoRA
             InitializeComponent();
             _activityState = activityState;
             SetupLog();
+            // The project list page reads the projects from the database already.
+            ZenteRen.Db.Database.InitDB();
             InitMVC();
             InitProject();
         }
@@ -52,16 +55,18 @@ namespace NoRA
             // The controller and the view model reference each other, so the view is attached only
             // after the view model exists.
             controller.SetView(viewModel);
+            // Only the stand-alone app has the project list to open from the panel.
+            viewModel.ShowProjectSettingsButton = true;
             return new MainPage(viewModel);
         }
-        private ProjectSettingsPage CreateProjectsPage()
+        private NoRA.View.ProjectSettingsPage CreateProjectsPage()
         {
             ProjectSettingsController controller = new ProjectSettingsController();
             ProjectSettingsViewModel viewModel = new ProjectSettingsViewModel(controller);
             controller.SetViewModel(viewModel);
             ProjectSettingsController = controller;
 
-            ProjectSettingsPage page = new ProjectSettingsPage(viewModel);
+            NoRA.View.ProjectSettingsPage page = new NoRA.View.ProjectSettingsPage(viewModel);
             // Update runs after SetViewModel, so the view model receives the first data.
             controller.Update();
             return page;
@@ -90,19 +95,28 @@ namespace NoRA
         public void SelectedProjectChanged(IrasProject project)
         {
             // Each selection builds a new page with its own model and controller; nothing is
-            // reused from the previous page.
-            RootPage.Detail = CreateMainPage(project);
+            // reused from the previous page. The poll thread reports the change, so the page is
+            // built on the main thread.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                RootPage.Detail = CreateMainPage(project);
+            });
         }
 
         public void ProjectListChanged()
         {
         }
+        /// <summary>
+        /// The "Wartung" key closes the stand-alone panel app.
+        /// </summary>
         public void CloseNora()
-        { 
+        {
+            _activityState.Finish();
         }
     }
     public class IrasFormsApp: Application {
         private bool _appIsRunning;
+        private int _pollLoop;
         private IActivityState _activityState;
 
         public IrasFormsApp(IActivityState activityState) {
@@ -110,12 +124,15 @@ namespace NoRA
         }
         private void StartPollTask() {
             // The loop runs while _appIsRunning is true and ends at its next check after OnSleep
-            // clears the flag.
+            // clears the flag; a newer loop (OnResume soon after OnSleep) ends the older one.
+            int loop = ++_pollLoop;
             Task.Factory.StartNew(async () => {
-                while (_appIsRunning) {
+                while (_appIsRunning && loop == _pollLoop) {
                     // The delay comes first, so the first DoWork call happens half a second after
                     // start or resume.
                     await Task.Delay(500);
+                    // Iras polls in the foreground rhythm only while the activity is in front.
+                    Systemtools.AppInForeground = ActivityHasFocus;
                     Iras.Instance.DoWork();
                 }
             });

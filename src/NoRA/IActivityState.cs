@@ -6,5 +6,10 @@ namespace NoRA
         /// Lets services check whether the activity is in the foreground before acting.
         /// </summary>
         bool ActivityHasFocus { get; }
+
+        /// <summary>
+        /// Closes the activity; the Android activity brings it along.
+        /// </summary>
+        void Finish();
     }
 }

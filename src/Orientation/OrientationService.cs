@@ -2,6 +2,7 @@ using Android.Content.PM;
 
 using XamarinTest.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Orientation.OrientationService))]
 namespace Orientation
 {
   /// <summary>

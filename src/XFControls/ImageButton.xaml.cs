@@ -236,11 +236,15 @@ namespace XFControls
                 case "FontAttributes":
                     theButton.FontAttributes = (FontAttributes)GetValue(FontAttributesProperty);
                     break;
+                // The gloss covers the top third of theButton and takes the taps there, so it runs
+                // the command too.
                 case "Command":
                     theButton.Command = (ICommand)GetValue(CommandProperty);
+                    theGloss.Command = (ICommand)GetValue(CommandProperty);
                     break;
                 case "CommandParameter":
                     theButton.CommandParameter = GetValue(CommandParameterProperty);
+                    theGloss.CommandParameter = GetValue(CommandParameterProperty);
                     break;
                 // Only theButton is disabled. The gloss and its Clicked handlers are left
                 // unchanged.

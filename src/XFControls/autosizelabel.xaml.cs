@@ -97,11 +97,7 @@ namespace XFControls
         public string Text
         { 
             get => (string) GetValue(TextProperty);
-            set {
-                // The value is stored first so the size calculation reads the new text.
-                SetValue(TextProperty, value);
-                UpdatePreferredSize(this);
-            }
+            set => SetValue(TextProperty, value);
         }
 
         public int LineCount
@@ -237,7 +233,9 @@ namespace XFControls
                     _label.TextColor = TextColor;
                     break;
                 case "Text":
+                    // Also reached through bindings; the size is calculated from the new text.
                     _label.Text = Text;
+                    UpdatePreferredSize(this);
                     break;
                 case "Style":
                     _label.Style = Style;

@@ -26,12 +26,16 @@ namespace XamarinTest
 		public enum ContentMode_e
 		{
 			Events,
-			History,
-			Revision,
-			DetectorPollution,
-			GeneratedDocs,
+			History = Constants.LAYER_HISTORY,
+			Revision = Constants.LAYER_REVISION,
+			DetectorPollution = Constants.LAYER_DETECTOR_POLLUTION,
+			GeneratedDocs = 5000,
 			Fat,
-			Fbf
+			Fbf,
+			Alert,
+			Files,
+			FatView = Constants.LAYER_FAT,
+			FbfView = Constants.LAYER_FBF
 		}
 		#endregion
 		#region Controls
@@ -66,9 +70,9 @@ namespace XamarinTest
 
 			// The first layer whose codes include EventType.Abschaltung supplies the list of
 			// shutdown events. Without such a layer the blocking check below is skipped.
-			EventLayer layer = m_irasproject.AlarmModel.Layers.Where(x => ((List<EventType>)x.AssoCodes).Contains<EventType>(EventType.Abschaltung)).FirstOrDefault();
+			EventLayer layer = m_irasproject.AlarmModel.Layers.Where(x => x.AssoCodes.Contains((int)EventType.Abschaltung)).FirstOrDefault();
 
-			if (layer != null)
+			if (layer != null && m_irasproject.AlarmModel.Tabs.ContainsKey(layer.LayerId))
 			{
 				eventList = m_irasproject.AlarmModel.Tabs[layer.LayerId].UnGroupedEvents.Items;
 			}
@@ -118,10 +122,10 @@ namespace XamarinTest
 				// Restarting the countdown before the await keeps the view from timing out while
 				// the command is in flight.
 				m_irasproject.AlarmModel.RestartCountdown();
-				await m_irasproject.Api.ExecuteCommand("C01", String.Format("{0:X2}", befehl), parameters);
+				bool sent = await m_irasproject.Api.ExecuteCommand("C01", String.Format("{0:X2}", befehl), parameters);
 				await IRASMainPage.Instance.DisplayAlert(
 					Txt.Get(Text.Achtung),
-					"Befehl gesendet.",
+					sent ? "Befehl gesendet." : "Befehl nicht ausgeführt.",
 					Txt.Get(Text.Ok));
 			}
 		}
@@ -389,6 +393,11 @@ namespace XamarinTest
 				m_irasproject.AlarmModel.AlarmModelView = null;
 				m_irasproject.AlarmModel.CachedMediaFileProgessListener = null;
 				m_irasproject.Api.WBProjChangedListener = null;
+				m_irasproject.AlarmModel.PollHistory(false);
+				m_irasproject.AlarmModel.PollDetectorPollution(false);
+				m_irasproject.Api.StopElevatedFBFActivity();
+				m_irasproject.Api.StopRevisionActivity();
+				m_lastTab = -1;
 
 				m_irasproject.FbfModel.FbfModelView = null;
 				m_irasproject.FatModel.FatModelView = null;

@@ -172,6 +172,7 @@ namespace XamarinTest
             {
                 m_imageview.MapKey = "";
                 m_webcamtokensource?.Cancel();
+                IsShowingCameraImage = false;
                 m_imageview.SetMode(SkiaImage.Mode_e.StaticImg);
             }
 
@@ -317,10 +318,13 @@ namespace XamarinTest
                             showfingericon = true;
                     }
                 }
-                // Icons are set only while an event is selected; with no selection they keep their
-                // previous state, and only the event text is cleared.
+                // Icons are set while an event is selected; with no selection they are hidden.
                 ShowFingerIcon = showfingericon;
 
+            }
+            else
+            {
+                ShowWebCamIcon = ShowAddDocsIcon = ShowPrinterIcon = ShowFingerIcon = false;
             }
 
 

@@ -34,10 +34,9 @@ namespace XamarinTest
         public static Content_Event Instance;
         ContentMode_e m_contentMode;
         /// <summary>
-        /// Only these modes trigger UiChanged when set; switching to Events or other modes does
-        /// not.
+        /// Only these modes trigger UiChanged when set; switching to Alert does not.
         /// </summary>
-        public ContentMode_e ContentMode { get { return m_contentMode; } set { if (m_contentMode != value) { m_contentMode = value; switch (m_contentMode) { case ContentMode_e.History: case ContentMode_e.DetectorPollution: case ContentMode_e.Revision: case ContentMode_e.Fbf: case ContentMode_e.Files: UiChanged(); break; } } } }
+        public ContentMode_e ContentMode { get { return m_contentMode; } set { if (m_contentMode != value) { m_contentMode = value; switch (m_contentMode) { case ContentMode_e.History: case ContentMode_e.DetectorPollution: case ContentMode_e.Revision: case ContentMode_e.Fbf: case ContentMode_e.Files: case ContentMode_e.Fat: case ContentMode_e.GeneratedDocs: case ContentMode_e.Events: UiChanged(); break; } } } }
         int m_lastTab;
         ContentMode_e m_lastMode;
         EventInfoDetail m_lastselectevent;

@@ -149,7 +149,7 @@ namespace XamarinTest
 			var url = m_project.Api.GetDetectorPollutionExportRequest();
 			// dateiname file
 			string filename = Txt.Get(Text.ExportPollutionFilePrefix) + DateTime.Now.ToString("yyyy_MM_dd_HHmmss") + ".csv";
-			Utility.Download.downloadExport(url, filename, "text/csv", m_project, null);
+			ZenteRen.Utility.Download.downloadExport(url, filename, "text/csv", m_project, null);
 		}
 	}
 }

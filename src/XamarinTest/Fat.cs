@@ -311,7 +311,9 @@ namespace XamarinTest
 				// becomes a block of screen pixels.
 				canvas.DrawBitmap(m_skbitmap, info.Rect, null);
 
-				if (m_fatmodel.IsDisplayIdle)
+				// Without any logo (none from the box and none embedded) the idle display stays
+				// blank.
+				if (m_fatmodel.IsDisplayIdle && m_logobmp != null)
 				{
 					//logo hinzufügen
 					var logoPos = new SKRectI
@@ -379,7 +381,9 @@ namespace XamarinTest
 				// successful load.
 				if (m_lastid != m_project.UserSettings.FatLogoID)
 				{
-					var imgentry = await ZenteRen.Db.Database.GetFileAsync(m_project, "LogoFAT", true, m_project.FatLogoUrl);
+					// Stored under the plain key "LogoFAT" (the "File" form keeps the name as given),
+					// the key the project removes when the box sends a new FAT logo.
+					var imgentry = await ZenteRen.Db.Database.GetFileAsync(m_project, "File", true, m_project.FatLogoUrl, "LogoFAT");
 					if (imgentry != null && imgentry.Data != null && imgentry.Data.Length > 0)
 					{
 						var str = new MemoryStream(imgentry.Data);

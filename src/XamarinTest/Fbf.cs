@@ -7,7 +7,6 @@ using XamarinTest.Controls;
 using System.Collections.Generic;
 using SkiaSharp;
 using System.Resources;
-using Rg.Plugins.Popup.Animations;
 using System.Runtime.InteropServices.ComTypes;
 using Xamarin.Essentials;
 

@@ -44,5 +44,13 @@ namespace XamarinTest
             grid.Children.Add(view);
         }
 
+        /// <summary>
+        /// Help.CreateHelper in the argument order of AddChild: row, column, rowspan, columnspan.
+        /// </summary>
+        public static View CreateHelper(this Grid grid, View view, string helpid, int row, int column, int rowspan = 1, int columnspan = 1)
+        {
+            return Help.CreateHelper(grid, view, helpid, column, row, columnspan, rowspan);
+        }
+
     }
 }

@@ -570,7 +570,7 @@ namespace XamarinTest
 					deleteitems = m_navbaritems.Where(x => !copy.Keys.Contains(x.ID)).ToList();
 					foreach (INavBarItem item in deleteitems)
 					{
-						m_scrollsl.Children.Remove(item);
+						m_scrollsl.Children.Remove((View)item);
 						m_navbaritems.Remove(item);
 					}
 					m_navbaritems = m_navbaritems.Except(deleteitems).ToList();
@@ -657,7 +657,7 @@ namespace XamarinTest
 				ImageSource imgsource = null;
 				FileDBEntry logo = null;
 
-				// With an empty LogoUrl the current logo is left unchanged.
+				// With an empty LogoUrl the default logo is shown.
 				if (m_irasproject.LogoUrl != "")
 				{
 					if (m_irasproject.LogoUrl != logourl)
@@ -694,6 +694,11 @@ namespace XamarinTest
 					if (imgsource != null)
 						m_logo.Source = imgsource;
 				}
+				else if (m_lastlogohash != "deflogo")
+				{
+					m_logo.Source = App.GetResourceIMG("logo.png");
+					m_lastlogohash = "deflogo";
+				}
 				#endregion
 			}
 			catch (Exception e)
@@ -726,9 +731,9 @@ namespace XamarinTest
 
 		private void updateButtons()
 		{
-			// FBF is hidden only when a config exists and reports active == 0. With no config the
+			// FBF and FAT follow the project's licence-aware visibility. With no FBF config the
 			// icon is shown.
-			if (m_irasproject.FbfModel.Config != null && m_irasproject.FbfModel.Config.active == 0)
+			if (!m_irasproject.IsFbfVisible)
 			{
 				ShowFbf = false;
 			}
@@ -737,7 +742,7 @@ namespace XamarinTest
 				ShowFbf = true;
 			}
 
-			if (m_irasproject.Api.FatIsReadable == true)
+			if (m_irasproject.IsFatVisible == true)
 			{
 				ShowFat = true;
 
@@ -751,10 +756,10 @@ namespace XamarinTest
 			{
 				ShowDocs = true;
 				// The badge text and visibility are bound to properties on the project's Api
-				// object, which is the label's binding context.
+				// object, the frame's binding context, which the label inherits.
 				m_doccount.SetBinding(Label.TextProperty, "GenDocsCount", BindingMode.Default);
 				m_doccountframe.SetBinding(VisualElement.IsVisibleProperty, "GenDocsCountVisible", BindingMode.Default);
-				m_doccount.BindingContext = m_irasproject.Api;
+				m_doccountframe.BindingContext = m_irasproject.Api;
 			}
 			else
 			{
@@ -769,9 +774,10 @@ namespace XamarinTest
 
 		public void SelectElement(int _id)
 		{
-			// Selection applies only in the alert, history, revision and pollution modes. In other
-			// modes the call does nothing.
-			if (Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.Alert ||
+			// Selection applies only in the event, alert, history, revision and pollution modes. In
+			// other modes the call does nothing.
+			if (Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.Events ||
+				Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.Alert ||
 				Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.History ||
 				Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.Revision ||
 				Content_Event.Instance.ContentMode == Content_Event.ContentMode_e.DetectorPollution)

@@ -46,6 +46,11 @@ namespace XamarinTest
             get;set;
         }
 
+        public bool Selected
+        {
+            get;set;
+        }
+
         #endregion
     }
 

@@ -366,9 +366,9 @@ namespace XamarinTest
 		}
 
 		/// <summary>
-		/// Signature footers hold the image as Base64 text; an empty value means unsigned and shows
-		/// the button, otherwise the decoded image replaces it. Also caches the footer items passed
-		/// to the sign popup.
+		/// Signature footers hold the image as Base64 text; an empty or missing value means
+		/// unsigned and shows the button, otherwise the decoded image replaces it. Also caches the
+		/// footer items passed to the sign popup.
 		/// </summary>
 		void UpdateSignatures()
 		{
@@ -378,9 +378,9 @@ namespace XamarinTest
 				{
 					case "sign_maintener":
 						m_signfooterMaintener = footer;
-						m_button_sign_maintener.IsVisible = footer.Value == "";
-						m_img_sign_maintener.IsVisible = footer.Value != "";
-						if (footer.Value != "")
+						m_button_sign_maintener.IsVisible = string.IsNullOrEmpty(footer.Value);
+						m_img_sign_maintener.IsVisible = !string.IsNullOrEmpty(footer.Value);
+						if (!string.IsNullOrEmpty(footer.Value))
 						{
 							// The byte array is captured so each stream request from the image
 							// source gets a fresh MemoryStream over the same data.
@@ -392,9 +392,9 @@ namespace XamarinTest
 
 					case "sign_customer":
 						m_signfooterCustomer = footer;
-						m_button_sign_customer.IsVisible = footer.Value == "";
-						m_img_sign_customer.IsVisible = footer.Value != "";
-						if (footer.Value != "")
+						m_button_sign_customer.IsVisible = string.IsNullOrEmpty(footer.Value);
+						m_img_sign_customer.IsVisible = !string.IsNullOrEmpty(footer.Value);
+						if (!string.IsNullOrEmpty(footer.Value))
 						{
 							byte[] _img = Convert.FromBase64String(footer.Value);
 							m_img_sign_customer.Source = ImageSource.FromStream(() => { return new MemoryStream(_img); });

@@ -143,9 +143,9 @@ namespace XamarinTest
 
 
         /// <summary>
-        /// Any flag outranks a note in ImgNoteSymbol.
+        /// Any flag outranks a note in ImgNoteSymbol. An event sent without setedFlags has none.
         /// </summary>
-        public bool HasFlags { get { return this.m_settedFlags.Length > 0; } }
+        public bool HasFlags { get { return this.m_settedFlags != null && this.m_settedFlags.Length > 0; } }
 
 
         public bool HasNote

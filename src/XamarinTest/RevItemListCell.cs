@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using ZenteRen;
 using ZenteRen.Api;
@@ -103,7 +104,7 @@ namespace XamarinTest
                 // PropertyChanged, so it is read only when the binding context is set.
                 newRowDefinition.SetBinding(RowDefinition.HeightProperty, "Height");
                 newGrid0.RowDefinitions.Add(newRowDefinition);
-                newGrid0.SetBinding(BackgroundColorProperty, "BackgroundColor");
+                newGrid0.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
                 var image0 = new ImageClassUsed();
                 image0.SetBinding(Image.SourceProperty, "ImgFoxSymbol");
@@ -200,13 +201,12 @@ namespace XamarinTest
         private async void OpenPdfFile(string _url, string _mapkey, IrasProject project)
         {
 
-            // Covers both http and https. Any other URL is ignored without feedback. The URL must
-            // be non-null, since this check sits outside the try.
-            if (_url.StartsWith("http"))
+            // Covers both http and https. Any other URL, or none, is ignored without feedback.
+            if (_url != null && _url.StartsWith("http"))
             {
                 try
                 {
-                    FileDBEntry file = await Db.Database.GetFileAsync(project, _mapkey, true, _url, "");
+                    FileDBEntry file = await ZenteRen.Db.Database.GetFileAsync(project, _mapkey, true, _url, "");
                     // A null entry means nothing was fetched, and no viewer opens.
                     if (file != null)
                         await Systemtools.OpenPdfFileAsync(file.Data);
@@ -221,8 +221,18 @@ namespace XamarinTest
 
         }
 
+        /// <summary>
+        /// Opens the note editor for the overview element of this event (same panel, group,
+        /// detector and type); an event without one in the overview opens nothing.
+        /// </summary>
         private void TapGestureRecognizerNote_Tapped(object sender, EventArgs e)
         {
+            var item = BindingContext as RevItemElement;
+            IRevItem revitem = Iras.Instance.ModelProject.Api.OverViewManager.Gruppen.RevItemList.FirstOrDefault(x => x.BMZ == item.BMZ && x.Gruppe == item.Gruppe && x.Melder == item.Melder && x.Typ == item.Baseitem.typ);
+            if (revitem != null)
+            {
+                Content_Event.Instance.openRevisionNoteDialog(revitem);
+            }
         }
     }
 

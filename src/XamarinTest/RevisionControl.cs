@@ -23,6 +23,7 @@ namespace XamarinTest
 		private RevisionContainer m_revisioncontainer;
 		private RevisionControlLeftSide m_leftsidecontrol;
 		private RevisionControlRightSide m_rightsidecontrol;
+		private double m_panstartwidth;
 
 		public IrasProject Project { get { return m_project; } }
 		public RevisionContainer Container { get { return m_revisioncontainer; } }
@@ -69,12 +70,13 @@ namespace XamarinTest
 			switch (e.StatusType)
 			{
 				case GestureStatus.Started:
+					m_panstartwidth = m_leftsidecontrol.Width;
 					break;
 				case GestureStatus.Running:
-					// Each update adds TotalX to the current width, so the width becomes absolute
-					// and is clamped to between 1 and the control width minus 25; for example
-					// width 200, TotalX 30 gives 230.
-					ColumnDefinitions[0].Width =  Math.Min(Math.Max(1, e.TotalX + ColumnDefinitions[0].Width.Value), this.Width - 25);
+					// TotalX counts from the start of the pan, so it is added to the width the left
+					// panel had then; the width becomes absolute and is clamped to between 1 and the
+					// control width minus 25; for example width 200, TotalX 30 gives 230.
+					ColumnDefinitions[0].Width =  Math.Min(Math.Max(1, e.TotalX + m_panstartwidth), this.Width - 25);
 					break;
 				case GestureStatus.Completed:
 					break;

@@ -55,6 +55,7 @@ namespace XamarinTest
 				case Settings.SettingVal_e.Debug:
 					Settings.Debug = (sender as Switch).IsToggled;
 					ZenteRen.Iras.Instance.Debug = Settings.Debug;
+					ZenteRen.Log.EnableLocalLog(LogFileSettings.LOG_FILE_PATH, Settings.Debug);
 					break;
 
 				case Settings.SettingVal_e.Autostart:

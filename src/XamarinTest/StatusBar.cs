@@ -297,14 +297,14 @@ namespace XamarinTest
             try
             {
                 m_lblStatusText.SetBinding(Label.TextProperty, "StatusText");
-                SetBinding(VisualElement.BackgroundColorProperty, "StatusBackgroundColor");
+                this.SetBinding(VisualElement.BackgroundColorProperty, "StatusBackgroundColor");
                 m_lockimg.SetBinding(Image.SourceProperty, "StatusLockImg");
                 m_foximg.SetBinding(Image.SourceProperty, "StatusFoxImg");
                 m_akkuimg.SetBinding(Image.SourceProperty, "StatusAkkuImg");
                 m_LTEimg.SetBinding(Image.SourceProperty, "StatusLTEImg");
-                SetBinding(StatusBar.ShowLTEProperty, "ShowLTEImg");
-                SetBinding(StatusBar.ShowAkkuProperty, "ShowAkkuImg");
-                SetBinding(StatusBar.ShowFoxImgProperty, "ShowFoxImg");
+                this.SetBinding(StatusBar.ShowLTEProperty, "ShowLTEImg");
+                this.SetBinding(StatusBar.ShowAkkuProperty, "ShowAkkuImg");
+                this.SetBinding(StatusBar.ShowFoxImgProperty, "ShowFoxImg");
             }
             catch (Exception x)
             {
@@ -325,13 +325,13 @@ namespace XamarinTest
             try
             {
                
-
+                if (m_irasproject != null) m_irasproject.AlarmModel.PropertyChanged -= AlarmModel_PropertyChanged;
                 m_irasproject = _proj;
 
 
                
             BindingContext = m_irasproject.AlarmModel;
-            // Subscribes again on every call, and there is no matching unsubscribe.
+            // The previous project's subscription was removed above.
             m_irasproject.AlarmModel.PropertyChanged += AlarmModel_PropertyChanged;
             }
             catch(Exception x)

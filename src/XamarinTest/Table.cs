@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace XamarinTest
 {
@@ -20,6 +21,10 @@ namespace XamarinTest
         public Config Config { get; set; }
         #endregion
 
+        /// <summary>
+        /// Computed, so it is left out of the JSON the page saves.
+        /// </summary>
+        [JsonIgnore]
         public bool IsEnabled
         {
             get
@@ -37,6 +42,11 @@ namespace XamarinTest
             }
         }
 
+        /// <summary>
+        /// Left out of the JSON: only Result travels, so reading a saved list back needs no
+        /// option list in place.
+        /// </summary>
+        [JsonIgnore]
         public string ResultStr
         {
             set

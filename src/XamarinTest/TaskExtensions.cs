@@ -28,9 +28,9 @@ namespace XamarinTest
 
         public static async Task WaitForDialog(this IDialogResult _dialog)
         {
-            // Polls every 10 ms on a pool thread until the result leaves UNKOWN; if it never
+            // Polls every 10 ms on a pool thread until the result leaves Pending; if it never
             // changes, the returned task never completes.
-            await Task.Run(async () => { while(_dialog.Result == DialogResult.UNKOWN) { await Task.Delay(10); } });
+            await Task.Run(async () => { while(_dialog.Result == DialogResult_e.Pending) { await Task.Delay(10); } });
         }
 
 

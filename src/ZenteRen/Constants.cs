@@ -375,6 +375,8 @@ namespace ZenteRen {
         Theme,
         Sprache,
         NeedsRestart,
+        DialogProjektNeueServerStartenTitel,
+        DialogProjektNeueServerStartenText,
     }
 
     

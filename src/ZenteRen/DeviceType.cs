@@ -77,8 +77,10 @@ namespace ZenteRen
     DEV_P_IN = 0xcd,
     DEV_BEREICH = 0xcc,
     /// <summary>
-    /// 0xcb has no member. A raw 0xcb cast to DeviceType still compiles but matches no name.
+    /// 0xcb is the type of an object whose type is not known. DEV_UNKNOWN - 100 (103) is the
+    /// threshold from which a detector number is read as a device type (EreignisObject.GetTyp).
     /// </summary>
+    DEV_UNKNOWN = 0xcb,
     DEV_ADR32 = 0xca,
     DEV_ADR16 = 0xc9,
     DEV_LOGO = 0xc8,
@@ -143,6 +145,21 @@ namespace ZenteRen
     /// </summary>
     DEV_NULL = 0x93,
     // end of EAI – Device – Type
+
+    /// <summary>
+    /// Types at or below this code are no device types; lists show them as DEV_GRPMELD.
+    /// </summary>
+    DEV_EVENT_CODE_MIN = 0x92,
+    DEV_HOTSPOT = 0x10d,
+    /// <summary>
+    /// Names the NoRA commands use for existing codes: acoustics, transmission, group, group
+    /// input (detector group) and output (loop + address).
+    /// </summary>
+    DEV_AKUSTIK = DEV_AK,
+    DEV_UEBERTr = DEV_UE,
+    DEV_GRUPPE = DEV_GRP,
+    DEV_RSK_SUMMER = DEV_GRPMELD,
+    DEV_SIREN = DEV_OUT,
   };
   #endregion
 

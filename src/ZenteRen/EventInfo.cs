@@ -372,7 +372,7 @@ namespace ZenteRen
         /// mapped in the private constructor, so (int)Notificationstate round-trips through it.
         /// Keep both in step.
         /// </summary>
-        public enum Notificationstate_e { Allways, RevisionFilterd, Never};
+        public enum Notificationstate_e { Allways, RevisionFilterd, Never, Notifiy = Allways};
         public Notificationstate_e Notificationstate { get; protected set; }
       
         //Baubeschreibung

@@ -33,7 +33,8 @@ namespace ZenteRen
 		}
 
 		/// <summary>
-		/// Copies the counts and list references only; both instances share the same two lists.
+		/// Copies the counts, the project and the list references; both instances share the same
+		/// two lists.
 		/// </summary>
 		public EventUpdateEventArgs(EventUpdateEventArgs _args)
 		{
@@ -43,6 +44,7 @@ namespace ZenteRen
 			GoingOthers = _args.GoingOthers;
             ListeDerNeuenFeuer = _args.ListeDerNeuenFeuer;
             ListeDerNeuenRevFeuer = _args.ListeDerNeuenRevFeuer;
+            Project = _args.Project;
         }
 	}
 

@@ -5,9 +5,6 @@ namespace ZenteRen
 {
     public partial class HelpTexts
     {
-        static Dictionary<String, Dictionary<int, String>> _languageData;
-        static String _currentLanguage;
-
         [System.Diagnostics.DebuggerStepThrough]
         public static String Get(HelpText help)
         {

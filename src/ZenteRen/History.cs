@@ -144,7 +144,8 @@ namespace ZenteRen
             // The export filter travels in the query string as Base64 of its UTF-8 JSON.
             string filterBase64 = "";
             string logFilterJson = Newtonsoft.Json.JsonConvert.SerializeObject(m_proj.HistorySettings.GetExportFilter());
-            filterBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(logFilterJson));
+            // Escaped, so '+', '/' and '=' of the Base64 text reach the box unchanged.
+            filterBase64 = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(logFilterJson)));
 
             string url = m_api.Settings.BuildApiUrl(m_api.SessionString) +
                          "History=1&fromID=" + startEventId + "&count=" + count + "&TimeArea={}&Levels=[]&Objects=[]&EventCodes=[]&Filter=" + filterBase64;
@@ -157,7 +158,7 @@ namespace ZenteRen
             List<ServerBoxHistoryEvent> _events = new List<ServerBoxHistoryEvent>();
 
             JsonAPIRequestData loginInfo = Json.ConvertAndValidate<JsonAPIRequestData>(response);
-            if (loginInfo != null)
+            if (loginInfo != null && loginInfo.history != null)
             {
                 _events = loginInfo.history;
             }

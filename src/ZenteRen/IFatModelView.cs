@@ -20,7 +20,11 @@ namespace ZenteRen
   {
     KeinButton,
     Schalter,
-    Taster
+    Taster,
+    /// <summary>
+    /// Supervised button: a press is ignored.
+    /// </summary>
+    Ueberwacht
   };
 
   #endregion

@@ -13,17 +13,17 @@ namespace ZenteRen
     public interface IServerBoxApi
     {
         int ApiVersion { get; }
-        IIrasApiAllEventsConsumer CompleteEventConsumer { get; set; }
+        void AddCompleteEventConsumer(IIrasApiAllEventsConsumer consumer);
         int ErrorCounter { get; set; }
         List<ExportOption> ExportoptionsHistory { get; }
         List<ExportOption> ExportoptionsRevision { get; }
-        bool FatIsAllowed { get; }
+        bool FatIsReadable { get; }
         bool FatIsWritable { get; }
         IIrasApiFbfUpdateConsumer FbfUpdateConsumer { get; set; }
         bool IsConnected { get; }
         bool IsElevatedActivity { get; set; }
         bool IsRevision { get; }
-        bool IsRevsionActivity { get; set; }
+        bool _isRevisionActivity { get; set; }
         bool IsTimeoutFailure { get; set; }
         bool IsTrustFailure { get; set; }
         /// <summary>
@@ -50,7 +50,7 @@ namespace ZenteRen
         void AddNewEventsReceivedConsumer(IIrasApiNewEventsReceivedConsumer consumer);
         void ClearAllNewEventsReceivedConsumers();
         void ContinueRevision();
-        void DoWork();
+        Task DoWork();
         /// <summary>
         /// Completes with a bool rather than throwing, so callers must check the result to learn
         /// whether the command went through.
@@ -65,24 +65,24 @@ namespace ZenteRen
         Dictionary<int, List<EventInfo>> GetCurrentEvents();
         List<ZenteRen.Api.ServerBoxCountedLevelEvent> GetLevelInfos();
         List<JSONRevisionEvent> GetCurrentRevisionEvents();
-        JSONEventDetails GetEventDetails(int eventId);
+        Task<JSONEventDetails> GetEventDetails(int eventId);
         List<EventInfoDetail> GetEventDetailsObject(int BMZNr, long GruppenNr, int MelderNr);
-        EventInfoDetail GetEventInfoDetail(EventInfo ev);
+        Task<EventInfoDetail> GetEventInfoDetailAsync(EventInfo ev);
         List<EventLayer> GetEventLayerDefinitions();
         string GetHistoryExportURL(string _format, ZenteRen.Api.ExportFilter filter);
-        Task<Note> GetNoteAsync(int _bmz, long _zone, int _det);
+        Task<Note> GetNoteAsync(int _bmz, long _zone, int _det, int _typ, int _revPollId);
         List<EventInfo> GetOverviewItemCache();
         void GetOverviewItems(Action<List<EventInfo>> eventsReceived);
         string GetPdfUrlForEvent(JSONRevisionEvent _rev);
-        string GetPdfUrlForEvent(EventInfo ev);
+        Task<string> GetPdfUrlForEvent(EventInfo ev);
         string GetPdfUrlForMapKey(string _mediaKey, string _pathName);
-        string GetPicUrlForEvent(EventInfo ev);
+        Task<string> GetPicUrlForEventAsync(EventInfo ev);
         string GetPicUrlForMapKey(string _mediaKey, string _pathName);
         /// <summary>
         /// Returns the label text and gives the matching background colour through the out
         /// parameter, so both come from a single status read.
         /// </summary>
-        string GetProjectNameAndConnectionStatusAndConnectionColor(out UniColor BackgroundColor);
+        string GetProjectNameAndConnectionStatusAndConnectionColor(out Xamarin.Forms.Color BackgroundColor, bool _withProjectName);
         /// <summary>
         /// The two overloads differ by argument count: this one starts at an event id, the other
         /// takes a from/to id range.
@@ -90,25 +90,25 @@ namespace ZenteRen
         RevisionRequestResult GetRevisionData(int startEventId, int count);
         RevisionRequestResult GetRevisionData(int fromID, int toID, int count);
         bool GetRevisionDataReceived();
-        string GetRevisionExportURL(string _format, ZenteRen.Api.ExportFilter filter);
+        string GetRevisionExportURL(string _format, ZenteRen.Api.ExportFilter filter, int _revId);
         void GetRevisionOverviewAsync(Action<List<JSONRevisionOverviewElement>> eventsReceived);
         List<JSONRevisionOverviewElement> GetRevisionOverviewList();
         bool GetRevisionOverviewReceived();
         RevisionState GetRevisionState();
         bool IsEventInfoDetailCached(EventInfo ev);
-        Dictionary<string, string> Login();
-        void Logout();
+        Task<Dictionary<string, string>> Login();
+        void Logout(bool _forced, bool _removeToken);
         void Reset();
         void ResetForcedLogout();
         void ResetHistory();
         bool RevisionContainsObject(int _bmz, int _gruppe, int _det);
-        void SendFatKeyPress(FatKey key);
-        void SendFbfKeyPress(FBFCellID_e key);
+        Task SendFatKeyPress(FatKey key);
+        Task SendFbfKeyPress(FBFCellID_e key);
         Task<bool> SendTokenAsync(string _apn_token);
         /// <summary>
-        /// Returns void, so callers get no completion or error signal from this call.
+        /// Returns the note the box stored; id 0 means nothing was stored.
         /// </summary>
-        void SetNoteAsync(int _bmz, uint _zone, int _det, string _note, int[] _flags, int _id);
+        Task<Note> SetNoteAsync(int _bmz, uint _zone, int _det, int _devType, string _note, int[] _flags, int _id, int _revPollId);
         void StartElevatedFBFActivity();
         void StartRevision();
         void StartRevisionActivity();

@@ -91,14 +91,16 @@ namespace ZenteRen
                 List<IrasProject> l = null;
                 lock (_syncRoot)
                 {
-                    l = new List<IrasProject>(_projects);
+                    l = new List<IrasProject>(_projects ?? new ObservableCollection<IrasProject>());
                 }
                 HttpWebRequest request = sender as HttpWebRequest;
-                proj = l.Where(p => p.UserSettings.ServerUrl == request.Address.Host).FirstOrDefault();
+                // ServerUrl may carry a port ("host:port").
+                proj = l.Where(p => p.UserSettings.ServerUrl == request.Address.Host || p.UserSettings.ServerUrl == request.Address.Host + ":" + request.Address.Port).FirstOrDefault();
             }
             if (proj != null)
             {
-                if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch || sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
+                // A self-signed certificate usually gives both errors at once.
+                if (sslPolicyErrors != System.Net.Security.SslPolicyErrors.None && (sslPolicyErrors & ~(System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch | System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)) == 0)
                 {
                     if (proj.UserSettings.IsUnknownHttpsEnabled)
                     {
@@ -325,7 +327,6 @@ namespace ZenteRen
                 catch (Exception ex)
                 {
                     Log.Write(LogCategory.Project, "IRAS: LoggedAsync exception 2 " + ex.Message + " -> " + ex.StackTrace);
-                    throw;
                 }
             }
         }
@@ -478,8 +479,13 @@ namespace ZenteRen
 
                     if (e.ListeDerNeuenFeuer != null && e.ListeDerNeuenFeuer.Count > 0 && e.Project == Iras.Instance.ModelProject && e.Project.AlarmModel.ProjectIsInRevision && e.Project.Api._boIsWartungsBox)
                     {
-                        IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Feuer), e.ListeDerNeuenFeuer[0].ToString(), "OK");
-                        Systemtools.TextToSpeech(String.Format("{0} {1} {2} {3} {4}", Txt.Get(Text.Feuer), Txt.Get(Text.Gruppe), e.ListeDerNeuenFeuer[0].Gruppe, Txt.Get(Text.Melder), e.ListeDerNeuenFeuer[0].Melder));
+                        EventInfo feuer = e.ListeDerNeuenFeuer[0];
+                        // Called on the poll thread; alert and speech belong to the UI thread.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Feuer), feuer.ToString(), "OK");
+                            Systemtools.TextToSpeech(String.Format("{0} {1} {2} {3} {4}", Txt.Get(Text.Feuer), Txt.Get(Text.Gruppe), feuer.Gruppe, Txt.Get(Text.Melder), feuer.Melder));
+                        });
                     }
 
 
@@ -537,7 +543,7 @@ namespace ZenteRen
             try
             {
                 Context _context = IrasBackgroundService.ServiceContext;
-                if (!Systemtools.AppInForeground || XamarinTest.Settings.ShowPushOnForeground)
+                if (_context != null && (!Systemtools.AppInForeground || XamarinTest.Settings.ShowPushOnForeground))
                     IrasBasicApp.Inst.ShowNotification(_context, Txt.Get(Text.NotificationIRASEreignisseEingetroffen_iras), e.Project.ToString(), pic, e.Project, e.CommingFire != 0, false, _withsound, false);
             }
             catch (Exception ex)
@@ -585,7 +591,7 @@ namespace ZenteRen
                 if (_activeProject != value)
                 {
                     _activeProject = value;
-                    Systemtools.ConsoleWriteLine("ActiveProject = " + _activeProject.ToString() + " " + _activeProject.UniqueUrl);
+                    Systemtools.ConsoleWriteLine("ActiveProject = " + ActiveProject.ToString() + " " + ActiveProject.UniqueUrl);
                     if (_cancelTasksPushNotificationWait != null)
                     {
                         _cancelTasksPushNotificationWait.Cancel();
@@ -694,9 +700,9 @@ namespace ZenteRen
 
                     foreach (IrasProjectUserSettingsWB userSetting in l)
                     {
-                        IrasProject irasProject = new IrasProject(userSetting);
                         if (!string.IsNullOrEmpty(userSetting.ServerUrl))
                         {
+                            IrasProject irasProject = new IrasProject(userSetting);
                             irasProject.Api.PushToken = Instance.PushToken;
                             _projects.Add(irasProject);
                         }
@@ -895,8 +901,8 @@ namespace ZenteRen
             {
                 String picpath = await project.Api.GetPicUrlForEventAsync(eventInfo);
                 String pdfpath = await project.Api.GetPdfUrlForEvent(eventInfo);
-                Database.RemoveFile(picpath, project.Api.ServerBoxIdentifier);
-                Database.RemoveFile(pdfpath, project.Api.ServerBoxIdentifier);
+                Database.DeleteFile(project, eventInfo.MediaKey, picpath);
+                Database.DeleteFile(project, eventInfo.MediaKey, pdfpath);
             }
         }
 

@@ -198,11 +198,11 @@ namespace ZenteRen
                 {
                     l.Add(_projid);
                 }
-                // A non-null _download adds the two extra lists; its value is not read.
+                // A non-null _download adds the "Download" extra MainActivity reads; its value is
+                // not read.
                 if (_download != null)
                 {
-                    resultIntent.PutStringArrayListExtra("Projectbla", l);
-                    resultIntent.PutStringArrayListExtra("Projectblabla", new List<string> { "test" });
+                    resultIntent.PutStringArrayListExtra("Download", l);
                 }
                 resultIntent.PutStringArrayListExtra("Project", l);
             }
@@ -243,13 +243,13 @@ namespace ZenteRen
             // project's tap target from reusing another's.
             if (id == NOTIFICATION_EVENT && _proj != null)
             {
-                resultPendingIntent = PendingIntent.GetActivity(context, id + _proj.NotificationID, CreateMainIntent(context, _proj.UniqueUrl, _proj.UserSettings.UniqueID, _download ? "+" : null), 0);
+                resultPendingIntent = PendingIntent.GetActivity(context, id + _proj.NotificationID, CreateMainIntent(context, _proj.UniqueUrl, _proj.UserSettings.UniqueID, _download ? "+" : null), PendingIntentFlags.Immutable);
             }
             else
             {
                 // All other notifications share request code 0 and open MainActivity without
                 // extras.
-                resultPendingIntent = PendingIntent.GetActivity(context, 0, CreateMainIntent(context, null), 0);
+                resultPendingIntent = PendingIntent.GetActivity(context, 0, CreateMainIntent(context, null), PendingIntentFlags.Immutable);
             }
             var builder = new NotificationCompat.Builder(context)
                 .SetAutoCancel(true)
@@ -389,11 +389,11 @@ namespace ZenteRen
             //Create the notification
             if (id == NOTIFICATION_EVENT && _proj != null)
             {
-                resultPendingIntent = PendingIntent.GetActivity(context, id + _proj.NotificationID, CreateMainIntent(context, _proj.UniqueUrl, _proj.UserSettings.UniqueID, _download ? "+" : null), 0);
+                resultPendingIntent = PendingIntent.GetActivity(context, id + _proj.NotificationID, CreateMainIntent(context, _proj.UniqueUrl, _proj.UserSettings.UniqueID, _download ? "+" : null), PendingIntentFlags.Immutable);
             }
             else
             {
-                resultPendingIntent = PendingIntent.GetActivity(context, 0, CreateMainIntent(context, null), 0);
+                resultPendingIntent = PendingIntent.GetActivity(context, 0, CreateMainIntent(context, null), PendingIntentFlags.Immutable);
             }
             Android.App.Notification.Builder builder = new Android.App.Notification.Builder(context, channel.Id)
                 .SetAutoCancel(true)

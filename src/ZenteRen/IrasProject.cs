@@ -93,7 +93,8 @@ namespace ZenteRen
 
 				try
 				{
-					ret = System.Convert.ToInt32(BoxIdentifier.Trim().Substring(6, System.Math.Min(6, BoxIdentifier.Length - 6)), 16);
+					string boxid = BoxIdentifier.Trim();
+					ret = System.Convert.ToInt32(boxid.Substring(6, System.Math.Min(6, boxid.Length - 6)), 16);
 
 				}
 				catch (Exception ex)
@@ -319,7 +320,7 @@ namespace ZenteRen
 			// Name aus Settings benutzen falls nicht aus Login gelesen
 			if ((ProjectName == null || ProjectName == "") && settings.ProjectName != "")
 				ProjectName = settings.ProjectName;
-			else
+			else if (ProjectName == null)
 				ProjectName = "";
 
 

@@ -32,8 +32,9 @@ namespace ZenteRen
                     return obj;
                 }
 
-                // Prüfen auf leere Ergebnisse
-                if ((jsonString == "[]") || jsonString.Contains ("Timeout"))
+                // Prüfen auf leere Ergebnisse. A timeout reply is plain text starting with
+                // "Timeout"; JSON that merely contains the word (an event text) is kept.
+                if ((jsonString == "[]") || jsonString.Trim().StartsWith("Timeout"))
                 {
 
                     boSuccess = false;

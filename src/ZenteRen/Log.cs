@@ -167,6 +167,38 @@ namespace ZenteRen
         /// <param name="text">a simple text log entry</param>
         internal static void Write(Object category, string text)
         {
+            var log = Instance;
+            // An empty filter lets every category through; otherwise only the listed ones pass.
+            if (log._filterLogFlags.Count > 0 && !log._filterLogFlags.Exists(x => (int)x == Convert.ToInt32(category)))
+            {
+                return;
+            }
+
+            var line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + category + "] " + text;
+
+            if (log._enableLocalConsole)
+            {
+                Console.WriteLine(line);
+            }
+
+            if (log._localLogEnabled && !log._fileError)
+            {
+                lock (log._sync)
+                {
+                    try
+                    {
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(log._fileName));
+                        System.IO.File.AppendAllText(log._fileName, line + Environment.NewLine);
+                    }
+                    catch (Exception e)
+                    {
+                        // A file that cannot be written stops file logging until EnableLocalLog
+                        // is called again.
+                        log._fileError = true;
+                        Console.WriteLine("Log file error: " + e.Message);
+                    }
+                }
+            }
         }
 
         internal static void Write(Object category, string text, string data)

@@ -184,7 +184,7 @@ namespace ZenteRen
                     if (_revitem.boTestModeAktiv)
                     {
                         //Cleared sa if a detector 0 is dected to be in fire, can't be cleared via indicator
-                        if (!_elemtnInFeuer || m_project.Api._EndState.TestModeEndWith == 0)
+                        if (!_elemtnInFeuer || m_project.Api._EndState == null || m_project.Api._EndState.TestModeEndWith == 0)
                         {
                             XamarinFormCommon.addSwitch(this.m_notificationgrid, Txt.Get(Text.GruppeTestmode), XamarinFormCommon.NormalFont, textcolor, ref this.m_testmode, "NoteEdit_switchtestmode", c++);
                         }
@@ -351,9 +351,7 @@ namespace ZenteRen
                     updateViewFromNote();
                 }
 
-                // Without a revitem no note is loaded, so m_note stays null and the later save
-                // would fail.
-                if (m_revitem != null && m_project != null && m_project.Api != null)
+                if (m_project != null && m_project.Api != null)
                 {
                     m_note = await m_project.Api.GetNoteAsync(m_bmz, m_zone, m_det, m_typ, m_project.Api.RevisionPollID);
                     if (m_revitem is IOverViewCell)
@@ -463,7 +461,7 @@ namespace ZenteRen
             var list = new List<int>();
             if (m_konnteNichtGeprueftWerden !=  null && m_konnteNichtGeprueftWerden.IsToggled)
                 list.Add(1);
-            if (m_konnteNichtGeprueftWerden != null && m_laufkarteAktualisieren.IsToggled)
+            if (m_laufkarteAktualisieren != null && m_laufkarteAktualisieren.IsToggled)
                 list.Add(2);
             m_note.Flags = list.ToArray();
         }

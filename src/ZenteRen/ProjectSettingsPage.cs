@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Rg.Plugins.Popup.Extensions;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
@@ -64,13 +63,17 @@ namespace ZenteRen
         bool boSaveInProcess = false;
         public string MyString { get; set; }
 
-        private UdpClient m_updclient;
+        /// <summary>
+        /// Static, so a page that opens while an earlier one still listens takes the port over.
+        /// </summary>
+        private static UdpClient m_updclient;
 
         CancellationTokenSource m_soundcanceltoken = new CancellationTokenSource();
         CancellationTokenSource m_cancelTokenSource = new CancellationTokenSource();
 
         /// <summary>
-        ///  project must be copy of original, otherwise sideefeccts
+        /// Edits go into a copy of the project's settings; only Save replaces the project with
+        /// one built from that copy.
         /// </summary>
         public ProjectSettingsPage(ISettingsLauncher _launcher,IrasProject _project)
         {
@@ -79,9 +82,7 @@ namespace ZenteRen
             m_launcher =_launcher;
             if (_project != null)
             {
-                // The page writes straight into this settings object, so the project passed in
-                // must be a copy. Abort would otherwise not undo edits.
-                _settings = _project.UserSettings;
+                _settings = _project.UserSettings.GetCopy();
             }
             else
             {
@@ -352,23 +353,23 @@ namespace ZenteRen
 
             {
                 XamarinFormCommon.addEntry(_settingsgrid, Txt.Get(Text.DialogProjectServer), XamarinFormCommon.NormalFont, ctextcolor,
-                   out m_EntryServer, "entryserver", false, gridrowindex++);
+                   ref m_EntryServer, "entryserver", false, gridrowindex++);
                 XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
 
                 XamarinFormCommon.addEntry(_settingsgrid, Txt.Get(Text.DialogProjectNutzer), XamarinFormCommon.NormalFont, ctextcolor,
-                    out m_EntryNutzer, "entrynutzer", false, gridrowindex++);
+                    ref m_EntryNutzer, "entrynutzer", false, gridrowindex++);
                 XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
 
                 XamarinFormCommon.addEntry(_settingsgrid, Txt.Get(Text.DialogProjectPasswort), XamarinFormCommon.NormalFont, ctextcolor,
-                    out m_EntryPasswort, "entrypassword", displayAsPassword: true, gridrowindex++);
+                    ref m_EntryPasswort, "entrypassword", true, gridrowindex++);
                 XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
 
 
                 XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjektHttps), XamarinFormCommon.NormalFont, ctextcolor,
-                    out m_SwUseSsl, "switchusessl", gridrowindex++);
+                    ref m_SwUseSsl, "switchusessl", gridrowindex++);
                 XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
                 XamarinFormCommon.addSwitch(_settingsgrid, "Unbekannte Zertifkate akzeptieren", XamarinFormCommon.NormalFont, ctextcolor,
-                    out m_SwUseUnknownSsl, "switchuseunknownssl", gridrowindex++);
+                    ref m_SwUseUnknownSsl, "switchuseunknownssl", gridrowindex++);
                 XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
             }
 
@@ -378,41 +379,41 @@ namespace ZenteRen
                 case IrasProject.ProjectType_e.WartungsBoxProj:
                 case IrasProject.ProjectType_e.IrasPlus:
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjektNurFeuer), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_SwNotifyOnFire, "switchonfire", gridrowindex++);
+                        ref m_SwNotifyOnFire, "switchonfire", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjektNurKommend), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_SwNofifyOnComming, "switchoncomming", gridrowindex++);
+                        ref m_SwNofifyOnComming, "switchoncomming", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.switchPushNotificationOff), XamarinFormCommon.NormalFont, ctextcolor,
-                       out m_SwPushOff, "switchPushOff", gridrowindex++);
+                       ref m_SwPushOff, "switchPushOff", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjektBeiDisconnect), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_notifyOnDisconnect, "switchondisconnect", gridrowindex++);
+                        ref m_notifyOnDisconnect, "switchondisconnect", gridrowindex++);
                     XamarinFormCommon.addButton(_settingsgrid, Txt.Get(Text.DialogProjektNotificationSound), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_notificationsound, out m_btnChangeSound, Txt.Get(Text.DialogProjektButtonChange), gridrowindex++, "buttonChgSound");
+                        ref m_notificationsound, ref m_btnChangeSound, Txt.Get(Text.DialogProjektButtonChange), gridrowindex++, "buttonChgSound");
                     m_btnChangeSound.Clicked += m_changesound_Clicked;
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DINFeuerSound), XamarinFormCommon.NormalFont, ctextcolor,
-                       out m_DINFeuerSound, "FeuerDINTon", gridrowindex++);
+                       ref m_DINFeuerSound, "FeuerDINTon", gridrowindex++);
                     XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.SprachAusgabeBeiRevision), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_SpracheAusgabeRevisionsEreignis, "SpracheAusgabeRevisionsEreignis", gridrowindex++);
+                        ref m_SpracheAusgabeRevisionsEreignis, "SpracheAusgabeRevisionsEreignis", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.SprachAusgabeBeiRevision)+ " für Steuergruppen", XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_SpracheSteuergruppen, "SpracheAusgabeRevisionSteuergruppen", gridrowindex++);
+                        ref m_SpracheSteuergruppen, "SpracheAusgabeRevisionSteuergruppen", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, "Bei geöffneter App immer pollen", XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_pollWhenNotSelected, "switchallwayspollopenApp", gridrowindex++);
+                        ref m_pollWhenNotSelected, "switchallwayspollopenApp", gridrowindex++);
                     // The handler is empty, so this switch changes nothing until saved.
                     m_pollWhenNotSelected.Toggled += M_pollWhenNotSelected_Toggled;
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjectAllwaysPoll), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_allwaysPolling, "switchallwayspoll", gridrowindex++);
+                        ref m_allwaysPolling, "switchallwayspoll", gridrowindex++);
                     m_allwaysPolling.Toggled += M_allwaysPolling_Toggled;
                     XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogCacheProjectMedia), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_cacheProjectMedia, "switchcachemedia", gridrowindex++);
+                        ref m_cacheProjectMedia, "switchcachemedia", gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogOnlyInWLan), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_onlyWiFi, "switchonlywifi", gridrowindex++);
+                        ref m_onlyWiFi, "switchonlywifi", gridrowindex++);
                     // Starts disabled. updateViewFromProject and the cache toggle enable it only
                     // while media caching is on.
                     m_onlyWiFi.IsEnabled = false;
                     XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
                     XamarinFormCommon.addLine(_settingsgrid, Txt.Get(Text.DialogProjektZwischengespeicherteDaten), XamarinFormCommon.NormalFont, ctextcolor,
-                        out m_cachesize, gridrowindex++, "");
+                        ref m_cachesize, gridrowindex++, "");
                     XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
 
                     break;
@@ -652,11 +653,11 @@ namespace ZenteRen
             // Stops any running push-token wait from a save before deleting.
             m_cancelTokenSource.Cancel();
 
-            if ((m_project.ProjectType == IrasProject.ProjectType_e.ServerBox) || 
+            if (m_project != null && ((m_project.ProjectType == IrasProject.ProjectType_e.ServerBox) || 
                 (m_project.ProjectType == IrasProject.ProjectType_e.WartungsBox) ||
-                (m_project.ProjectType == IrasProject.ProjectType_e.IrasPlus))
+                (m_project.ProjectType == IrasProject.ProjectType_e.IrasPlus)))
             {
-                if (m_project != null && m_project.IsEmpty == false)
+                if (m_project.IsEmpty == false)
                 {
                     // Stops any sound preview before the confirmation dialog.
                     m_soundcanceltoken.Cancel();
@@ -863,6 +864,7 @@ namespace ZenteRen
                     // IPAddress.Any accepts it on every local interface.
                     int port = 8513;
 
+                    m_updclient?.Close();
                     m_updclient = new UdpClient();
                     m_updclient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, port));
 

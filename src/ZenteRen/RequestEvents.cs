@@ -235,6 +235,7 @@ namespace ZenteRen
                     // These status fields are read before the null and jsonValid check. A reply
                     // that fails validation must still deserialize far enough for this to work.
                     m_apiinstance.IsRevsionInBoxActiv = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState == (int)RevisionState_e.Activ;
+                    m_apiinstance.BoxRevisionState = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState;
                     m_apiinstance.SecureState = newEventsResponse.isNewEventAndPresentCheck.secureState.Secure;
                     m_apiinstance.FoxState = newEventsResponse.isNewEventAndPresentCheck.FoxTagState;
                     m_apiinstance.GenDocsCount = newEventsResponse.isNewEventAndPresentCheck.GenDocs.count;

@@ -46,6 +46,8 @@ namespace ZenteRen
 
         Grid m_menugrid;
 
+        MsgPopup m_msgpopup;
+
         StackLayout m_stacklayout;
 
         public event EventHandler EventHandlerSave;
@@ -119,14 +121,16 @@ namespace ZenteRen
         /// </summary>
         public async Task ShowMsg(string _msg, string _buttontext, Action _abortaction)
         {
-            await PopupNavigation.Instance.PushAsync(new MsgPopup(_msg, _buttontext, _abortaction));
+            m_msgpopup = new MsgPopup(_msg, _buttontext, _abortaction);
+            await PopupNavigation.Instance.PushAsync(m_msgpopup);
         }
 
         public async Task HideMsg()
         {
-            // Popping an empty popup stack is skipped, and any failure while popping is swallowed,
-            // so calling this when nothing is shown does nothing.
-            if (PopupNavigation.Instance.PopupStack.Count > 0 )
+            // Only the message this page pushed is popped, and only while it is on top; any
+            // failure while popping is swallowed, so calling this when nothing is shown does
+            // nothing.
+            if (PopupNavigation.Instance.PopupStack.Count > 0 && PopupNavigation.Instance.PopupStack.Last() == m_msgpopup)
             {
                 try
                 {

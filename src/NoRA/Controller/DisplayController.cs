@@ -18,15 +18,39 @@ namespace NoRA.Controller
     public class DisplayController
     {
         /// <summary>
-        /// Static so a new controller cancels the timer loop of any earlier instance; only the
-        /// latest one keeps redrawing.
+        /// Static so a controller starting its timer cancels the timer loop of any other instance;
+        /// only the latest one keeps redrawing. Each controller stops only its own loop, so an old
+        /// page leaving the screen after a new one started leaves the new loop running.
         /// </summary>
         private static CancellationTokenSource m_updateimertokensource;
+        private CancellationTokenSource m_owntimertokensource;
 
         public void StopUpdateTimer()
         {
+            if (m_owntimertokensource != null)
+                m_owntimertokensource.Cancel();
+        }
+
+        /// <summary>
+        /// Starts (again) the redraw loop, e.g. when the page comes back on screen.
+        /// </summary>
+        public void StartUpdateTimer()
+        {
             if (m_updateimertokensource != null)
                 m_updateimertokensource.Cancel();
+
+            m_updateimertokensource = m_owntimertokensource = new CancellationTokenSource();
+
+            StartUpdateTimer(m_updateimertokensource.Token);
+        }
+
+        /// <summary>
+        /// Ends this controller for good: no more redraws and no more data from the box.
+        /// </summary>
+        public void Close()
+        {
+            StopUpdateTimer();
+            _model.Close();
         }
 
         private bool UpdateMerker { get; set; }
@@ -62,12 +86,7 @@ namespace NoRA.Controller
             _model.BoxConfigurationChanged += _model_BoxConfigurationChanged;
             _model.TestStatusChanged += _model_TestStatusChanged;
 
-            if (m_updateimertokensource != null)
-                m_updateimertokensource.Cancel();
-
-            m_updateimertokensource = new CancellationTokenSource();
-
-            StartUpdateTimer(m_updateimertokensource.Token);
+            StartUpdateTimer();
 
             _displayMachine = new DisplayMachine(this, _model);
             _displayMachine.ShowEvent += _displayMachine_ShowEvent;
@@ -132,6 +151,7 @@ namespace NoRA.Controller
                 // Steady green while connected, blinking green while not.
                 _view.BetriebColor = _blinkToggle || _model.IrasConnected ? BrightGreen : DarkGreen;
                 _view.ConnectionText = _model.GetConnectionStatus();
+                _view.ConnectionColor = _model.ConnectionColor;
 
                 // Starts as "undef" so the first update always sets an image; afterwards the view
                 // is touched only when the name changes.
@@ -168,7 +188,11 @@ namespace NoRA.Controller
 
         private void _model_TestStatusChanged(object sender, EventArgs e)
         {
-            _displayMachine.UpdateMenuItems();
+            // The model reports from the poll thread; the menu belongs to the main thread.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                _displayMachine.UpdateMenuItems();
+            });
         }
 
         private void _displayMachine_ShowLogo()
@@ -352,7 +376,7 @@ namespace NoRA.Controller
                 Bedienung = new EinAusBedienung(Bedienung.Command.BEF_EINSCHALTEN,
                                                 Bedienung.Command.BEF_ABSCHALTEN,
                                                 new Ereignis(Codes.absch, new EreignisObject(0, 0L, 0, DeviceType.DEV_AKUSTIK)),
-                                                (ev) => _model.Ereignisse.Contains(new NoraEreignis(ev))),
+                                                IstAbgeschaltet),
                 Rueckfrage = true
             };
             _direktSchaltBefehle.Add(DirektSchaltKommando.AkustikAb, info);
@@ -374,7 +398,7 @@ namespace NoRA.Controller
                 Bedienung = new EinAusBedienung(Bedienung.Command.BEF_EINSCHALTEN,
                                                 Bedienung.Command.BEF_ABSCHALTEN,
                                                 new Ereignis(Codes.absch, new EreignisObject(0, 0L, 0, DeviceType.DEV_UEBERTr)),
-                                                (ev) => _model.Ereignisse.Contains(new NoraEreignis(ev))),
+                                                IstAbgeschaltet),
                 Rueckfrage = true
             };
             _direktSchaltBefehle.Add(DirektSchaltKommando.UeAb, info);
@@ -385,10 +409,19 @@ namespace NoRA.Controller
                 Bedienung = new EinAusBedienung(Bedienung.Command.BEF_FBF_BFS_EIN,
                                                 Bedienung.Command.BEF_FBF_BFS_AB,
                                                 new Ereignis(Codes.absch, new EreignisObject(0, 0L, 0, DeviceType.DEV_FBF)),
-                                                (ev) => _model.Ereignisse.Contains(new NoraEreignis(ev))),
+                                                IstAbgeschaltet),
                 Rueckfrage = true
             };
             _direktSchaltBefehle.Add(DirektSchaltKommando.BfstAb, info);
+        }
+
+        /// <summary>
+        /// The object counts as off when any event with the same code and device type is present;
+        /// the panel reports such events with its own panel and group numbers.
+        /// </summary>
+        private bool IstAbgeschaltet(Ereignis ev)
+        {
+            return _model.CloneEreignisse().Exists(e => e.Code == ev.Code && e.Typ == ev.Objekt.typ);
         }
 
         // Callback für Buttons
@@ -536,8 +569,12 @@ namespace NoRA.Controller
         }
         #endregion Befehle an die BMZ
 
+        /// <summary>
+        /// Opens the project list (only the stand-alone app shows the key).
+        /// </summary>
         public void ProjektSettingsBefehl()
         {
+            App.MenuIsPresented = true;
         }
 
         #region User-Guide?!

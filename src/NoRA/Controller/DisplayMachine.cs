@@ -5,6 +5,7 @@ using System.Timers;
 using System.Collections.Generic;
 using NoRA.Controller;
 using NoRA.Helper;
+using Range = NoRA.Helper.Range;
 using NoRA.Model;
 
 namespace NoRA.Controller

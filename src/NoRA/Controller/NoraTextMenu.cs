@@ -425,9 +425,8 @@ namespace NoRA.Controller
 			if (element != null)
 			{
 				Log.Write(LogCategory.Menu, "Gruppe schalten " + element.Gruppe + " " + befehl);
-				// GruppenObj may be null for a group without a detector-0 object, which makes this
-				// line throw.
-				await _controller.SendBedienung(befehl, new EreignisObject(0, element.Gruppe, 0, element.GruppenObj.Typ), null);
+				// A group without a detector-0 object is sent as a group.
+				await _controller.SendBedienung(befehl, new EreignisObject(0, element.Gruppe, 0, element.GruppenObj?.Typ ?? DeviceType.DEV_GRPMELD), null);
 				// Returns one menu level after the command has been sent.
 				_displayMachine.ButtonLeft();
 			}
@@ -458,16 +457,16 @@ namespace NoRA.Controller
 
 		private void BfstAbschalten(TextMenuItem item)
 		{
-			// Both fire-control entries send the same direct command string.
+			// Both fire-control entries run the BFST direct key, which asks before it switches
+			// off or on, whichever the present state calls for.
 			Log.Write(LogCategory.Menu, "BrandfallSteuerungenSchalten");
-		_controller.DirektSchaltBefehl("BfstAb");
-		
+			_controller.DirektSchaltBefehl(DisplayController.DirektSchaltKommando.BfstAb);
 		}
 
 		private void BfstEinschalten(TextMenuItem item)
 		{
 			Log.Write(LogCategory.Menu, "BrandfallSteuerungenSchalten");
-			_controller.DirektSchaltBefehl("BfstAb");
+			_controller.DirektSchaltBefehl(DisplayController.DirektSchaltKommando.BfstAb);
 		}
 
 		#endregion

@@ -78,8 +78,10 @@ namespace NoRA.Controller
 		{
 			int lenLongDate = "Donnerstag, 16. September 2016 13:44:28".Length;
 			int lenShortDate = "16.10.2016 13:44:28".Length;
-			// Remaining columns never go below 0, so a full line gets no date.
+			// Remaining columns never go below 0, so a full line gets no date; levels beyond the
+			// display width are cut off.
 			int remaining = Math.Max(0, countDisplayCols - str.Length);
+			str.Length = Math.Min(str.Length, countDisplayCols);
 			DateTime dt = DateTime.Now;
 			string format = string.Empty;
 			CultureInfo culture = new CultureInfo("de-DE");

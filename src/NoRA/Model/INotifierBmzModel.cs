@@ -37,6 +37,11 @@ namespace NoRA.Model
         
         string StatusLockImg { get; }
 
+        /// <summary>
+        /// Colour of the status text of the last GetConnectionStatus call.
+        /// </summary>
+        Xamarin.Forms.Color ConnectionColor { get; }
         string GetConnectionStatus();
+        void Close();
     }
 }

@@ -105,6 +105,8 @@ namespace NoRA.Model
             result.Gruppe = details.Gruppe;
             result.Melder = details.Melder;
             result.GruppenText = details.Text;
+            // Same detector text as the objects of the overview.
+            result.MelderText = details.FreeText ?? details.Details;
             return result;
         }
 

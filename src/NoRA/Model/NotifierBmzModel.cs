@@ -220,10 +220,25 @@ namespace NoRA.Model
             TestStatusChanged?.Invoke(sender, args);
         }
 
+        /// <summary>
+        /// The colour that came with the last status text.
+        /// </summary>
+        public Xamarin.Forms.Color ConnectionColor { get; private set; }
+
         public string GetConnectionStatus()
         {
-            // The connection colour is discarded; only the status text is returned.
-            return _serverBoxApi.GetProjectNameAndConnectionStatusAndConnectionColor(out Xamarin.Forms.Color _, false);
+            string status = _serverBoxApi.GetProjectNameAndConnectionStatusAndConnectionColor(out Xamarin.Forms.Color color, false);
+            ConnectionColor = color;
+            return status;
+        }
+
+        /// <summary>
+        /// Stops receiving data from the box; each page builds its own model, so the page's model
+        /// is closed when the page goes.
+        /// </summary>
+        public void Close()
+        {
+            _serverBoxApi.RemoveCompleteEventConsumer(this);
         }
 
         /// <summary>

@@ -22,6 +22,10 @@ namespace NoRA.Model
             : this("", null, null)
         { }
 
+        public TextMenuItem(string name)
+            : this(name, null, null)
+        { }
+
 
         public TextMenuItem(string name, Action<TextMenuItem> command)
             : this(name, command, null)

@@ -17,7 +17,7 @@ namespace NoRA.UserControls
 		public static readonly BindableProperty ImagePaddingProperty = BindableProperty.Create(propertyName: nameof(ImagePadding), returnType: typeof(string), declaringType: typeof(NF3Button), defaultValue: string.Empty);
 		public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(propertyName: nameof(HasShadow), returnType: typeof(bool), declaringType: typeof(NF3Button), defaultValue: false);
 		public static readonly BindableProperty ShadowColorProperty = BindableProperty.Create(propertyName: nameof(ShadowColor), returnType: typeof(Xamarin.Forms.Color), declaringType: typeof(NF3Button), defaultValue: Xamarin.Forms.Color.Black);
-		public static readonly BindableProperty HasGlossProperty = BindableProperty.Create(propertyName: nameof(HasGloss), returnType: typeof(bool), declaringType: typeof(XFControls.ImageButton), defaultValue: true);
+		public static readonly BindableProperty HasGlossProperty = BindableProperty.Create(propertyName: nameof(HasGloss), returnType: typeof(bool), declaringType: typeof(NF3Button), defaultValue: true);
 		public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(propertyName: "VerticalOptions", returnType: typeof(Xamarin.Forms.LayoutOptions), declaringType: typeof(NF3Button), defaultValue: Xamarin.Forms.LayoutOptions.Center);
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(NF3Button), string.Empty);
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(NF3Button));

@@ -112,6 +112,7 @@ namespace NoRA.View
                     ProportionalPadding = "20%",
                 };
                 connectionLabel.SetBinding(AutoSizeLabel.TextProperty, "ConnectionText");
+                connectionLabel.SetBinding(AutoSizeLabel.TextColorProperty, "ConnectionColor");
                 // The icon column is Auto, so it takes the image's natural width and the
                 // connection text gets the rest.
                 var statusLockImage = new Image();     // Status / Eingeschlossen Icons
@@ -581,6 +582,8 @@ namespace NoRA.View
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, 	// dazwischen
                         new ColumnDefinition { Width = new GridLength(7.4, GridUnitType.Star) },	// Breite des Bedienfeldes
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, 	// dazwischen
+                        new ColumnDefinition { Width = new GridLength(7.4, GridUnitType.Star) },	// Breite des Bedienfeldes
+                        new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },	// dazwischen
                         new ColumnDefinition { Width = new GridLength(7.4, GridUnitType.Star) },	// Breite des Bedienfeldes
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },	// dazwischen
                         new ColumnDefinition { Width = new GridLength(7.4, GridUnitType.Star) },	// Breite des Bedienfeldes

@@ -47,6 +47,10 @@ namespace NoRA.View
 
         protected override void OnAppearing()
         {
+            base.OnAppearing();
+            // Restarts the update timer when the page is back on screen, e.g. after a page pushed
+            // over it was popped.
+            _viewModel.StartUpdateTimer();
         }
         protected override void OnDisappearing()
         {
@@ -56,6 +60,16 @@ namespace NoRA.View
                 _viewModel.StopUpdateTimer();
             }
             base.OnDisappearing();
+        }
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // A page taken out of its navigation or master-detail page is not shown again: its
+            // controller and model are closed.
+            if (Parent == null)
+            {
+                _viewModel.Close();
+            }
         }
     }
 }

@@ -36,6 +36,14 @@ namespace NoRA.View
         {
             controller.StopUpdateTimer();
         }
+        public void StartUpdateTimer()
+        {
+            controller.StartUpdateTimer();
+        }
+        public void Close()
+        {
+            controller.Close();
+        }
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// The string passed in must match the property name used in the XAML binding, or the view
@@ -52,7 +60,8 @@ namespace NoRA.View
         /// <summary>
         /// Decides whether a panel-operating command may run. The parameters "Wartung" and
         /// "WeitereMeldungen" are always allowed. Anything else, including a null parameter, is
-        /// allowed only when the "w" entry under "NF3x/5x" in the license info is "1".
+        /// allowed only when the "w" entry under "NF3x/5x" in the license info is "1" and the box
+        /// is not in SecureState, the same rule as the model's menu.
         /// </summary>
         private bool BedienungMoeglich(object param)
         {
@@ -66,7 +75,7 @@ namespace NoRA.View
                     return true;
             }
 
-            if (serverboxApi._Lizenzeinfo["NF3x/5x"]["w"] == "1")
+            if (serverboxApi._Lizenzeinfo["NF3x/5x"]["w"] == "1" && !serverboxApi.SecureState)
                 return true;
 
             return false;

@@ -173,7 +173,7 @@ namespace XamarinTest.Controls
         /// </summary>
         private bool GetPendingFireState(uint _gruppe)
         {
-          if(m_project.Api._EndState.EinzelTestModeWirktAufAlle == 0)
+          if(m_project.Api._EndState == null || m_project.Api._EndState.EinzelTestModeWirktAufAlle == 0)
             {
                 return m_project.Api.OverViewManager.Gruppen.RevItemList.Where(x => x.Gruppe == _gruppe && x.RevFeuer && x.Melder > 0).FirstOrDefault() != null;
             }
@@ -198,7 +198,7 @@ namespace XamarinTest.Controls
             List<IRevItem> commandlist = new List<IRevItem>();
             // Switching off skips groups with a pending fire only when TestModeEndWith is
             // non-zero; switching on never filters on fire state.
-            if (_on || m_project.Api._EndState.TestModeEndWith == 0)
+            if (_on || m_project.Api._EndState == null || m_project.Api._EndState.TestModeEndWith == 0)
             {
                 // Only group-level items (Melder == 0) whose state differs from the target are
                 // sent, in ascending group order.
@@ -264,10 +264,12 @@ namespace XamarinTest.Controls
                 }
                
                 // The first group that doesn't confirm, or a cancellation during the wait, stops
-                // the whole run; the rest are not sent.
+                // the whole run; the rest are not sent. Only the unconfirmed group reports a
+                // timeout; a cancelled run leaves the status to the run that replaced it.
                 if (!success)
                 {
-                    updateStatusText(Txt.Get(Text.RangeTestModeTimeoutError),Color.Red);
+                    if (!_token.IsCancellationRequested)
+                        updateStatusText(Txt.Get(Text.RangeTestModeTimeoutError),Color.Red);
                     break;                
                 }
                                 

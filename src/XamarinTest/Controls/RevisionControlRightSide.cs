@@ -74,33 +74,33 @@ namespace XamarinTest.Controls
             m_buttonGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });   
 
             Image showExportImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("export.png") };
-            showExportImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonExport_Clicked(this, null); }) });
+            showExportImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonExport_Clicked(this, null); }) });
 
             Image showNextImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("next.png") };
-            showNextImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonStart_Clicked(this, null); }) });
+            showNextImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonStart_Clicked(this, null); }) });
 
             Image showPlayImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("play.png") };
-            showPlayImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonContinue_Clicked(this, null); }) });
+            showPlayImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonContinue_Clicked(this, null); }) });
 
             Image showPauseImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("pause.png") };
-            showPauseImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonPause_Clicked(this, null); }) });
+            showPauseImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonPause_Clicked(this, null); }) });
 
             Image showStopImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("stop.png") };
-            showStopImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => {Stoptap_Tapped(this, null); }) });
+            showStopImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => {Stoptap_Tapped(this, null); }) });
 
             Image showBackImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("arrowhead_left.png") };
-            showBackImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonBack_Clicked(this, null); }) });
+            showBackImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonBack_Clicked(this, null); }) });
 
             Image showResetImage = new Image() { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("reset.png") };
-            showResetImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonReset_Clicked(this, null); }) });
+            showResetImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonReset_Clicked(this, null); }) });
 
             // Report and FoxTag use ImgSpinCointainer so their IsBusy flag can show progress and
             // block repeated taps while a request runs.
             ImgSpinCointainer showReportImage = new ImgSpinCointainer(100) { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("white_list.png") };
-            showReportImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { ButtonReport_Clicked(this, null); }) });
+            showReportImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { ButtonReport_Clicked(this, null); }) });
 
             ImgSpinCointainer showFoxTagImage = new ImgSpinCointainer(100) { HeightRequest = 50, WidthRequest = 50, Source = App.GetResourceIMG("foxtag.png") };
-            showFoxTagImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command((bt) => { Foxtagtap_Tapped(this, null); }) });
+            showFoxTagImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Xamarin.Forms.Command((bt) => { Foxtagtap_Tapped(this, null); }) });
 
             
             // Every enum value needs an entry here; the tap handlers and updateButtonGrid index
@@ -136,6 +136,9 @@ namespace XamarinTest.Controls
             // UpdateRevisionButtons call sees a change and rebuilds the buttons for the new
             // project.
             m_lastUpdateState = RevisionState.None;
+            // An open overlay and the range-test control belong to the previous project.
+            removeControls();
+            m_rangeTestModeControl = null;
             m_listviewRevItems.ItemsSource = m_parent.Project.Api.OberservableRevisionItems.ShownItems;
         }
 
@@ -372,7 +375,7 @@ namespace XamarinTest.Controls
                                 // unless no end rule is set (RevisionEndWith 0).
                                 if (!m_parent.Project.Api.bo5SekundenAnzeigeSperreAktiv())
                                 {
-                                    if (!m_parent.Project.Api.boGruppeImTestMode() || m_parent.Project.Api._EndState.RevisionEndWith == 0)
+                                    if (!m_parent.Project.Api.boGruppeImTestMode() || m_parent.Project.Api._EndState == null || m_parent.Project.Api._EndState.RevisionEndWith == 0)
                                     {
                                         showpausestop = true;
                                     }
@@ -449,7 +452,7 @@ namespace XamarinTest.Controls
 
             // With EinzelTestModeWirktAufAlle 0 only items of the same panel and group count as
             // running a test fire; otherwise any item with test fire and a detector above 0 does.
-            if(m_parent.Project.Api._EndState.EinzelTestModeWirktAufAlle == 0)
+            if(m_parent.Project.Api._EndState == null || m_parent.Project.Api._EndState.EinzelTestModeWirktAufAlle == 0)
             {
                 anytest = m_parent.Project.Api.OverViewManager.Gruppen.RevItemList.Where(x => x.BMZ == _item.BMZ && x.Gruppe == _item.Gruppe && x.RevFeuer && x.Melder > 0 ).FirstOrDefault();
             }
@@ -525,8 +528,8 @@ namespace XamarinTest.Controls
         {
             removeControls();
 
-            // The range-test control is created once and reused, so its state and the single Close
-            // subscription survive reopening.
+            // The range-test control is created once per project and reused, so its state and the
+            // single Close subscription survive reopening.
             if (m_rangeTestModeControl == null)
             {
                 m_rangeTestModeControl = new RangeTestModeControl(m_parent.Project);

@@ -28,11 +28,7 @@ namespace XamarinTest.Controls
 
         public static bool IsShown { get; set; }
 
-        /// <summary>
-        /// The project is kept in a static field, so the latest constructor call decides which
-        /// project OnDisappearing uses.
-        /// </summary>
-        private static IrasProject m_proj = null;
+        private IrasProject m_proj = null;
 
         public SingleLaunchPage(View _content, ContentType _contenttype, ZenteRen.IrasProject _proj = null)
         {
@@ -60,11 +56,19 @@ namespace XamarinTest.Controls
             base.OnDisappearing();
 
             // Switching back to the event list happens only when a project was given and the Fat
-            // view was open; a Fbf page just clears its flags.
+            // view was open. The closed view lets go of its model, so the model neither polls for
+            // it nor draws into it any more; a Fbf page also ends the elevated FBF activity.
             if (m_proj != null)
             {
+                if (FBFIsShown == true)
+                {
+                    m_proj.FbfModel.FbfModelView = null;
+                    m_proj.Api.StopElevatedFBFActivity();
+                }
                 if (FATIsShown == true)
                 {
+                    m_proj.FatModel.HideFat();
+                    m_proj.FatModel.FatModelView = null;
                     // The mode is set before the tab is activated so that the tab opens already in
                     // event mode.
                     Content_Event.Instance.ContentMode = Content_Event.ContentMode_e.Events;

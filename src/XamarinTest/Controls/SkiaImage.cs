@@ -401,9 +401,9 @@ namespace XamarinTest.Controls
 				{
 					case 1:
 						var client = new RestClient(m_project.Api.Settings.BuildApiCamUrl(m_project.Api.SessionString, MapKey, m_step));
-						// -1 removes the client timeout, so a stalled request holds the whole
-						// polling loop.
-						client.Timeout = -1;
+						// 9 s like the direct camera picture, so a stalled request does not hold
+						// the polling loop.
+						client.Timeout = 9000;
 						var request = new RestRequest(Method.GET);
 						var response = await client.ExecuteAsync(request);
 						WebCamResponse res = JsonConvert.DeserializeObject<WebCamResponse>(response.Content);
@@ -418,14 +418,14 @@ namespace XamarinTest.Controls
 						break;
 					case 2:
 						client = new RestClient(m_project.Api.Settings.BuildApiCamUrl(m_project.Api.SessionString, MapKey, m_step));
-						client.Timeout = -1;
+						client.Timeout = 9000;
 						request = new RestRequest(Method.GET);
 						response = await client.ExecuteAsync(request);
 						m_step = 3;
 						break;
 					case 3:
 						client = new RestClient(m_project.Api.Settings.BuildApiCamUrl(m_project.Api.SessionString, MapKey, m_step));
-						client.Timeout = -1;
+						client.Timeout = 9000;
 						request = new RestRequest(Method.GET);
 						response = await client.ExecuteAsync(request);
 						if(m_mode == Mode_e.DynamicImg)

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using XamarinTest.Droid;
 
+[assembly: ExportRenderer(typeof(ListView), typeof(CustomListViewRenderer))]
 namespace XamarinTest.Droid
 {
 	/// <summary>

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 
+using Android;
 using Android.App;
 using Android.App.Job;
 using Android.Content;
@@ -25,7 +26,7 @@ using Xamarin.Forms;
 namespace XamarinTest.Droid
 {
     [Activity(Label = "IRAS basic²", Icon = "@drawable/iras_basic2_logo", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, Theme = "@style/MainTheme")]
-    public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity, ZenteRen.Utility.IDownloadRequest
     {
         private Stopwatch m_sw = null;
         /// <summary>
@@ -108,6 +109,13 @@ namespace XamarinTest.Droid
             Xamarin.Forms.Forms.Init(this, bundle);
             FFImageLoading.Forms.Droid.CachedImageRenderer.Init(true);
             LoadApplication(new App());
+            ZenteRen.Utility.SYLELIADownloadManager.Init(this);
+            // A notification tap that starts the app carries the same extras as one that reaches
+            // the running app.
+            if (Intent != null)
+            {
+                OnNewIntent(Intent);
+            }
             TimeStampLog("Ende OnCreate");
         }
         protected override void OnSaveInstanceState(Android.OS.Bundle outState)
@@ -153,6 +161,15 @@ namespace XamarinTest.Droid
             {
             }
         }
+        /// <summary>
+        /// The download itself has already posted its notification and offered the share
+        /// chooser; the finished file is only logged here.
+        /// </summary>
+        public void DownloadFinished(ZenteRen.Utility.Download dl)
+        {
+            Systemtools.ConsoleWriteLine("Download finished: " + dl.Exportname + " (" + dl.MimeType + ")");
+        }
+
         readonly string[] PermissionsLocation =
            {
                   Manifest.Permission.WriteExternalStorage,

@@ -4,6 +4,7 @@ using Android.Content;
 using XamarinTest.Droid;
 using System.ComponentModel;
 
+[assembly: ExportRenderer(typeof(WebView), typeof(MyWebViewRenderer))]
 namespace XamarinTest.Droid
 {
 	public class MyWebViewRenderer : WebViewRenderer

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 namespace XamarinTest.Lists {
     /// <summary>
     /// Child cell for the overview list: only the title, placed in the right-hand column, so it is

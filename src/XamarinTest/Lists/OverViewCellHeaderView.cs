@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 namespace XamarinTest.Lists {
     /// <summary>
     /// Group header cell for the overview list: an icon in the narrow column and the title in the

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 namespace XamarinTest.Lists {
     /// <summary>
     /// Child cell for the revision overview, with the same column layout as the header so the icons

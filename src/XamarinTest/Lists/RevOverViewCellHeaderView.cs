@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 namespace XamarinTest.Lists {
     /// <summary>
     /// Header cell for the revision overview: a 50-unit expand icon, the title, then operator,

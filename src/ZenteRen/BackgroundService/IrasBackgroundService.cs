@@ -71,7 +71,7 @@ namespace ZenteRen.BackgroundService
                 Systemtools.ConsoleWriteLine("startupdebug 5");
                 if (!hasProject)
                 {
-                    IrasBasicApp.Inst.ShowNotification(ApplicationContext.ApplicationContext, Txt.Get(Text.NotificationKeineProjekte), Txt.Get(Text.NotificationBitteLegenSieProjekteAn) , true , 1005, IrasBasicApp.getAppIcon());
+                    IrasBasicApp.Inst.ShowNotification(ApplicationContext.ApplicationContext, Txt.Get(Text.NotificationKeineProjekte), Txt.Get(Text.NotificationBitteLegenSieProjekteAn) , true , IrasBasicApp.NOTIFICATION_EMPTY_PROJS, IrasBasicApp.getAppIcon(), null, null, false);
                 }
             }
 
@@ -220,7 +220,7 @@ namespace ZenteRen.BackgroundService
                     break;
             }
 
-            var pendingIntent = PendingIntent.GetActivity(ApplicationContext.ApplicationContext, 0, IrasBasicApp.Inst.CreateMainIntent(ApplicationContext.ApplicationContext , null , null ,null), 0);
+            var pendingIntent = PendingIntent.GetActivity(ApplicationContext.ApplicationContext, 0, IrasBasicApp.Inst.CreateMainIntent(ApplicationContext.ApplicationContext , null , null ,null), PendingIntentFlags.Immutable);
 
             
             Notification notification;
@@ -254,9 +254,10 @@ namespace ZenteRen.BackgroundService
                 notification = builder.Build();
             }            
 
-            // 64 is this service's notification id; a notification shown with the same id would
-            // replace it.
-            StartForeground(64, notification);            
+            // NOTIFICATION_BACKGROUND_SERVICE (1000) is this service's notification id, the one
+            // MainActivity.KillAll cancels; a notification shown with the same id would replace
+            // it.
+            StartForeground(IrasBasicApp.NOTIFICATION_BACKGROUND_SERVICE, notification);            
         }
         #endregion
 

@@ -241,9 +241,10 @@ namespace ZenteRen.Db
             SQLiteCommand cmd;
             string extension = string.Empty;
 
-            // Storage key rules: "Logo" is used as is, "File" uses _filename, and any other key
-            // gets an extension from url, the same way DeleteFile builds it.
-            if (mapKey != "Logo")
+            // Storage key rules: "Logo" and "LogoFAT" are used as is (IrasProject deletes them by
+            // these names), "File" uses _filename, and any other key gets an extension from url,
+            // the same way DeleteFile builds it.
+            if (mapKey != "Logo" && mapKey != "LogoFAT")
             {
                 if (mapKey != "File")
                 {
@@ -337,8 +338,8 @@ namespace ZenteRen.Db
                         if (pcount == 0)
                         {
                             DBConnection.connection.Insert(_entry);
+                            _project.CachedMediaFileSize += _entry.Data.Length;
                         }
-                        _project.CachedMediaFileSize += _entry.Data.Length;
                     }
                     catch (Exception ex)
                     {
@@ -867,7 +868,7 @@ namespace ZenteRen.Db
             {
                 try
                 {
-                    FileDBEntry tmp = DBConnection.connection.Get<FileDBEntry>(f => f.Url == url && f.BoxMac == boxMac);
+                    FileDBEntry tmp = DBConnection.connection.Find<FileDBEntry>(f => f.Url == url && f.BoxMac == boxMac);
                     if (tmp != null)
                     {
                         DBConnection.connection.Delete(tmp);

@@ -85,9 +85,14 @@ namespace ZenteRen.Utility
                         request.Headers.Add("Cookie", m_project.Api.SessionString);
                     }
 
-                    // The response body is written to disk whatever the HTTP status, so an error
-                    // page would be saved under the export name.
+                    // Only a successful response is saved; an error answer ends the download with a
+                    // log entry, so no error page lands under the export name.
                     var response = await client.SendAsync(request);
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        Log.Write(LogCategory.Api, "filedownload failed " + (int)response.StatusCode + " " + m_exportname);
+                        return;
+                    }
                     var content = await response.Content.ReadAsByteArrayAsync();
                     // The file lands in the app base directory under the export name, replacing an
                     // existing file of the same name.
@@ -96,11 +101,9 @@ namespace ZenteRen.Utility
                     var intent = new Intent(Intent.ActionView);
                     m_fileuri = Uri.Parse("file:///" + this.Path + "/" + m_exportname);
                     intent.SetDataAndType(m_fileuri, m_mimetype);
-                    // SetFlags replaces rather than adds, so after the next line only
-                    // GrantReadUriPermission remains set.
                     intent.SetFlags(ActivityFlags.NewTask);
-                    intent.SetFlags(ActivityFlags.GrantReadUriPermission);
-                    var pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, 0);
+                    intent.AddFlags(ActivityFlags.GrantReadUriPermission);
+                    var pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.Immutable);
                     updateDownloadNotification(pendingIntent, "(complete)");
 
                     var intent2 = new Intent();
@@ -141,7 +144,7 @@ namespace ZenteRen.Utility
             m_fileuri = Uri.Parse("file:///" + this.Path + "/" + m_exportname);
             intent.SetDataAndType(m_fileuri, m_mimetype);
             intent.SetFlags(ActivityFlags.NewTask);
-            var pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, 0);
+            var pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.Immutable);
             updateDownloadNotification(pendingIntent, "(complete)");
 
             OnDownloadFinished();

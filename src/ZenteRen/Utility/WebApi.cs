@@ -77,8 +77,14 @@ namespace ZenteRen.Utility
                 var reqData = GetNewRestRequest(webApiCommand, timeout,Method.GET);                          
                 var ret = await reqData.Item1.ExecuteAsync(reqData.Item2);
 
-                // Any response that does not throw counts as success here, clearing the trust flag
-                // and error counter even for HTTP error codes.
+                // A request that got no response (refused, timed out) counts as an error, as in
+                // the POST path; any answer, whatever its HTTP code, clears the trust flag and the
+                // error counter.
+                if (ret.ResponseStatus == ResponseStatus.TimedOut || ret.ResponseStatus == ResponseStatus.Error)
+                {
+                    HandleRequestException(webApiCommand, _api, ret.ErrorException);
+                    return string.Empty;
+                }
                 Project.Api.IsTrustFailure = false;
                 if (_api != null)
                 {
@@ -111,9 +117,10 @@ namespace ZenteRen.Utility
 
                 if (ret.ResponseStatus == ResponseStatus.TimedOut)
                 {
-                    // _api is dereferenced without a null check on timeout, unlike the other
-                    // paths.
-                    _api.TimeoutCounter++;
+                    if (_api != null)
+                    {
+                        _api.TimeoutCounter++;
+                    }
                     HandleRequestException(webApiAdress, _api, ret.ErrorException);
                     return (string.Empty , false);
                 }
@@ -174,7 +181,9 @@ namespace ZenteRen.Utility
                     {
                         string p1 = _url.Substring(0, last + 1);
                         string p2 = _url.Substring(last + 1, _url.Length - last - 1);
-                        return (p1 + Uri.EscapeUriString(p2));
+                        // Parts the api already escaped (%xx, e.g. a Base64 filter) stay as they
+                        // are instead of being escaped a second time.
+                        return (p1 + Uri.EscapeUriString(p2).Replace("%25", "%"));
                     }
                 }
             }
