@@ -19,9 +19,10 @@ namespace NoRA
         static RootPage RootPage;
         /// <summary>
         /// RootPage is static and set only once an App has been constructed; before that the menu
-        /// counts as closed and setting it does nothing.
+        /// counts as closed and setting it does nothing. Side by side (landscape) the menu is
+        /// always shown and cannot be changed, so setting it does nothing then either.
         /// </summary>
-        public static bool MenuIsPresented { get { return RootPage != null && RootPage.IsPresented; } set { if (RootPage != null) RootPage.IsPresented = value; } }
+        public static bool MenuIsPresented { get { return RootPage != null && RootPage.IsPresented; } set { if (RootPage != null && ((IFlyoutPageController)RootPage).CanChangeIsPresented) RootPage.IsPresented = value; } }
 
         public App(IActivityState activityState) : base(activityState)
         {

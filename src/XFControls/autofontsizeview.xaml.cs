@@ -129,7 +129,6 @@ namespace XFControls
                         foreach (IAutoFontSizeControl ctrl in groupInfo.controls) {
                             // A NaN minimum leaves every member's font size untouched.
                             if (!double.IsNaN(groupInfo.minSize)) {
-                                System.Console.Write(".");
                                 ctrl.FontSize = groupInfo.minSize;
                             }
                         }
@@ -139,7 +138,6 @@ namespace XFControls
                 else {
                     double ps = control.PreferredFontSize;
                     if (!double.IsNaN(ps)) {
-                        System.Console.Write(".");
                         control.FontSize = ps;
                     }
                 }

@@ -59,6 +59,7 @@ namespace ZenteRen
             Api.AddCompleteEventConsumer(this);
             Api.PropertyChanged += Api_PropertyChanged;
             OverViewManager.OverViewChanged += OverViewManager_OverViewChanged;
+            UpdateStatus();
 
             if (!m_project.IsEmpty)
             {

@@ -870,9 +870,12 @@ namespace ZenteRen
 
                     var from = new System.Net.IPEndPoint(0, 0);
                     // Receive blocks this worker thread until one datagram arrives. Close() closes
-                    // m_updclient, which ends the wait with an exception that the empty catch
-                    // swallows.
+                    // m_updclient, which ends the wait (on Android with an exception that the
+                    // empty catch swallows).
                     var recvBuffer = m_updclient.Receive(ref from);
+                    // On Linux, Close() ends the wait with an empty datagram instead.
+                    if (recvBuffer.Length == 0)
+                        return;
                     // The reply arrives on a worker thread, so the alert and the Entry update are
                     // posted to the main thread.
                     Device.BeginInvokeOnMainThread(async () =>

@@ -484,6 +484,11 @@ namespace ZenteRen
             }
 
             var logindata = login.LoginData ?? new Dictionary<string, string>();
+            // A project of a WartungsBox keeps the name of its project on the box.
+            if (m_project.ProjectType == IrasProject.ProjectType_e.WartungsBoxProj)
+            {
+                logindata.Remove("ProjectName");
+            }
             m_project.ApplyLoginData(logindata);
 
             // The box forgets the activities with the old session.

@@ -169,7 +169,8 @@ namespace NoRA.Helper
 
         /// <summary>
         /// Builds a fresh settings object from the bound values. NotificationJump is not copied
-        /// because its setter already stores it on the project.
+        /// because its setter already stores it on the project. The panel app reaches ServerBoxes
+        /// only, so the project is one (an undefined type is never polled); its unique id stays.
         /// </summary>
         public IrasProjectUserSettingsWB GetUserSettings()
         {
@@ -179,7 +180,9 @@ namespace NoRA.Helper
                 ServerUrl = this.Url,
                 UserName = UserName,
                 Password = Password,
-                IsHttpsEnabled = UseHttps
+                IsHttpsEnabled = UseHttps,
+                ProjectType = (int)IrasProject.ProjectType_e.ServerBox,
+                UniqueID = m_IrasProj.UserSettings.UniqueID
             };
 
             // On any other platform Os keeps its default value.

@@ -429,8 +429,7 @@ namespace ZenteRen.Db
 
         /// <summary>
         /// Changes only the ID and keeps the stored RouteCardID, so this overload never clears
-        /// cached files. Get throws when no row exists; that error is reported and nothing is
-        /// written.
+        /// cached files. Without a stored row one is inserted with RouteCardID 0.
         /// </summary>
         internal static async Task SetConfigurationID(string _mac, int _id)
         {
@@ -439,7 +438,7 @@ namespace ZenteRen.Db
             {
                 try
                 {
-                    confid = DBConnection.connection.Get<ConfigurationID>(_mac);
+                    confid = DBConnection.connection.Find<ConfigurationID>(_mac);
                 }
                 catch ( Exception ex)
                 {
@@ -447,8 +446,7 @@ namespace ZenteRen.Db
                     Systemtools.ConsoleWriteLine(ex.Message + ex.StackTrace);
                 }
             }
-            if (confid != null)
-                await SetConfigurationID(_mac, _id, confid.RouteCardID);
+            await SetConfigurationID(_mac, _id, confid != null ? confid.RouteCardID : 0);
         }
 
         /// <summary>

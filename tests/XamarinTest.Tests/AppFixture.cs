@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ServerBoxStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XamarinTest.Tests
+{
+    /// <summary>
+    /// One device and one ServerBox stand-in for the whole run: the app keeps its state in
+    /// singletons (Iras.Instance, the database), as on a phone.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public ServerBoxInstance Box { get; }
+        public string DataDir { get; }
+
+        public AppFixture()
+        {
+            Box = ServerBoxHost.Start(0);
+            DataDir = Path.Combine(Path.GetTempPath(), "xamarintest-" + Guid.NewGuid().ToString("N"));
+            AndroidHost.Device.Boot(DataDir, "1280x800", "Tablet");
+            AndroidHost.Device.Launch(null);
+        }
+
+        public string Do(string command)
+        {
+            return AndroidHost.Device.Execute(command);
+        }
+
+        /// <summary>Waits up to the given seconds until the condition holds; returns what the device printed.</summary>
+        public string WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            string printed = "";
+            for (int i = 0; i < seconds * 2 && !condition(); i++)
+                printed += Do("wait 0.5");
+            return printed;
+        }
+
+        /// <summary>The number the screen gives the first interactive element whose line matches.</summary>
+        public int Number(string screen, string pattern, int skip = 0)
+        {
+            var hits = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\]\s+(.*)$"))
+                .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).ToList();
+            Assert.True(hits.Count > skip, "no element /" + pattern + "/ on the screen:\n" + screen);
+            return int.Parse(hits[skip].Groups[1].Value);
+        }
+
+        public void Dispose()
+        {
+            Box.Stop();
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
