@@ -67,6 +67,12 @@ namespace XamarinTest
 
         public void updateContent()
         {
+            // A box that keeps its rounds but has none yet (no state, no round to poll) offers
+            // only the archive, whose button starts the first round.
+            if (m_irasproject.AlarmModel.Requesttype == RevisionRequestType_e.Events && m_irasproject.Api.RevisionPollID == 0 && m_irasproject.Api.GetRevisionState() == RevisionState.None && m_irasproject.Api.BoxFeatures.HasRevisionHistory())
+            {
+                m_irasproject.Api.SetRevisionPollMode(RevisionRequestType_e.History);
+            }
             // A request type other than History or Events leaves the visibility unchanged.
             switch (m_irasproject.AlarmModel.Requesttype)
             {
@@ -86,8 +92,12 @@ namespace XamarinTest
             }
         }
 
+        /// <summary>
+        /// A new state may change the view (a round started from the archive shows its events).
+        /// </summary>
         public void RevisionStateChanged()
         {
+            updateContent();
             m_revisionControl.RightSide.UpdateRevisionButtons();
         }
 

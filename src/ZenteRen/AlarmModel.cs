@@ -278,8 +278,9 @@ namespace ZenteRen
                 CurrentTab = Constants.LAYER_OVERVIEW;
             }
 
-            // A selected event that went away gives way to the newest one of its tab.
-            if (CurrentTab < Constants.LAYER_OVERVIEW && (SelectedEvent == null || !EventList.Any(x => x.BaseObject.EventId == SelectedEvent.EventId)))
+            // A selected event that went away gives way to the newest one of the current tab (to
+            // none outside the layers); a layer tab without selection takes its newest event.
+            if (SelectedEvent != null ? SelectedEvent.EventId != 0 && !Tabs.Values.Any(t => t.Objects.Any(x => x.EventId == SelectedEvent.EventId)) : CurrentTab < Constants.LAYER_OVERVIEW)
             {
                 SelectFirstEvent();
             }
@@ -523,10 +524,14 @@ namespace ZenteRen
             });
         }
 
+        /// <summary>
+        /// Also after a reconnect: the drawer's lamps follow the new event engine.
+        /// </summary>
         public void ConfigurationChanged()
         {
             RunOnMainThread(() =>
             {
+                m_project.UpdateMember();
                 UpdateTabs();
                 AlarmModelView?.ConfigurationChanged();
                 AlarmModelView?.UiChanged();

@@ -15,6 +15,7 @@
 //   wait SECONDS                let the device run
 //   pause | resume              the app goes to the background / comes back
 //   broadcast ACTION [k=v…]     send a broadcast (key data= sets the intent's data, e.g. package:NAME)
+//                               (LOCALE_CHANGED with locale=en first sets the system language)
 //   push k=v…                   a push data message to the app's Firebase messaging service
 //   notifications               list the notifications in the shade
 //   opennotification N          tap notification N of that list

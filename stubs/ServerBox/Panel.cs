@@ -500,14 +500,14 @@ namespace ServerBoxStandIn
             "BEF_FBF_UE_PRUEFEN", "BEF_FBF_BMZ_RUECKSETZEN", "BEF_IFAMSUMMER_AUS"
         };
 
-        static bool Hex(Dictionary<string, string> p, string key, out long v)
+        static bool Number(Dictionary<string, string> p, string key, out long v)
         {
             v = 0;
             if (p == null || !p.TryGetValue(key, out var s) || string.IsNullOrEmpty(s))
             {
                 return true; // absent = 0
             }
-            return long.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v);
+            return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v);
         }
 
         public bool ExecuteCommand(string name, string value, Dictionary<string, string> param)
@@ -517,7 +517,7 @@ namespace ServerBoxStandIn
             if (name == "C01")
             {
                 if (!int.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code)
-                    || !Hex(param, "BMZ", out bmz) || !Hex(param, "Group", out gruppe) || !Hex(param, "Detector", out melder))
+                    || !Number(param, "BMZ", out bmz) || !Number(param, "Group", out gruppe) || !Number(param, "Detector", out melder))
                 {
                     return false;
                 }
@@ -533,7 +533,7 @@ namespace ServerBoxStandIn
                 {
                     return false;
                 }
-                if (!Hex(param, "BMZ", out bmz) || !Hex(param, "GRUPPE", out gruppe) || !Hex(param, "MELDER", out melder))
+                if (!Number(param, "BMZ", out bmz) || !Number(param, "GRUPPE", out gruppe) || !Number(param, "MELDER", out melder))
                 {
                     return false;
                 }

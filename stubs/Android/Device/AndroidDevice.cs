@@ -291,6 +291,9 @@ namespace StandIn
         /// </summary>
         public int SendBroadcast(string action, string data, IDictionary<string, string> extras)
         {
+            // The user's change of the system language comes with the locale broadcast.
+            if (action == Intent.ActionLocaleChanged && extras.TryGetValue("locale", out var language))
+                Language = language;
             var intent = new Intent(action);
             if (data != null)
                 intent.Data = Android.Net.Uri.Parse(data);
