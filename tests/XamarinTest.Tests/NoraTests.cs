@@ -1,0 +1,46 @@
+using System.Threading.Tasks;
+using NoRA.Model;
+using ServerBoxStandIn;
+using Xunit;
+using ZenteRen;
+using ZenteRen.Api;
+using ZenteRen.IrasBasicCommon.ServerBox;
+
+namespace XamarinTest.Tests
+{
+    /// <summary>The panel's operations: the licence gate, and what the sender does behind it.</summary>
+    [Collection("App")]
+    public class NoraTests
+    {
+        private readonly AppFixture m_app;
+
+        public NoraTests(AppFixture app)
+        {
+            m_app = app;
+        }
+
+        [Fact]
+        public async Task OperationsStayLockedWithoutLicenceAndTheSenderSwitchesEachGroupOfTheRange()
+        {
+            using var box = ServerBoxHost.Start(0);
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+
+            // The box refuses the NF3x/5x write right: the panel offers no operation.
+            Assert.False(new NotifierBmzModel(project.Api).BedienungMoeglich);
+
+            // Behind the gate: one disablement per group of the range 1..2.
+            var bedienung = new Bedienung { Befehl = Bedienung.Command.BEF_ABSCHALTEN };
+            bedienung.Bereich.From = new EreignisObject(1, 1, 0, DeviceType.DEV_GRUPPE);
+            bedienung.Bereich.To = new EreignisObject(1, 2, 0, DeviceType.DEV_GRUPPE);
+            Assert.True(await new BedienungSender(project.Api).Send(bedienung));
+            string events = box.Console("events");
+            Assert.Contains("Gruppe 1 ", events + " ");
+            Assert.Contains("Gruppe 2 ", events + " ");
+
+            // A group the panel lacks is refused.
+            bedienung.Bereich.From = bedienung.Bereich.To = new EreignisObject(1, 55, 0, DeviceType.DEV_GRUPPE);
+            Assert.False(await new BedienungSender(project.Api).Send(bedienung));
+        }
+    }
+}
