@@ -38,6 +38,7 @@ namespace XamarinTest
 			Iras.Instance.ForegroundUpdateInterval = Settings.VordergrundUpdateIntervall;
 			Iras.Instance.BackgroundUpdateInterval = Settings.HintergrundUpdateIntervall;
 			Iras.Instance.Debug = Settings.Debug;
+			Log.EnableLocalLog(LogFileSettings.LOG_FILE_PATH, Settings.Debug);
 			Iras.Instance.IdleTimer = Settings.IdleTimer;
 			Iras.Instance.Popout = Settings.ProjectPopout;
 			Iras.Instance.ShowFAT = Settings.ShowFAT;

@@ -48,6 +48,7 @@ namespace XamarinTest
 		private ImgSpinCointainer m_settingsimg;
 		private ImgSpinCointainer m_fatimg;
 		private ImgSpinCointainer m_fbfimg;
+		private ImgSpinCointainer m_noraimg;
 		private ImgSpinCointainer m_helpimg;
 		private ImgSpinCointainer m_docsimg;
 		private View m_settingshelpview;
@@ -145,6 +146,10 @@ namespace XamarinTest
 			TapGestureRecognizer fbftap = new TapGestureRecognizer();
 			fbftap.Tapped += TapGestureRecognizerFbf_Tapped;
 			m_fbfimg.GestureRecognizers.Add(fbftap);
+			m_noraimg = new ImgSpinCointainer() { Source = App.GetResourceIMG("nora.png"), HeightRequest = Sizes.NavBarElementsHeight, WidthRequest = Sizes.NavBarElementsHeight };
+			TapGestureRecognizer noratap = new TapGestureRecognizer();
+			noratap.Tapped += TapGestureRecognizerNora_Tapped;
+			m_noraimg.GestureRecognizers.Add(noratap);
 			m_helpimg = new ImgSpinCointainer() { Source = App.GetResourceIMG("help.png"), HeightRequest = Sizes.NavBarElementsHeight, WidthRequest = Sizes.NavBarElementsHeight };
 			// Help and documents react through a Command. Settings, FAT and FBF use Tapped
 			// handlers.
@@ -234,6 +239,7 @@ namespace XamarinTest
 			// icons. Setting the same value again does nothing.
 			ShowSettings = true;
 			ShowHelp = true;
+			Help.CreateHelper(m_icongrid, m_noraimg, "NavBarNoraIcon", (int)IconPos_e.Nora, 0, 1, 1);
 		}
 
 		private void M_scrollview_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -529,6 +535,11 @@ namespace XamarinTest
 					m_settingsimg.IsBusy = false;
 				}
 			}
+		}
+
+		private async void TapGestureRecognizerNora_Tapped(object sender, EventArgs e)
+		{
+			await IRASMainPage.Instance.Navigation.PushAsync(CreateMainPage(m_irasproject.Api, this));
 		}
 
 		public void CloseNora()

@@ -173,7 +173,7 @@ namespace ServerBoxStandIn
             if (r.Call("RouteCard")) return RouteCard(r);
             if (r.Call("Document")) return Document(r);
             if (r.Call("ElementInfo")) return ElementInfo(r);
-            if (r.Call("OverviewGroups")) return OverviewGroups();
+            if (r.Call("OverviewGroups")) return OverviewGroups(r);
             if (r.Call("Overview")) return Overview(r);
             if (r.Call("Command")) return Command(r);
             if (r.Call("FoxTagCommand")) return FoxTagCommand(r);
@@ -601,9 +601,10 @@ namespace ServerBoxStandIn
             return Reply.Json(list);
         }
 
-        Reply OverviewGroups()
+        Reply OverviewGroups(Req r)
         {
-            return Reply.Json(P.Cfg.Groups.Select(g => new
+            // The list continues after the fromID-th group (the client keeps what it has).
+            return Reply.Json(P.Cfg.Groups.Skip(r.Int("fromID")).Select(g => new
             {
                 bmz = P.Cfg.PanelNumber,
                 gruppe = (int)g.Gruppe,

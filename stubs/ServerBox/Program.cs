@@ -51,7 +51,7 @@
 //                 "webCamID","link","bmz","gruppe","melder","loopnumber","NotifierBMZNumber","deviceaddress","devicetype"}], orderID > fromID ascending;
 //                 none left → [{"orderID":0}]
 // Groups        GET  API+"OverviewGroups=1&fromID=<orderID>" → [JSONAllGroupsElement {"bmz","gruppe","melder":0,"mapKey","text","DeviceType","DeviceAddress","LoopNumber",
-//                 "NotifierBMZNumber","RouteCardPresent"}] (all groups, fromID ignored)
+//                 "NotifierBMZNumber","RouteCardPresent"}] (the groups after the fromID-th)
 // Command (P8)  POST API+"Command=1"  form name, value, param (JSON object of strings) → {"result":b}
 //   name "C01": value = Bedienung.Command X2; param BMZ "01", Group "00000012", Detector "03" (decimal, zero-padded), Type X4 DeviceType.
 //     01 ABSCHALTEN (adds a disablement event, code 19) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
