@@ -40,6 +40,21 @@ namespace XamarinTest.Tests
             return printed;
         }
 
+        /// <summary>Each test starts with no project, as the program's own removal leaves it.</summary>
+        internal void RemoveAllProjects()
+        {
+            foreach (var project in ZenteRen.Iras.Instance.GetProjects().ToList())
+                AndroidHost.Device.Current.Looper.Run(() => { _ = ZenteRen.Iras.Instance.RemoveProject(project); });
+            WaitFor(() => ZenteRen.Iras.Instance.GetProjects().Count == 0, 10);
+        }
+
+        /// <summary>Brings the project to the front as a tap on its notification does.</summary>
+        internal void Select(ZenteRen.IrasProject project)
+        {
+            AndroidHost.Device.Current.Looper.Run(() => IRASMainPage.Instance.SelectedProjectChanged(project));
+            Do("wait 1");
+        }
+
         /// <summary>The number the screen gives the first interactive element whose line matches.</summary>
         public int Number(string screen, string pattern, int skip = 0)
         {

@@ -24,6 +24,8 @@ namespace XamarinTest.Tests
         /// <summary>Adds a project the way the user does: drawer "+", box type, fields, save; back on the main page.</summary>
         internal static IrasProject AddProject(AppFixture app, string serverUrl, string user, string password, bool https = false, bool acceptUnknown = false, int waitSeconds = 20)
         {
+            app.RemoveAllProjects();
+            StandIn.DeviceDialogs.Top?.Cancel();
             app.Do("tap Projekt hinzufügen");
             app.Do("tap IRAS ServerBox");
             string screen = app.Do("screen");
@@ -49,7 +51,7 @@ namespace XamarinTest.Tests
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
                 app.Do("tap " + app.Number(app.Do("screen"), "Abbrechen"));
             app.WaitFor(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, 5);
-            if (!app.Do("screen").StartsWith("page: IRASMainPage"))
+            if (app.Do("screen").StartsWith("page: ProjectSettingsPage"))
                 app.Do("back");
             return Project(serverUrl);
         }

@@ -25,8 +25,9 @@ namespace XamarinTest.Tests
             box.Console("alarm 1 12 0");
             m_app.WaitFor(() => m_app.Do("screen").Contains("Brand (1)"));
 
+            m_app.Do("tap Brand (1)");
+            m_app.Do("wait 1");
             string screen = m_app.Do("screen");
-            Assert.Contains("Brand (1)", screen);
             Assert.Contains("Lager Keller", screen);
 
             m_app.Do("tap " + m_app.Number(screen, "finger.png"));
