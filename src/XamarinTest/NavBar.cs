@@ -326,7 +326,7 @@ namespace XamarinTest
 				// On Phone always create a new view. 
 				Fbf content = new Fbf();
 				content.setProject(m_irasproject);
-				Navigation.PushAsync(new Controls.SingleLaunchPage(content, Controls.SingleLaunchPage.ContentType.ContentType_Fbf));
+				Navigation.PushAsync(new Controls.SingleLaunchPage(content, Controls.SingleLaunchPage.ContentType.ContentType_Fbf, m_irasproject));
 
 				m_irasproject.Api.StartElevatedFBFActivity();
 				return;

@@ -980,7 +980,7 @@ namespace ZenteRen
 
             // schaltet den Button nach delay wieder unsichtbar
             if ((this.m_buttonconfig.ContainsKey(key) && this.m_buttonconfig[key].ETyp == ButtonTyp_e.Taster) ||
-                ( !this.m_buttonconfig.ContainsKey(key) && key == FBFCellID_e.UEENrPruefen || key == FBFCellID_e.BMZRueckstellen))
+                ( !this.m_buttonconfig.ContainsKey(key) && (key == FBFCellID_e.UEENrPruefen || key == FBFCellID_e.BMZRueckstellen)))
             {
                 await Task.Delay(5000);
                 // Read again after the delay, because FbfUpdate may have changed the key state

@@ -64,6 +64,16 @@ namespace XamarinTest.Tests
             return int.Parse(hits[skip].Groups[1].Value);
         }
 
+        /// <summary>The number of the first interactive element after the line that matches (a help overlay, a switch under its label).</summary>
+        public int NumberAfter(string screen, string pattern)
+        {
+            var lines = screen.Split('\n').ToList();
+            int at = lines.FindIndex(l => Regex.IsMatch(l, pattern));
+            Assert.True(at >= 0, "no line /" + pattern + "/ on the screen:\n" + screen);
+            var m = lines.Skip(at + 1).Select(l => Regex.Match(l, @"^\s*\[(\d+)\]")).First(x => x.Success);
+            return int.Parse(m.Groups[1].Value);
+        }
+
         public void Dispose()
         {
             Box.Stop();

@@ -1,0 +1,80 @@
+using System.IO;
+using ServerBoxStandIn;
+using Xunit;
+using ZenteRen;
+
+namespace XamarinTest.Tests
+{
+    /// <summary>App settings, licences, help mode and deleting a project.</summary>
+    [Collection("App")]
+    public class SettingsTests
+    {
+        private readonly AppFixture m_app;
+
+        public SettingsTests(AppFixture app)
+        {
+            m_app = app;
+        }
+
+        [Fact]
+        public void AppSettingIsStoredAndReachesTheAppAndLicencesAreListed()
+        {
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "ic_action_settings.png"));
+            bool before = Iras.Instance.ShowFAT;
+            string screen = m_app.Do("screen");
+            Assert.StartsWith("page: SettingsPage", screen);
+            m_app.Do("tap " + m_app.NumberAfter(screen, "label \"FAT als Standardebene\""));
+            Assert.Equal(!before, Iras.Instance.ShowFAT);
+            Assert.Equal(!before, Settings.ShowFAT);
+            Assert.Contains("ShowFAT", File.ReadAllText(Path.Combine(m_app.DataDir, "settings.json")));
+            m_app.Do("tap " + m_app.NumberAfter(screen, "label \"FAT als Standardebene\""));
+            Assert.Equal(before, Iras.Instance.ShowFAT);
+
+            m_app.Do("tap Lizenzen");
+            screen = m_app.Do("screen");
+            Assert.Contains("Xamarin.Forms", screen);
+            Assert.Contains("MIT", screen);
+            m_app.Do("back");
+            m_app.Do("back");
+            Assert.StartsWith("page: IRASMainPage", m_app.Do("screen"));
+        }
+
+        /// <summary>Help overlays show as boxes.</summary>
+        private static int Boxes(string screen)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(screen, @"\] box").Count;
+        }
+
+        [Fact]
+        public void HelpModeSpeaksTheInlineTextAndEndsAfterOneExplanation()
+        {
+            int boxes = Boxes(m_app.Do("screen"));
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "help.png"));
+            string screen = m_app.Do("screen");
+            Assert.True(Boxes(screen) > boxes);
+            Assert.Contains("speak: Bietet diverse Einstellungen", m_app.Do("tap " + m_app.NumberAfter(screen, "image ic_action_settings.png")));
+            Assert.StartsWith("popup: HelpPopup", m_app.Do("screen"));
+            m_app.Do("tap OK");
+            Assert.Equal(boxes, Boxes(m_app.Do("screen")));
+
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "help.png"));
+            m_app.Do("tap " + m_app.NumberAfter(m_app.Do("screen"), "IRAS basic² Version"));
+            Assert.StartsWith("popup: HelpPopup", m_app.Do("screen"));
+            m_app.Do("tap OK");
+        }
+
+        [Fact]
+        public void DeletingAProjectRemovesIt()
+        {
+            using var box = ServerBoxHost.Start(0);
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "settings.png"));
+            m_app.Do("tap Projekt löschen");
+            m_app.Do("answer Ja");
+            m_app.WaitFor(() => ConnectionTests.Project(box.ServerUrl) == null && m_app.Do("screen").StartsWith("page: IRASMainPage"), 5);
+            Assert.Null(ConnectionTests.Project(box.ServerUrl));
+            Assert.StartsWith("page: IRASMainPage", m_app.Do("screen"));
+        }
+    }
+}
