@@ -20,6 +20,26 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
+        public void PanelIconShowsTheFireOnTheDisplayAndWartungClosesIt()
+        {
+            using var box = ServerBoxHost.Start(0);
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            box.Console("alarm 1 12 3");
+            m_app.WaitFor(() => project.RedOn);
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "nora.png"));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("Lager Keller"), 5);
+            string screen = m_app.Do("screen");
+            Assert.StartsWith("page: MainPage", screen);
+            Assert.Contains("Brand: GRUPPEN: 1; EREIGNISSE: 1", screen);
+            Assert.Contains("Brand 12/3 Lager Keller Heizraum", screen);
+
+            m_app.Do("tap " + m_app.Number(screen, "Wartung"));
+            m_app.WaitFor(() => m_app.Do("screen").StartsWith("page: IRASMainPage"), 5);
+            Assert.StartsWith("page: IRASMainPage", m_app.Do("screen"));
+        }
+
+        [Fact]
         public async Task OperationsStayLockedWithoutLicenceAndTheSenderSwitchesEachGroupOfTheRange()
         {
             using var box = ServerBoxHost.Start(0);
