@@ -10,20 +10,29 @@ using Xunit;
 namespace XamarinTest.Tests
 {
     /// <summary>
-    /// One device and one ServerBox stand-in for the whole run: the app keeps its state in
-    /// singletons (Iras.Instance, the database), as on a phone.
+    /// One device for the whole run: the app keeps its state in singletons (Iras.Instance, the
+    /// database), as on a phone. Each test starts its own ServerBox stand-in.
     /// </summary>
-    public sealed class AppFixture : IDisposable
+    public sealed class AppFixture
     {
-        public ServerBoxInstance Box { get; }
         public string DataDir { get; }
 
         public AppFixture()
         {
-            Box = ServerBoxHost.Start(0);
             DataDir = Path.Combine(Path.GetTempPath(), "xamarintest-" + Guid.NewGuid().ToString("N"));
             AndroidHost.Device.Boot(DataDir, "1280x800", "Tablet");
             AndroidHost.Device.Launch(null);
+        }
+
+        private int m_boxes;
+
+        /// <summary>A ServerBox stand-in with an identifier of its own, as every real box has (the app keys its caches and notifications by it).</summary>
+        public ServerBoxInstance StartBox(bool https = false, bool beacon = false)
+        {
+            string panel = Path.Combine(DataDir, "panel" + (++m_boxes) + ".json");
+            string original = Path.Combine(Path.GetDirectoryName(typeof(ServerBoxHost).Assembly.Location), "panel.json");
+            File.WriteAllText(panel, File.ReadAllText(original).Replace("0011223344AA", "00112233" + m_boxes.ToString("X4")));
+            return ServerBoxHost.Start(0, https: https, beacon: beacon, panelFile: panel);
         }
 
         public string Do(string command)
@@ -74,10 +83,6 @@ namespace XamarinTest.Tests
             return int.Parse(m.Groups[1].Value);
         }
 
-        public void Dispose()
-        {
-            Box.Stop();
-        }
     }
 
     [CollectionDefinition("App")]

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using ServerBoxStandIn;
 using Xunit;
@@ -20,10 +19,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void PushInTheBackgroundNotifiesAndItsTapOpensTheProject()
         {
-            // A box of its own identifier: notifications of one box share their id and tap intent.
-            string panel = Path.Combine(m_app.DataDir, "panel-push.json");
-            File.WriteAllText(panel, File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(ServerBoxHost).Assembly.Location), "panel.json")).Replace("0011223344AA", "00AABBCCDD42"));
-            using var box = ServerBoxHost.Start(0, panelFile: panel);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             string mac = project.UserSettings.BoxIdentifier;

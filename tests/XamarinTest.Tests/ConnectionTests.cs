@@ -59,7 +59,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void SavedProjectLogsInAndShowsTheBoxLayers()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = AddProject(m_app, box.ServerUrl, "admin", "admin");
             Assert.NotNull(project);
             m_app.WaitFor(() => project.GreenOn);
@@ -71,7 +71,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void AlarmAtThePanelReachesTheEventsAndANotification()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
@@ -86,7 +86,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void WrongPasswordShowsLoginIncorrect()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = AddProject(m_app, box.ServerUrl, "admin", "falsch");
             Assert.NotNull(project);
             m_app.WaitFor(() => project.LoginIncorrect);
@@ -97,12 +97,12 @@ namespace XamarinTest.Tests
         [Fact]
         public void SelfSignedHttpsConnectsOnlyWithTheSwitch()
         {
-            using var refused = ServerBoxHost.Start(0, https: true);
+            using var refused = m_app.StartBox(https: true);
             var strict = AddProject(m_app, refused.ServerUrl, "admin", "admin", https: true, waitSeconds: 5);
             m_app.WaitFor(() => strict.Api.IsTrustFailure, 10);
             Assert.False(strict.IsConnected);
 
-            using var accepted = ServerBoxHost.Start(0, https: true);
+            using var accepted = m_app.StartBox(https: true);
             var lenient = AddProject(m_app, accepted.ServerUrl, "admin", "admin", https: true, acceptUnknown: true);
             m_app.WaitFor(() => lenient.GreenOn);
             Assert.True(lenient.IsConnected);

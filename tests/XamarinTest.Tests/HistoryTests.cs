@@ -17,7 +17,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void HistoryListsThePanelsEventsAndExportsThemAsCsv()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
@@ -37,7 +37,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void PollutionRefreshReadsTheDetectors()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             m_app.Do("tap Verschmutzung");

@@ -18,7 +18,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void GroupAlarmShowsInTheFireTabAndOperateDisablesTheGroup()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             // The alarming project comes to the front by itself (its switch "in den Vordergrund" is on).

@@ -22,7 +22,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void PanelIconShowsTheFireOnTheDisplayAndWartungClosesIt()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
@@ -42,7 +42,7 @@ namespace XamarinTest.Tests
         [Fact]
         public async Task OperationsStayLockedWithoutLicenceAndTheSenderSwitchesEachGroupOfTheRange()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
 

@@ -20,7 +20,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void FatShowsTheFireWithItsAlarmLamp()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
@@ -38,7 +38,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void FbfKeyPressSwitchesItsLampOnAtTheBox()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             m_app.Select(project);

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading.Tasks;
 using ServerBoxStandIn;
 using Xunit;
 using ZenteRen;
@@ -18,7 +20,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void NewRoundRecordsTheTestedDetectorAndLandsInTheArchive()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             m_app.Do("tap Revision");
@@ -41,6 +43,55 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => project.Api.ObservableRevisionHistoryElements.Collection.Count > 0, 5);
             Assert.Single(project.Api.ObservableRevisionHistoryElements.Collection);
             Assert.Contains("Neue Wartung", m_app.Do("screen"));
+        }
+
+        /// <summary>Starts a new round from the archive; returns the project.</summary>
+        private IrasProject StartRound(ServerBoxInstance box)
+        {
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            m_app.Do("tap Revision");
+            m_app.Do("tap Neue Wartung");
+            m_app.Do("answer Ja");
+            m_app.WaitFor(() => project.Api.GetRevisionState() == RevisionState.Running && m_app.Do("screen").Contains("white_list.png"));
+            return project;
+        }
+
+        [Fact]
+        public void ChecklistKeepsWhatWasSaved()
+        {
+            using var box = m_app.StartBox();
+            StartRound(box);
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "white_list.png"));
+            m_app.WaitFor(() => m_app.Do("screen").StartsWith("page: PrueflistenPage"), 5);
+            string screen = m_app.Do("screen");
+            m_app.Do("type " + m_app.Number(screen, "^editor", 0) + " Melder verschmutzt");
+            m_app.Do("tap " + m_app.Number(screen, "diskette.png"));
+            m_app.WaitFor(() => m_app.Do("screen").StartsWith("page: IRASMainPage"), 5);
+
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "white_list.png"));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("Melder verschmutzt"), 5);
+            Assert.Contains("editor \"Melder verschmutzt\"", m_app.Do("screen"));
+            m_app.Do("back");
+        }
+
+        [Fact]
+        public async Task NoteOnAGroupIsStoredAndMarked()
+        {
+            using var box = m_app.StartBox();
+            var project = StartRound(box);
+            m_app.WaitFor(() => m_app.Do("screen").Contains("label \"Eingangshalle EG\""), 5);
+            string screen = m_app.Do("screen");
+            m_app.Do("tap " + m_app.NumberAfter(screen, "label \"Eingangshalle EG\""));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("label \"Notiz\""), 5);
+            screen = m_app.Do("screen");
+            m_app.Do("type " + m_app.NumberAfter(screen, "label \"Notiz\"") + " Melder fehlt");
+            m_app.Do("tap " + m_app.Number(screen, "diskette.png"));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("ic_action_about_dark.png"), 5);
+            Assert.Contains("ic_action_about_dark.png", m_app.Do("screen"));
+
+            var notes = await project.Api.GetNotesRequest(project.Api.RevisionPollID);
+            Assert.Contains(notes, n => n.gruppe == 1 && n.text == "Melder fehlt");
         }
     }
 }

@@ -66,7 +66,7 @@ namespace XamarinTest.Tests
         [Fact]
         public void DeletingAProjectRemovesIt()
         {
-            using var box = ServerBoxHost.Start(0);
+            using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "settings.png"));
@@ -75,6 +75,20 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => ConnectionTests.Project(box.ServerUrl) == null && m_app.Do("screen").StartsWith("page: IRASMainPage"), 5);
             Assert.Null(ConnectionTests.Project(box.ServerUrl));
             Assert.StartsWith("page: IRASMainPage", m_app.Do("screen"));
+        }
+
+        [Fact]
+        public void NewProjectPageTakesTheAddressOfADiscoveredBox()
+        {
+            m_app.RemoveAllProjects();
+            using var box = m_app.StartBox(beacon: true);
+            m_app.Do("tap Projekt hinzufügen");
+            m_app.Do("tap IRAS ServerBox");
+            m_app.WaitFor(() => StandIn.DeviceDialogs.Top != null, 15);
+            Assert.Contains("127.0.0.1", StandIn.DeviceDialogs.Top.Message);
+            m_app.Do("answer Ja");
+            Assert.Contains("entry \"127.0.0.1\"", m_app.Do("screen"));
+            m_app.Do("back");
         }
     }
 }
