@@ -27,11 +27,14 @@ namespace XamarinTest.Tests
         private int m_boxes;
 
         /// <summary>A ServerBox stand-in with an identifier of its own, as every real box has (the app keys its caches and notifications by it).</summary>
-        public ServerBoxInstance StartBox(bool https = false, bool beacon = false)
+        public ServerBoxInstance StartBox(bool https = false, bool beacon = false, bool asyncDocs = false)
         {
             string panel = Path.Combine(DataDir, "panel" + (++m_boxes) + ".json");
             string original = Path.Combine(Path.GetDirectoryName(typeof(ServerBoxHost).Assembly.Location), "panel.json");
-            File.WriteAllText(panel, File.ReadAllText(original).Replace("0011223344AA", "00112233" + m_boxes.ToString("X4")));
+            string text = File.ReadAllText(original).Replace("0011223344AA", "00112233" + m_boxes.ToString("X4"));
+            if (asyncDocs)
+                text = text.Replace("\"AsyncDocGeneration\": false", "\"AsyncDocGeneration\": true");
+            File.WriteAllText(panel, text);
             return ServerBoxHost.Start(0, https: https, beacon: beacon, panelFile: panel);
         }
 
@@ -71,6 +74,15 @@ namespace XamarinTest.Tests
                 .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).ToList();
             Assert.True(hits.Count > skip, "no element /" + pattern + "/ on the screen:\n" + screen);
             return int.Parse(hits[skip].Groups[1].Value);
+        }
+
+        /// <summary>The number of the last interactive element whose line matches (the content lies after the navigation).</summary>
+        public int LastNumber(string screen, string pattern)
+        {
+            var hits = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\]\s+(.*)$"))
+                .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).ToList();
+            Assert.True(hits.Count > 0, "no element /" + pattern + "/ on the screen:\n" + screen);
+            return int.Parse(hits.Last().Groups[1].Value);
         }
 
         /// <summary>The number of the first interactive element after the line that matches (a help overlay, a switch under its label).</summary>
