@@ -287,6 +287,9 @@ namespace ZenteRen
                         WBProject = p.ID.ToString(),
                         WBProjID = p.ID,
                         ProjectName = p.name,
+                        // Sorted right under the box in the drawer.
+                        OrderVal1 = us.OrderVal1,
+                        OrderVal2 = projects.IndexOf(p) + 1,
                     };
                     var child = new IrasProject(settings);
                     Iras.Instance.AddProject(child);

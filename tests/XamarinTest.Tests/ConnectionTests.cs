@@ -22,12 +22,12 @@ namespace XamarinTest.Tests
         }
 
         /// <summary>Adds a project the way the user does: drawer "+", box type, fields, save; back on the main page.</summary>
-        internal static IrasProject AddProject(AppFixture app, string serverUrl, string user, string password, bool https = false, bool acceptUnknown = false, int waitSeconds = 20)
+        internal static IrasProject AddProject(AppFixture app, string serverUrl, string user, string password, bool https = false, bool acceptUnknown = false, int waitSeconds = 20, string boxType = "IRAS ServerBox")
         {
             app.RemoveAllProjects();
             StandIn.DeviceDialogs.Top?.Cancel();
             app.Do("tap Projekt hinzufügen");
-            app.Do("tap IRAS ServerBox");
+            app.Do("tap " + boxType);
             string screen = app.Do("screen");
             app.Do("type " + app.Number(screen, "^entry", 0) + " " + serverUrl);
             app.Do("type " + app.Number(screen, "^entry", 1) + " " + user);
@@ -106,6 +106,26 @@ namespace XamarinTest.Tests
             var lenient = AddProject(m_app, accepted.ServerUrl, "admin", "admin", https: true, acceptUnknown: true);
             m_app.WaitFor(() => lenient.GreenOn);
             Assert.True(lenient.IsConnected);
+        }
+
+        [Fact]
+        public void MaintenanceBoxBringsItsProjectsUnderIt()
+        {
+            using var box = m_app.StartBox(wartungsbox: true);
+            var wb = AddProject(m_app, box.ServerUrl, "admin", "admin", boxType: "IRAS Wartungsbox");
+            m_app.WaitFor(() => Iras.Instance.GetProjects().Count == 3);
+            var children = Iras.Instance.GetProjects().Where(p => p.ProjectType == IrasProject.ProjectType_e.WartungsBoxProj).ToList();
+            Assert.Equal(2, children.Count);
+            Assert.All(children, c => Assert.Equal(wb.UserSettings.UniqueID, c.UserSettings.PartentUniqueID));
+
+            // A tap on the selected box opens it (the first selects it): its projects follow it in the drawer.
+            for (int tap = 0; tap < 2 && !m_app.Do("screen").Contains("list (3 items)"); tap++)
+                m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "^item"));
+            string drawer = m_app.Do("screen");
+            Assert.Contains("list (3 items)", drawer);
+            int box_ = drawer.IndexOf("WB Stand-in");
+            Assert.True(box_ >= 0 && box_ < drawer.IndexOf("label \"" + children[0].UserSettings.ProjectName + "\""), drawer);
+            Assert.True(box_ < drawer.IndexOf("label \"" + children[1].UserSettings.ProjectName + "\""));
         }
     }
 }
