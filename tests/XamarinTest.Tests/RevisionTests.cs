@@ -84,14 +84,17 @@ namespace XamarinTest.Tests
             string screen = m_app.Do("screen");
             m_app.Do("tap " + m_app.NumberAfter(screen, "label \"Eingangshalle EG\""));
             m_app.WaitFor(() => m_app.Do("screen").Contains("label \"Notiz\""), 5);
+            m_app.Do("wait 2"); // the editor loads the stored note first
             screen = m_app.Do("screen");
             m_app.Do("type " + m_app.NumberAfter(screen, "label \"Notiz\"") + " Melder fehlt");
             m_app.Do("tap " + m_app.Number(screen, "diskette.png"));
-            m_app.WaitFor(() => m_app.Do("screen").Contains("ic_action_about_dark.png"), 5);
-            Assert.Contains("ic_action_about_dark.png", m_app.Do("screen"));
-
+            m_app.WaitFor(() => project.Api.GetNotesRequest(project.Api.RevisionPollID).Result.Any(n => n.gruppe == 1 && n.text == "Melder fehlt"), 10);
             var notes = await project.Api.GetNotesRequest(project.Api.RevisionPollID);
             Assert.Contains(notes, n => n.gruppe == 1 && n.text == "Melder fehlt");
+
+            // The overview marks the group with the note icon at its next refresh.
+            m_app.WaitFor(() => m_app.Do("screen").Contains("ic_action_about_dark.png"), 20);
+            Assert.Contains("ic_action_about_dark.png", m_app.Do("screen"));
         }
     }
 }
