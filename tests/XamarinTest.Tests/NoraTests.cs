@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading.Tasks;
 using NoRA.Model;
 using ServerBoxStandIn;
@@ -61,6 +64,25 @@ namespace XamarinTest.Tests
             // A group the panel lacks is refused.
             bedienung.Bereich.From = bedienung.Bereich.To = new EreignisObject(1, 55, 0, DeviceType.DEV_GRUPPE);
             Assert.False(await new BedienungSender(project.Api).Send(bedienung));
+        }
+
+        [Fact]
+        public void PanelAppStartsOnItsActivityAndConnectsAProjectAddedOnItsPage()
+        {
+            using var box = m_app.StartBox();
+            // The panel app is its own program: the device stand-in started as the README starts it.
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string arg in new[] { typeof(AndroidHost.Device).Assembly.Location, "--activity", "NoRA.Droid.NoraActivity", "--data", Path.Combine(m_app.DataDir, "nora") })
+                start.ArgumentList.Add(arg);
+            using var nora = Process.Start(start);
+            nora.StandardInput.Write("tap Hinzufügen\nwait 1\ntype 3 " + box.ServerUrl + "\ntype 4 admin\ntype 5 admin\ntap OK\nwait 6\nscreen\nquit\n");
+            nora.StandardInput.Close();
+            string output = nora.StandardOutput.ReadToEnd();
+            Assert.True(nora.WaitForExit(60000));
+
+            Assert.Contains("activity: NoraActivity created", output);
+            string page = output.Substring(output.LastIndexOf("page: MainPage"));
+            Assert.Contains("label \"Verbunden\"", page);
         }
     }
 }
