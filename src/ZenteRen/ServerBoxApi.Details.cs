@@ -210,22 +210,17 @@ namespace ZenteRen
         /// <summary>
         /// Sends one panel command; param goes as JSON object. True when the box accepted it.
         /// </summary>
-        public async Task<bool> ExecuteCommand(string _name, string _value, Dictionary<string, string> _params)
+        public Task<bool> ExecuteCommand(string _name, string _value, Dictionary<string, string> _params)
         {
-            if (m_isEmpty)
-            {
-                return false;
-            }
-            var form = new List<KeyValuePair<string, string>>()
-            {
-                Field("name", _name),
-                Field("value", _value),
-                Field("param", Newtonsoft.Json.JsonConvert.SerializeObject(_params ?? new Dictionary<string, string>())),
-            };
-            return ToResult(await RunPostCommand("Command=1", form)).result;
+            return SendCommand("Command=1", _name, _value, _params);
         }
 
-        public async Task<bool> ExecuteFoxTagCommand(string _name, string _value, Dictionary<string, string> _params)
+        public Task<bool> ExecuteFoxTagCommand(string _name, string _value, Dictionary<string, string> _params)
+        {
+            return SendCommand("FoxTagCommand=1", _name, _value, _params);
+        }
+
+        async Task<bool> SendCommand(string _call, string _name, string _value, Dictionary<string, string> _params)
         {
             if (m_isEmpty)
             {
@@ -237,7 +232,7 @@ namespace ZenteRen
                 Field("value", _value),
                 Field("param", Newtonsoft.Json.JsonConvert.SerializeObject(_params ?? new Dictionary<string, string>())),
             };
-            return ToResult(await RunPostCommand("FoxTagCommand=1", form)).result;
+            return ToResult(await RunPostCommand(_call, form)).result;
         }
 
         #endregion commands
