@@ -27,7 +27,7 @@ namespace XamarinTest.Tests
         private int m_boxes;
 
         /// <summary>A ServerBox stand-in with an identifier of its own, as every real box has (the app keys its caches and notifications by it).</summary>
-        public ServerBoxInstance StartBox(bool https = false, bool beacon = false, bool asyncDocs = false, bool wartungsbox = false)
+        public ServerBoxInstance StartBox(bool https = false, bool beacon = false, bool asyncDocs = false, bool wartungsbox = false, System.Action<string> output = null)
         {
             string panel = Path.Combine(DataDir, "panel" + (++m_boxes) + ".json");
             string original = Path.Combine(Path.GetDirectoryName(typeof(ServerBoxHost).Assembly.Location), "panel.json");
@@ -35,7 +35,7 @@ namespace XamarinTest.Tests
             if (asyncDocs)
                 text = text.Replace("\"AsyncDocGeneration\": false", "\"AsyncDocGeneration\": true");
             File.WriteAllText(panel, text);
-            return ServerBoxHost.Start(0, https: https, wartungsbox: wartungsbox, beacon: beacon, panelFile: panel);
+            return ServerBoxHost.Start(0, https: https, wartungsbox: wartungsbox, panelFile: panel, beacon: beacon, output: output);
         }
 
         public string Do(string command)

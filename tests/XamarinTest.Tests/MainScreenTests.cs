@@ -38,5 +38,44 @@ namespace XamarinTest.Tests
             m_app.Do("answer OK");
             Assert.Contains("Abschaltung BMZ 1 Gruppe 12", box.Console("events"));
         }
+
+        [Fact]
+        public void OverviewSearchSelectsTheHitAndTheSwitchShowsControlGroups()
+        {
+            using var box = m_app.StartBox();
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn && m_app.Do("screen").Contains("Lager Keller"));
+            string screen = m_app.Do("screen");
+            m_app.Do("type " + m_app.LastNumber(screen, "^entry") + " Lager");
+            m_app.Do("tap " + m_app.Number(screen, "search.png"));
+            m_app.WaitFor(() => project.AlarmModel.SelectedEvent != null, 5);
+            Assert.Equal(12u, project.AlarmModel.SelectedEvent.Gruppe);
+            Assert.Contains("finger.png", m_app.Do("screen"));
+
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "OverviewSwitch1.png"));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("Steuergruppe Lüftung"), 5);
+            screen = m_app.Do("screen");
+            Assert.Contains("Steuergruppe Lüftung", screen);
+            Assert.DoesNotContain("area \"Lager Keller\"", screen);
+            m_app.Do("tap " + m_app.Number(screen, "OverviewSwitch2.png"));
+        }
+
+        [Fact]
+        public void RouteCardOfTheEventIsShownAndPrintedAtTheBox()
+        {
+            var boxOutput = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using var box = m_app.StartBox(output: boxOutput.Enqueue);
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            box.Console("alarm 1 12 3");
+            m_app.WaitFor(() => project.AlarmModel.SelectedEvent != null && project.AlarmModel.CurrentMapPreviewImage != null);
+            var card = SkiaSharp.SKBitmap.Decode(project.AlarmModel.CurrentMapPreviewImage);
+            Assert.True(card.Width > 100 && card.Height > 100);
+
+            m_app.Do("tap " + m_app.LastNumber(m_app.Do("screen"), "printer.png"));
+            m_app.Do("answer Ja");
+            m_app.WaitFor(() => boxOutput.Any(l => l.StartsWith("PRINT ")), 5);
+            Assert.Contains(boxOutput, l => l.StartsWith("PRINT ") && l.Contains("Gruppe 12"));
+        }
     }
 }
