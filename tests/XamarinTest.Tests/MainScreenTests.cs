@@ -44,7 +44,9 @@ namespace XamarinTest.Tests
         {
             using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
-            m_app.WaitFor(() => project.GreenOn && m_app.Do("screen").Contains("Lager Keller"));
+            m_app.WaitFor(() => project.GreenOn);
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "Übersicht"));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("Lager Keller"));
             string screen = m_app.Do("screen");
             m_app.Do("type " + m_app.LastNumber(screen, "^entry") + " Lager");
             m_app.Do("tap " + m_app.Number(screen, "search.png"));
@@ -72,6 +74,8 @@ namespace XamarinTest.Tests
             var card = SkiaSharp.SKBitmap.Decode(project.AlarmModel.CurrentMapPreviewImage);
             Assert.True(card.Width > 100 && card.Height > 100);
 
+            m_app.Do("tap Brand (1)");
+            m_app.WaitFor(() => m_app.Do("screen").Contains("printer.png"), 5);
             m_app.Do("tap " + m_app.LastNumber(m_app.Do("screen"), "printer.png"));
             m_app.Do("answer Ja");
             m_app.WaitFor(() => boxOutput.Any(l => l.StartsWith("PRINT ")), 5);
