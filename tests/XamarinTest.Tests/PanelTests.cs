@@ -18,9 +18,10 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
-        public void FatShowsTheFireWithItsAlarmLamp()
+        public void FatShowsTheFireWithItsAlarmLampAndSilencesTheBuzzer()
         {
-            using var box = m_app.StartBox();
+            var boxOutput = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using var box = m_app.StartBox(output: boxOutput.Enqueue);
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
@@ -33,6 +34,14 @@ namespace XamarinTest.Tests
             Assert.Equal(LedState_e.Off, project.FatModel.GetLedState(FatModel.FatLed.Stoerung));
             string lcd = project.FatModel.Zeile1 + project.FatModel.Zeile2 + project.FatModel.Zeile3 + project.FatModel.Zeile4;
             Assert.Contains("12", lcd);
+
+            // The lower key pair: "Weitere Meldungen", "Summer ab" (the user may write on the FAT).
+            string screen = m_app.Do("screen");
+            var keys = screen.Split('\n').SkipWhile(l => !l.Contains("fat_bot.png")).Where(l => l.Contains("] image button_round")).Take(2).ToList();
+            m_app.Do("tap " + System.Text.RegularExpressions.Regex.Match(keys[1], @"\[(\d+)\]").Groups[1].Value);
+            m_app.Do("answer Ja");
+            m_app.WaitFor(() => boxOutput.Contains("FAT Summer ab"), 5);
+            Assert.Contains("FAT Summer ab", boxOutput);
         }
 
         [Fact]
