@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ServerBoxStandIn;
@@ -95,6 +96,22 @@ namespace XamarinTest.Tests
             // The overview marks the group with the note icon at its next refresh.
             m_app.WaitFor(() => m_app.Do("screen").Contains("ic_action_about_dark.png"), 20);
             Assert.Contains("ic_action_about_dark.png", m_app.Do("screen"));
+        }
+
+        [Fact]
+        public async Task TestModeIsLockedByTheLicenceAndSwitchesTheGroupBehindIt()
+        {
+            using var box = m_app.StartBox();
+            var project = StartRound(box);
+            // The box refuses the "Bed" write right: the range test and the test-mode switch stay locked.
+            Assert.Equal("0", project.Api._Lizenzeinfo["Bed"]["w"]);
+
+            // Behind the check, the range test's command for group 12 as it sends it.
+            var group = new Dictionary<string, string> { { "BMZ", "01" }, { "GRUPPE", "00000012" }, { "MELDER", "00" }, { "TYPE", "C7" } };
+            Assert.True(await project.Api.ExecuteCommand("BEF_TESTBETRIEB_EIN", "0C", group));
+            Assert.Contains("Prüfbetrieb BMZ 1 Gruppe 12", box.Console("events"));
+            Assert.True(await project.Api.ExecuteCommand("BEF_TESTBETRIEB_AUS", "0D", group));
+            Assert.DoesNotContain("Prüfbetrieb BMZ 1 Gruppe 12", box.Console("events"));
         }
     }
 }
