@@ -15,32 +15,9 @@ namespace XamarinTest
     {
         public DocumentsCell()
         {
-            Label typ = new Label
-            {
-                FontSize = 15,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5, 0),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            typ.SetBinding(Label.TextProperty, "DownloadName");
-
-            Label date = new Label
-            {
-                FontSize = 15,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5, 0),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            date.SetBinding(Label.TextProperty, "Date");
-
-            Label user = new Label
-            {
-                FontSize = 15,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5, 0),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            user.SetBinding(Label.TextProperty, "UserName");
+            Label typ = ListLabel("DownloadName");
+            Label date = ListLabel("Date");
+            Label user = ListLabel("UserName");
 
             var imgdownload = new ImageClassUsed();
             imgdownload.SetBinding(Image.SourceProperty, "ImgDownload");
@@ -75,6 +52,20 @@ namespace XamarinTest
             grid.Children.Add(imgdownload, 3, 0);
             grid.Children.Add(imgdelete, 4, 0);
             View = grid;
+        }
+
+        /// <summary>A list text bound to the document's property of that name.</summary>
+        private static Label ListLabel(string path)
+        {
+            Label label = new Label
+            {
+                FontSize = 15,
+                VerticalTextAlignment = TextAlignment.Center,
+                Margin = new Thickness(5, 0),
+                TextColor = IrasColors.ListItemTextColor
+            };
+            label.SetBinding(Label.TextProperty, path);
+            return label;
         }
 
         private void Download_Tapped(object sender, EventArgs e)

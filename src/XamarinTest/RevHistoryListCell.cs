@@ -13,34 +13,9 @@ namespace XamarinTest
     {
         public RevHistoryListCell()
         {
-            double size = Sizes.RevArchiveListFontSize;
-
-            Label name = new Label
-            {
-                FontSize = size,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            name.SetBinding(Label.TextProperty, "Name");
-
-            Label start = new Label
-            {
-                FontSize = size,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            start.SetBinding(Label.TextProperty, "StartDate");
-
-            Label stop = new Label
-            {
-                FontSize = size,
-                VerticalTextAlignment = TextAlignment.Center,
-                Margin = new Thickness(5),
-                TextColor = IrasColors.ListItemTextColor
-            };
-            stop.SetBinding(Label.TextProperty, "StopDate");
+            Label name = ListLabel("Name");
+            Label start = ListLabel("StartDate");
+            Label stop = ListLabel("StopDate");
 
             Grid grid = new Grid()
             {
@@ -60,6 +35,20 @@ namespace XamarinTest
             grid.Children.Add(start, 1, 0);
             grid.Children.Add(stop, 2, 0);
             View = grid;
+        }
+
+        /// <summary>A list text bound to the round's property of that name.</summary>
+        private static Label ListLabel(string path)
+        {
+            Label label = new Label
+            {
+                FontSize = Sizes.RevArchiveListFontSize,
+                VerticalTextAlignment = TextAlignment.Center,
+                Margin = new Thickness(5),
+                TextColor = IrasColors.ListItemTextColor
+            };
+            label.SetBinding(Label.TextProperty, path);
+            return label;
         }
 
         protected override void OnTapped()

@@ -102,6 +102,24 @@ namespace Android.App
                 return this;
             }
 
+            public Builder SetContentInfo(string info)
+            {
+                m_notification.ContentInfo = info;
+                return this;
+            }
+
+            public Builder SetVibrate(long[] pattern)
+            {
+                m_notification.Vibrate = pattern;
+                return this;
+            }
+
+            public Builder SetSound(Android.Net.Uri sound)
+            {
+                m_notification.Sound = sound;
+                return this;
+            }
+
             public Notification Build()
             {
                 return (Notification)m_notification.MemberwiseClone();
