@@ -70,19 +70,21 @@ namespace XamarinTest.Tests
         /// <summary>The number the screen gives the first interactive element whose line matches.</summary>
         public int Number(string screen, string pattern, int skip = 0)
         {
-            var hits = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\]\s+(.*)$"))
-                .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).ToList();
+            var hits = Numbers(screen, pattern);
             Assert.True(hits.Count > skip, "no element /" + pattern + "/ on the screen:\n" + screen);
-            return int.Parse(hits[skip].Groups[1].Value);
+            return hits[skip];
         }
 
         /// <summary>The number of the last interactive element whose line matches (the content lies after the navigation).</summary>
         public int LastNumber(string screen, string pattern)
         {
-            var hits = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\]\s+(.*)$"))
-                .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).ToList();
-            Assert.True(hits.Count > 0, "no element /" + pattern + "/ on the screen:\n" + screen);
-            return int.Parse(hits.Last().Groups[1].Value);
+            return Number(screen, pattern, Math.Max(0, Numbers(screen, pattern).Count - 1));
+        }
+
+        private static System.Collections.Generic.List<int> Numbers(string screen, string pattern)
+        {
+            return screen.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\]\s+(.*)$"))
+                .Where(m => m.Success && Regex.IsMatch(m.Groups[2].Value, pattern)).Select(m => int.Parse(m.Groups[1].Value)).ToList();
         }
 
         /// <summary>The number of the first interactive element after the line that matches (a help overlay, a switch under its label).</summary>
