@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -123,9 +123,10 @@ namespace ZenteRen
         internal bool IsCamLinkDirectPicture { get { return IsCameraButtonVisible && Regex.IsMatch(SelectedEvent.CamLink, @"\.(jpg|jpeg|png|bmp)($|\?)", RegexOptions.IgnoreCase); } }
 
         /// <summary>
-        /// Panel operation is refused while the box is secured.
+        /// Panel operation needs the "Bed" licence (no entry: not restricted; an entry: its "w"
+        /// must be "1") and is refused while the box is secured.
         /// </summary>
-        internal bool BedienungMoeglich { get { return !Api.SecureState; } }
+        internal bool BedienungMoeglich { get { return (!Api._Lizenzeinfo.ContainsKey("Bed") || Api._Lizenzeinfo["Bed"]["w"] == "1") && !Api.SecureState; } }
 
         /// <summary>
         /// The user worked on the screen within the idle time, so a new event does not move the

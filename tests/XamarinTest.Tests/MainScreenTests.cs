@@ -16,7 +16,7 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
-        public void GroupAlarmShowsInTheFireTabAndOperateDisablesTheGroup()
+        public async System.Threading.Tasks.Task GroupAlarmShowsInTheFireTabAndOperateStaysBehindTheLicence()
         {
             using var box = m_app.StartBox();
             var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
@@ -26,16 +26,16 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => m_app.Do("screen").Contains("Brand (1)"));
 
             m_app.Do("tap Brand (1)");
-            m_app.Do("wait 1");
+            m_app.WaitFor(() => project.AlarmModel.SelectedEvent != null, 5);
             string screen = m_app.Do("screen");
             Assert.Contains("Lager Keller", screen);
+            // The box refuses the "Bed" licence: no finger icon for the group.
+            Assert.False(project.AlarmModel.BedienungMoeglich);
+            Assert.DoesNotContain("finger.png", screen);
 
-            m_app.Do("tap " + m_app.Number(screen, "finger.png"));
-            Assert.Equal("Bedienen", StandIn.DeviceDialogs.Top?.Title);
-            m_app.Do("answer Abschalten");
-            m_app.WaitFor(() => StandIn.DeviceDialogs.Top != null, 10);
-            Assert.Contains("Befehl gesendet", StandIn.DeviceDialogs.Top.Message);
-            m_app.Do("answer OK");
+            // Behind the check, the finger's "Abschalten" as its handler sends it.
+            var group = new System.Collections.Generic.Dictionary<string, string> { { "BMZ", "01" }, { "Group", "00000012" }, { "Detector", "00" }, { "Type", string.Format("{0:X4}", (ushort)project.AlarmModel.SelectedEvent.Typ) } };
+            Assert.True(await project.Api.ExecuteCommand("C01", "01", group));
             Assert.Contains("Abschaltung BMZ 1 Gruppe 12", box.Console("events"));
         }
 
@@ -52,7 +52,6 @@ namespace XamarinTest.Tests
             m_app.Do("tap " + m_app.Number(screen, "search.png"));
             m_app.WaitFor(() => project.AlarmModel.SelectedEvent != null, 5);
             Assert.Equal(12u, project.AlarmModel.SelectedEvent.Gruppe);
-            Assert.Contains("finger.png", m_app.Do("screen"));
 
             m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "OverviewSwitch1.png"));
             m_app.WaitFor(() => m_app.Do("screen").Contains("Steuergruppe Lüftung"), 5);
