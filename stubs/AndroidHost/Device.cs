@@ -109,6 +109,22 @@ namespace AndroidHost
                     Current.Looper.Post(type);
                     break;
                 }
+                case "sign":
+                {
+                    Action sign = null;
+                    OnMain(() => sign = Screen.Capture().Find(rest).SignAction());
+                    Current.Looper.Post(sign);
+                    break;
+                }
+                case "picture":
+                {
+                    byte[] png = null;
+                    OnMain(() => png = Screen.Capture().Find(words[1]).Picture());
+                    string file = Path.GetFullPath(rest.Substring(words[1].Length).Trim());
+                    File.WriteAllBytes(file, png);
+                    Print(null, "wrote " + file);
+                    return;
+                }
                 case "answer":
                 {
                     DeviceDialog dialog = DeviceDialogs.Top ?? throw new InvalidOperationException("no alert is open");

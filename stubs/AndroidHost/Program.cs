@@ -10,6 +10,8 @@
 //   screen                      the top page, popup or alert; interactive elements numbered [N]
 //   tap N|TEXT                  tap element N, or the first whose text is TEXT
 //   type N TEXT                 put TEXT into entry/editor N (then Completed), or a slider/date value
+//   sign N                      draw a stroke on signature pad N
+//   picture N FILE              write the last drawing of view N as a PNG file
 //   answer BUTTON               press a button of the open alert or action sheet
 //   back                        the back key
 //   wait SECONDS                let the device run

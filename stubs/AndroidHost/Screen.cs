@@ -1,6 +1,7 @@
 // The screen as text: the open alert, else the top popup, else the page of the top activity.
 // Elements are listed in reading order, indented by nesting; interactive ones are numbered [N]:
-// buttons, entries, editors, switches, sliders, date pickers, views with a tap gesture, list items.
+// buttons, entries, editors, switches, sliders, date pickers, views with a tap gesture, list items,
+// signature pads (sign N) and drawn views (picture N FILE).
 // Build it on the main thread.
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,8 @@ using System.Linq;
 using System.Reflection;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using SignaturePad.Forms;
+using SkiaSharp.Views.Forms;
 using StandIn;
 using Xamarin.Forms;
 
@@ -154,6 +157,13 @@ namespace AndroidHost
                 case BoxView _:
                     if (tap != null)
                         Line(depth, "box", tap);
+                    break;
+                case SignaturePadView pad:
+                    Line(depth, "signature pad" + (pad.Strokes.Count > 0 ? " (signed)" : ""), new Target(view, "signature pad", null, null));
+                    AddView(pad.Content, depth + 1);
+                    break;
+                case SKCanvasView _:
+                    Line(depth, "view " + view.GetType().Name, tap ?? new Target(view, view.GetType().Name, null, null));
                     break;
                 case ScrollView scroll:
                     AddChildren(new[] { scroll.Content }, depth, tap);
@@ -337,6 +347,22 @@ namespace AndroidHost
                 if (m_type == null)
                     throw new InvalidOperationException("\"" + Text + "\" takes no text");
                 return () => m_type(text);
+            }
+
+            /// <summary>What signing does: one stroke across signature pad N.</summary>
+            public Action SignAction()
+            {
+                CheckEnabled();
+                var pad = m_view as SignaturePadView ?? throw new InvalidOperationException("\"" + Text + "\" is no signature pad");
+                double w = pad.Width > 0 ? pad.Width : 300, h = pad.Height > 0 ? pad.Height : 150;
+                return () => pad.AddStroke(new[] { 0.1, 0.3, 0.5, 0.7, 0.9 }.Select((x, i) => new Point(w * x, h * (i % 2 == 0 ? 0.6 : 0.3))));
+            }
+
+            /// <summary>The last drawing of a drawn view as PNG.</summary>
+            public byte[] Picture()
+            {
+                var canvas = m_view as SKCanvasView ?? throw new InvalidOperationException("\"" + Text + "\" is no drawn view");
+                return canvas.LastPng ?? throw new InvalidOperationException("\"" + Text + "\" has not been drawn yet");
             }
 
             /// <summary>A disabled element or one inside a disabled parent takes no input.</summary>
