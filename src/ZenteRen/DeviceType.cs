@@ -152,7 +152,7 @@ namespace ZenteRen
     DEV_EVENT_CODE_MIN = 0x92,
     DEV_HOTSPOT = 0x10d,
     /// <summary>
-    /// Names the NoRA commands use for existing codes: acoustics, transmission, group, group
+    /// Names the panel app's commands use for existing codes: acoustics, transmission, group, group
     /// input (detector group) and output (loop + address).
     /// </summary>
     DEV_AKUSTIK = DEV_AK,
