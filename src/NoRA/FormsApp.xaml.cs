@@ -100,6 +100,8 @@ namespace NoRA
             // built on the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
+                // The shown project's model loads its overview, as in the main app.
+                Iras.Instance.ModelProject = project;
                 RootPage.Detail = CreateMainPage(project);
             });
         }

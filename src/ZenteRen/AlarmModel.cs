@@ -732,8 +732,17 @@ namespace ZenteRen
             RunOnMainThread(() => AlarmModelView?.UiChanged());
         }
 
+        /// <summary>
+        /// Without a Forms app (the service started after boot) there is no main thread to hand
+        /// off to, so the model is updated on the poll's thread.
+        /// </summary>
         static void RunOnMainThread(Action _action)
         {
+            if (Application.Current == null)
+            {
+                _action();
+                return;
+            }
             Device.BeginInvokeOnMainThread(_action);
         }
 

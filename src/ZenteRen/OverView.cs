@@ -551,6 +551,7 @@ namespace ZenteRen
                 m_selectedItem = _element;
                 m_selectedItem.IsSelected = true;
 
+                m_proj.AlarmModel.RestartCountdown();
                 m_proj.AlarmModel.SelectEvent(m_selectedItem.BaseItem);
 
                 this.m_proj.Api.OberservableRevisionItems.Items.All(c =>

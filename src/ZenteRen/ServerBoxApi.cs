@@ -282,7 +282,13 @@ namespace ZenteRen
             if (m_requestEvents == null || m_restartEvents)
             {
                 m_restartEvents = false;
+                var known = m_requestEvents?.LastEvents;
                 m_requestEvents = new RequestEvents(m_project);
+                // Events known before a reconnect are not new.
+                foreach (var layer in known ?? new Dictionary<int, List<EventInfo>>())
+                {
+                    m_requestEvents.LastEvents[layer.Key] = layer.Value;
+                }
                 m_requestEvents.NewEvents += M_requestEvents_NewEvents;
                 m_requestEvents.ConfigurationChanged += M_requestEvents_ConfigurationChanged;
                 m_requestEvents.ConnectionError += M_requestEvents_ConnectionError;

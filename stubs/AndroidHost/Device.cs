@@ -249,7 +249,8 @@ namespace AndroidHost
             string line = prefix == null ? text : prefix + ": " + text;
             lock (s_lock)
             {
-                s_capture?.AppendLine(line);
+                if (EchoLog || prefix != "log")
+                    s_capture?.AppendLine(line);
                 if (Echo && (EchoLog || prefix != "log"))
                     Console.WriteLine(line);
             }

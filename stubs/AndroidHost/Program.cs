@@ -5,7 +5,8 @@
 //
 // --data: the device's data folder (external storage, app files); --size: the screen in pixels
 // (density 1 for a Tablet, 2 for a Phone); --lang: the system language; --activity: the activity
-// to start instead of the one with MainLauncher = true; --log: show the app's log lines too.
+// to start instead of the one with MainLauncher = true ("none": no screen, e.g. to broadcast
+// BOOT_COMPLETED); --log: show the app's log lines too.
 // Commands, one a line on standard input:
 //   screen                      the top page, popup or alert; interactive elements numbered [N]
 //   tap N|TEXT                  tap element N, or the first whose text is TEXT
@@ -63,7 +64,8 @@ namespace AndroidHost
             Device.Boot(data, size, idiom, language);
             try
             {
-                Device.Launch(activity == null ? null : Device.Current.FindType(activity));
+                if (activity != "none")
+                    Device.Launch(activity == null ? null : Device.Current.FindType(activity));
             }
             catch (Exception e)
             {

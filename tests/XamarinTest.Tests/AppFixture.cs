@@ -38,6 +38,20 @@ namespace XamarinTest.Tests
             return ServerBoxHost.Start(0, https: https, wartungsbox: wartungsbox, panelFile: panel, beacon: beacon, output: output);
         }
 
+        /// <summary>The device stand-in started as its own program, as the README starts it; returns what it printed.</summary>
+        public static string RunDevice(string dataDir, string activity, string input)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string arg in new[] { typeof(AndroidHost.Device).Assembly.Location, "--activity", activity, "--data", dataDir })
+                start.ArgumentList.Add(arg);
+            using var device = System.Diagnostics.Process.Start(start);
+            device.StandardInput.Write(input + "quit\n");
+            device.StandardInput.Close();
+            string output = device.StandardOutput.ReadToEnd();
+            Assert.True(device.WaitForExit(60000));
+            return output;
+        }
+
         public string Do(string command)
         {
             return AndroidHost.Device.Execute(command);

@@ -44,5 +44,47 @@ namespace XamarinTest.Tests
                 m_app.Do("resume");
             }
         }
+
+        [Fact]
+        public void BootWithoutTheScreenPollsAndNotifiesTheEvent()
+        {
+            using var box = m_app.StartBox();
+            string data = System.IO.Path.Combine(m_app.DataDir, "boot");
+            // First start: a project that is always polled ("Immer abfragen"), added as the user does.
+            AppFixture.RunDevice(data, "XamarinTest.Droid.MainActivity", "tap Projekt hinzufügen\ntap IRAS ServerBox\ntype 4 " + box.ServerUrl
+                + "\ntype 5 admin\ntype 6 admin\ntap 18\nanswer OK\ntap Speichern\nwait 3\n");
+            box.Console("alarm 1 12 3");
+
+            string output = AppFixture.RunDevice(data, "none", "broadcast android.intent.action.BOOT_COMPLETED\nwait 10\n");
+            Assert.Contains("neue Ereignisse eingetroffen", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+
+        [Fact]
+        public void AReconnectDoesNotNotifyTheKnownEventsAgain()
+        {
+            var boxOutput = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using var box = m_app.StartBox(output: boxOutput.Enqueue);
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            box.Console("alarm 1 12 3");
+            string printed = "";
+            m_app.WaitFor(() => (printed += m_app.Do("wait 0.5")).Contains("neue Ereignisse eingetroffen"));
+            Assert.Contains("neue Ereignisse eingetroffen", printed);
+
+            // The language change logs in again.
+            try
+            {
+                printed = m_app.Do("broadcast android.intent.action.LOCALE_CHANGED locale=en");
+                printed += m_app.WaitFor(() => boxOutput.Count(l => l.StartsWith("LOGIN")) >= 2);
+                printed += m_app.Do("wait 3");
+                Assert.Equal(2, boxOutput.Count(l => l.StartsWith("LOGIN")));
+                Assert.DoesNotContain(printed.Split('\n'), l => l.StartsWith("notification:") && l.Contains(project.ProjectName));
+            }
+            finally
+            {
+                m_app.Do("broadcast android.intent.action.LOCALE_CHANGED locale=de");
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using ServerBoxStandIn;
 using Xunit;
+using ZenteRen;
 
 namespace XamarinTest.Tests
 {
@@ -59,6 +60,31 @@ namespace XamarinTest.Tests
             Assert.Contains("Steuergruppe Lüftung", screen);
             Assert.DoesNotContain("area \"Lager Keller\"", screen);
             m_app.Do("tap " + m_app.Number(screen, "OverviewSwitch2.png"));
+        }
+
+        [Fact]
+        public void TappingAnOverviewElementRestartsTheIdleCountdown()
+        {
+            using var box = m_app.StartBox();
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            box.Console("alarm 1 12 3");
+            m_app.WaitFor(() => m_app.Do("screen").Contains("Brand Gruppe 12/3") && m_app.Do("screen").Contains("Übersicht (4)"));
+            Iras.Instance.IdleTimer = 6;
+            try
+            {
+                m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "Übersicht"));
+                m_app.WaitFor(() => m_app.Do("screen").Contains("area \"Lager Keller\""), 3);
+                m_app.Do("wait 2");
+                m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "area \"Lager Keller\""));
+                // Past the idle time since the tab was chosen, within it since the element was tapped.
+                m_app.Do("wait 4");
+                Assert.Equal(Constants.LAYER_OVERVIEW, project.AlarmModel.CurrentTab);
+            }
+            finally
+            {
+                Iras.Instance.IdleTimer = Settings.IdleTimer;
+            }
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using NoRA.Model;
@@ -71,18 +70,15 @@ namespace XamarinTest.Tests
         {
             using var box = m_app.StartBox();
             // The panel app is its own program: the device stand-in started as the README starts it.
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            foreach (string arg in new[] { typeof(AndroidHost.Device).Assembly.Location, "--activity", "NoRA.Droid.NoraActivity", "--data", Path.Combine(m_app.DataDir, "nora") })
-                start.ArgumentList.Add(arg);
-            using var nora = Process.Start(start);
-            nora.StandardInput.Write("tap Hinzufügen\nwait 1\ntype 3 " + box.ServerUrl + "\ntype 4 admin\ntype 5 admin\ntap OK\nwait 6\nscreen\nquit\n");
-            nora.StandardInput.Close();
-            string output = nora.StandardOutput.ReadToEnd();
-            Assert.True(nora.WaitForExit(60000));
+            string data = Path.Combine(m_app.DataDir, "nora");
+            string output = AppFixture.RunDevice(data, "NoRA.Droid.NoraActivity", "tap Hinzufügen\nwait 1\ntype 3 " + box.ServerUrl + "\ntype 4 admin\ntype 5 admin\ntap OK\nwait 6\nscreen\n");
 
             Assert.Contains("activity: NoraActivity created", output);
             string page = output.Substring(output.LastIndexOf("page: MainPage"));
             Assert.Contains("label \"Verbunden\"", page);
+            // The selected project's overview was loaded (and cached): the panel's group and detector lists.
+            using var db = new SQLite.SQLiteConnection(Path.Combine(data, "data", "sylelia.iras.basic", "files", "Irasdb.db3"));
+            Assert.True(db.ExecuteScalar<int>("SELECT COUNT(*) FROM OverviewElements") > 0);
         }
     }
 }

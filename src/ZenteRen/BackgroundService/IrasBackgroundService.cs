@@ -46,6 +46,8 @@ namespace ZenteRen.BackgroundService
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;                
 
                 ZenteRen.Db.Database.InitDB();
+                Iras.Instance.Debug = Settings.Debug;
+                Log.EnableLocalLog(LogFileSettings.LOG_FILE_PATH, Settings.Debug);
 
                 // Must run soon after start so Android does not stop the service; it also sets the
                 // text language used by later notifications.
