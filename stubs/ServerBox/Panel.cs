@@ -647,7 +647,7 @@ namespace ServerBoxStandIn
                 case "start":
                     if (cur != null)
                     {
-                        return (false, cur.Id);
+                        RoundAction("stop", null, s);
                     }
                     var r = new Round
                     {
@@ -713,7 +713,7 @@ namespace ServerBoxStandIn
                 {
                     Notes.Remove(note);
                 }
-                return new NoteEntry { Bmz = bmz, Gruppe = gruppe, Melder = melder, Typ = typ, Text = "", Flags = new int[0] };
+                return new NoteEntry { Id = note?.Id ?? 0, Bmz = bmz, Gruppe = gruppe, Melder = melder, Typ = typ, Text = "", Flags = new int[0] };
             }
             if (note == null)
             {

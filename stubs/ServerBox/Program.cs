@@ -68,7 +68,8 @@
 //                 false unless FbfElevated on=1 was sent before)
 //               GET  API+"FbfElevated=1&on=1|0" → {"result":true}  (StartElevatedFBFActivity / Stop…)
 // Rev. activity GET  API+"RevisionActivity=1&on=1|0" → {"result":true}
-// Round         GET  API+"Revision=1&action=start|pause|continue|stop[&name=<text>]" → {"result":b,"revisionID":<id>}   (state → revisionState in the poll)
+// Round         GET  API+"Revision=1&action=start|pause|continue|stop[&name=<text>]" → {"result":b,"revisionID":<id>}   (state → revisionState in the poll;
+//                 start ends an unfinished round first)
 // Rev. data     GET  API+"RevisionData=1&revId=<id, 0 = current>&fromID=<last item id>" → JSONRevisionRequestData {"revModeVersion":"1",
 //                 "revItems":[{"id","isOutGoing":"0|1","dateTime":"dd.MM.yyyy HH:mm:ss","eventCodeName","text","mapKey","setedFlags":[int],"gruppe","melder","bmzNr","typ",
 //                 "FoxTagState":"","FoxTagErrorText":""}],"revTestMode":[{"bmz","gruppe","melder","typ"}],"FoxTagCount":n,"FoxTagSendState":0|1}
@@ -80,6 +81,7 @@
 //                 last entry all-zero address = complete
 // Note get      GET  API+"Note=1&bmz=1&gruppe=12&melder=3&typ=199&revId=<id>" → {"id":n(0 = none),"bmz","gruppe","melder","text","Flags":[int],"DeviceType"}
 // Note set      POST API+"SetNote=1"  form bmz, gruppe, melder, typ, text, flags (JSON int array), id, revId → the stored note (same shape); empty text + no flags deletes
+//                 (answer: the deleted note's id, empty text, no flags)
 // Test state    GET  API+"SetTestState=1&mapKey=<k>&revId=<id>" → {"result":b}  (element marked tested: a revision item "Prüfung erfolgreich")
 // Checklist     GET  API+"Checklist=1&revId=<id>&sign=0|1&history=0|1" → {"Header":[…],"Footer":[…],"Table":[…],"Options":[…]} (the saved one if any)
 //               POST API+"SaveChecklist=1"  form revId, data (the checklist JSON) → {"result":b}  (false: unknown round or not JSON)
