@@ -31,6 +31,7 @@ namespace ZenteRen
         int m_boxRevisionState = -1;
         int m_currentRevisionID;
         int m_lastRevItemID;
+        int m_foxTagCount;
         bool m_revisionDataReceived;
         bool m_refreshNodes;
         DateTime m_testBestaetigungStart = DateTime.MinValue;
@@ -260,6 +261,17 @@ namespace ZenteRen
             m_revisionDataReceived = true;
             FoxTagSendState = data.FoxTagSendState != 0;
             m_testModeElements = data.revTestMode ?? new List<JSONRevisionElementInTest>();
+
+            // The poll brings only new items; a changed FoxTag count reloads the listed ones with
+            // their new FoxTag state.
+            if (m_lastRevItemID != 0 && data.FoxTagCount != m_foxTagCount)
+            {
+                m_foxTagCount = data.FoxTagCount;
+                resetRevisionItems();
+                await PollRevisionData();
+                return;
+            }
+            m_foxTagCount = data.FoxTagCount;
 
             var newitems = (data.revItems ?? new List<JSONRevisionEvent>()).Where(x => x.id > m_lastRevItemID).OrderBy(x => x.id).ToList();
             if (newitems.Count > 0)

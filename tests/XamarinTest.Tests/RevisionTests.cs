@@ -59,6 +59,22 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
+        public void FoxTagSendMarksTheItemsAlreadyListed()
+        {
+            using var box = m_app.StartBox();
+            StartRound(box);
+            box.Console("alarm 1 12 3");
+            m_app.WaitFor(() => m_app.Do("screen").Contains("label \"1-12/3\""));
+            // The status bar shows a FoxTag icon of its own; the item's icons follow its address.
+            System.Func<string> item = () => { string s = m_app.Do("screen"); return s.Substring(s.IndexOf("label \"1-12/3\"")); };
+            Assert.DoesNotContain("foxtag_check.png", item());
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "foxtag.png"));
+            m_app.Do("answer Ja");
+            m_app.WaitFor(() => item().Contains("foxtag_check.png"), 10);
+            Assert.Contains("foxtag_check.png", item());
+        }
+
+        [Fact]
         public void ChecklistKeepsWhatWasSaved()
         {
             using var box = m_app.StartBox();
