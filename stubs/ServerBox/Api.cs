@@ -1175,7 +1175,7 @@ namespace ServerBoxStandIn
             return Reply.Json(new
             {
                 projects = c.WartungsBox.Projects,
-                box = new { mac = c.BoxIdentifier, config = int.TryParse(c.ConfigVersion, out int cv) ? cv : 0, actprojid = P.ActiveWbProject, wbname = c.WartungsBox.Name, connectstate = 1, timeout = 0 }
+                box = new { mac = c.BoxIdentifier, config = int.TryParse(c.ConfigVersion, out int cv) ? cv : 0, actprojid = P.ActiveWbProject, wbname = c.WartungsBox.Name, connectstate = P.WbConnectState, timeout = 0 }
             });
         }
 

@@ -228,6 +228,7 @@ namespace ServerBoxStandIn
         public DateTime PollutionStart;
         public DateTime PollutionTime;
         public string ActiveWbProject = "-1";
+        public int WbConnectState; // 0: the maintenance box has no connection of its own (console: connect 0|1)
 
         /// <summary>Lines the panel prints (commands, printouts); the host shows them on the console.</summary>
         public Action<string> Output = s => { };
@@ -824,6 +825,13 @@ namespace ServerBoxStandIn
                     }
                 case "reset":
                     return Reset() + " event(s) cleared";
+                case "connect":
+                    if (parts.Length != 2 || (parts[1] != "0" && parts[1] != "1"))
+                    {
+                        return "usage: connect 0|1";
+                    }
+                    WbConnectState = parts[1] == "1" ? 1 : 0;
+                    return "connectstate " + WbConnectState;
                 case "events":
                     {
                         var sb = new StringBuilder();
@@ -838,7 +846,7 @@ namespace ServerBoxStandIn
                         return sb.ToString().TrimEnd();
                     }
                 case "help":
-                    return "alarm BMZ GROUP DETECTOR | fault BMZ GROUP DETECTOR | disable BMZ GROUP DETECTOR | clear ID | reset | events | help | quit\n"
+                    return "alarm BMZ GROUP DETECTOR | fault BMZ GROUP DETECTOR | disable BMZ GROUP DETECTOR | clear ID | reset | connect 0|1 | events | help | quit\n"
                         + "elements: " + string.Join(", ", Elements.Select(e => Cfg.PanelNumber + " " + e.Group.Gruppe + " " + e.Melder + " (" + e.Text + ")"));
                 case "quit":
                     return "bye";

@@ -99,10 +99,11 @@
 // Cam URL       GET  API+"CamUrl=1&key=<camLink>" → {"url":"<CAM with step=1>"}
 // Box cam (P13) GET  CAM step=1 → {"urlempty":false,"error":""} (unknown key: {"urlempty":true,"error":"unknown camera"}); step=2 → {"result":true}; step=3 → image/jpeg bytes
 // WartungsBox   GET  API+"WBData=1" → {"projects":[{"ID","name","changingDate","beschr","configFile"}],"box":{"mac","config","actprojid","wbname","connectstate","timeout"}}
-//                 (without --wartungsbox → `[]`);  GET API+"WBProjActivate=1&id=<ID, -1 = none>" → {"result":b}
+//                 (without --wartungsbox → `[]`; connectstate 0 until the console's connect 1);  GET API+"WBProjActivate=1&id=<ID, -1 = none>" → {"result":b}
+//                 (the project becomes actprojid)
 // Beacon (P14)  with --beacon: UDP datagram "ServerBox <BoxIdentifier> <port>" to 127.0.0.1:8513 every 3 s.
 // Any other api.php call → `[]` with HTTP 400.
-// Console (stdin): alarm|fault|disable BMZ GROUP DETECTOR · clear ID · reset · events · help · quit
+// Console (stdin): alarm|fault|disable BMZ GROUP DETECTOR · clear ID · reset · connect 0|1 (WartungsBox connectstate) · events · help · quit
 // Start: dotnet run --project stubs/ServerBox -- [--port 8080] [--https] [--wartungsbox] [--beacon] [--panel FILE]
 // In-process (tests): var box = ServerBoxStandIn.ServerBoxHost.Start(port /*0 = free*/, https, wartungsbox, panelFile, beacon, output);
 //   box.Port, box.BaseUrl, box.ServerUrl ("127.0.0.1:PORT"), box.Console("alarm 1 12 3") → output text, box.Stop().
