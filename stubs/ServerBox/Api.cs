@@ -1103,8 +1103,8 @@ namespace ServerBoxStandIn
                 LoopNumber = x.g.Loop,
                 DeviceAddress = x.d.Address,
                 DeviceType = x.d.Type,
-                PolDegreeValue = x.d.Type == 177 ? P.PollutionValue(x.g.Gruppe, x.d.Melder) : 0,
-                unittyp = x.d.Type == 177 ? 2 : 1
+                PolDegreeValue = x.d.Type == 207 ? P.PollutionValue(x.g.Gruppe, x.d.Melder) : 0,
+                unittyp = x.d.Type == 207 ? 2 : 1
             }).ToList();
         }
 
@@ -1115,7 +1115,7 @@ namespace ServerBoxStandIn
                 return new string[0];
             }
             return PollutionDetectors().Select(x => P.Cfg.PanelNumber + ";" + x.g.Gruppe + ";" + x.d.Melder + ";" + x.g.Loop + ";" + x.d.Address + ";" + x.d.Type + ";"
-                + (x.d.Type == 177 ? P.PollutionValue(x.g.Gruppe, x.d.Melder).ToString(CultureInfo.InvariantCulture) : "-") + ";" + Panel.Stamp(P.PollutionTime));
+                + (x.d.Type == 207 ? P.PollutionValue(x.g.Gruppe, x.d.Melder).ToString(CultureInfo.InvariantCulture) : "-") + ";" + Panel.Stamp(P.PollutionTime));
         }
 
         Reply PollutionData()
