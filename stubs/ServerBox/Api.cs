@@ -505,7 +505,7 @@ namespace ServerBoxStandIn
             {
                 return Reply.Text("[]");
             }
-            var g = P.FindElement(e.Gruppe, 0).Group;
+            var g = P.FindElement(e.Gruppe, 0)?.Group ?? new GroupConfig { Text = e.Text }; // group 0: the whole panel
             var d = g.Detectors.FirstOrDefault(x => x.Melder == e.Melder);
             return Reply.Json(new
             {

@@ -335,10 +335,10 @@ namespace ServerBoxStandIn
         }
 
         // ------------------------------------------------------------ events
-        /// <summary>Raises an event; null when the address is not on the panel or no layer takes the code.</summary>
-        public PanelEvent Raise(byte code, int bmz, uint gruppe, int melder)
+        /// <summary>Raises an event; null when the address is not on the panel or no layer takes the code. Group 0 with a device type is the whole panel.</summary>
+        public PanelEvent Raise(byte code, int bmz, uint gruppe, int melder, ushort typ = 0)
         {
-            var el = FindElement(gruppe, melder);
+            var el = gruppe == 0 && typ != 0 ? new Element { Group = new GroupConfig { Text = "Zentrale", Type = typ } } : FindElement(gruppe, melder);
             int layer = LayerOf(code);
             if (el == null || bmz != Cfg.PanelNumber || layer == 0)
             {
@@ -452,6 +452,17 @@ namespace ServerBoxStandIn
             return Raise(19, bmz, gruppe, melder) != null;
         }
 
+        /// <summary>A whole-panel command (group 0) on a device type: a disablement of that type while it is off.</summary>
+        bool DisableType(int bmz, ushort typ, bool off)
+        {
+            var ev = Events.Values.FirstOrDefault(e => e.Present && e.Code == 19 && e.Gruppe == 0 && e.Typ == typ);
+            if (off)
+            {
+                return ev != null || Raise(19, bmz, 0, 0, typ) != null;
+            }
+            return ev == null || Clear(ev.Id);
+        }
+
         public bool Enable(int bmz, uint gruppe, int melder)
         {
             if (FindElement(gruppe, melder) == null || bmz != Cfg.PanelNumber)
@@ -547,17 +558,18 @@ namespace ServerBoxStandIn
             {
                 bmz = Cfg.PanelNumber;
             }
-            bool ok = Operate(code, (int)bmz, (uint)gruppe, (int)melder);
+            ushort.TryParse(param?.GetValueOrDefault("Type") ?? param?.GetValueOrDefault("TYPE"), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ushort typ);
+            bool ok = Operate(code, (int)bmz, (uint)gruppe, (int)melder, typ);
             Output("COMMAND " + CommandNames[code] + " " + Address((int)bmz, (uint)gruppe, (int)melder) + " -> " + (ok ? "ok" : "refused"));
             return ok;
         }
 
-        bool Operate(int code, int bmz, uint gruppe, int melder)
+        bool Operate(int code, int bmz, uint gruppe, int melder, ushort typ)
         {
             switch (code)
             {
-                case 1: return gruppe != 0 && Disable(bmz, gruppe, melder);
-                case 2: return gruppe != 0 && Enable(bmz, gruppe, melder);
+                case 1: return gruppe != 0 ? Disable(bmz, gruppe, melder) : DisableType(bmz, typ, true);
+                case 2: return gruppe != 0 ? Enable(bmz, gruppe, melder) : DisableType(bmz, typ, false);
                 case 3:
                 case 21: Reset(); return true;
                 case 4:

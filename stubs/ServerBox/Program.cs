@@ -54,7 +54,7 @@
 //                 "NotifierBMZNumber","RouteCardPresent"}] (the groups after the fromID-th)
 // Command (P8)  POST API+"Command=1"  form name, value, param (JSON object of strings) → {"result":b}
 //   name "C01": value = Bedienung.Command X2; param BMZ "01", Group "00000012", Detector "03" (decimal, zero-padded), Type X4 DeviceType.
-//     01 ABSCHALTEN (adds a disablement event, code 19) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
+//     01 ABSCHALTEN (adds a disablement event, code 19; group 0 = the whole panel's device of that Type) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
 //     04 ZENTRALENSUMMER_AUS (buzzer off) / 12,13 TESTBETRIEB_EIN/AUS (group test mode: adds/removes a test event, code 38) / 14…21 FBF keys; others accepted, no state.
 //   name "BEF_<CODE NAME>" (e.g. BEF_TESTBETRIEB_EIN "0C", BEF_ZENTRALE_RUECKSETZEN "03"): param BMZ, GRUPPE (8 digits), MELDER (2 digits), TYPE (hex) — same effect.
 //   Unknown name/value, or an address the panel lacks (except 0 = whole panel/group) → {"result":false}.
