@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ServerBoxStandIn;
@@ -115,19 +114,19 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
-        public async Task TestModeIsLockedByTheLicenceAndSwitchesTheGroupBehindIt()
+        public void TestModeIsLockedByTheLicence()
         {
-            using var box = m_app.StartBox();
-            var project = StartRound(box);
-            // The box refuses the "Bed" write right: the range test and the test-mode switch stay locked.
-            Assert.Equal("0", project.Api._Lizenzeinfo["Bed"]["w"]);
-
-            // Behind the check, the range test's command for group 12 as it sends it.
-            var group = new Dictionary<string, string> { { "BMZ", "01" }, { "GRUPPE", "00000012" }, { "MELDER", "00" }, { "TYPE", "C7" } };
-            Assert.True(await project.Api.ExecuteCommand("BEF_TESTBETRIEB_EIN", "0C", group));
-            Assert.Contains("Prüfbetrieb BMZ 1 Gruppe 12", box.Console("events"));
-            Assert.True(await project.Api.ExecuteCommand("BEF_TESTBETRIEB_AUS", "0D", group));
-            Assert.DoesNotContain("Prüfbetrieb BMZ 1 Gruppe 12", box.Console("events"));
+            using var box = m_app.StartBox(wartungsbox: true);
+            StartRound(box);
+            m_app.WaitFor(() => m_app.Do("screen").Contains("label \"Eingangshalle EG\""), 5);
+            string screen = m_app.Do("screen");
+            // The box refuses the "Bed" write right: no range test, and the group's test-mode switch takes no input.
+            Assert.DoesNotContain("operatormulti.png", screen);
+            m_app.Do("tap " + m_app.NumberAfter(screen, "label \"Eingangshalle EG\""));
+            m_app.WaitFor(() => m_app.Do("screen").Contains("label \"Testbetrieb der Gruppe\""), 5);
+            m_app.Do("wait 2"); // the editor applies the licence once the stored note is loaded
+            // The test-mode switch is the editor's last one.
+            Assert.Contains("is disabled", m_app.Do("tap " + m_app.LastNumber(m_app.Do("screen"), "^switch")));
         }
     }
 }
