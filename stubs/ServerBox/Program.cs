@@ -54,7 +54,7 @@
 //                 "NotifierBMZNumber","RouteCardPresent"}] (the groups after the fromID-th)
 // Command (P8)  POST API+"Command=1"  form name, value, param (JSON object of strings) → {"result":b}
 //   name "C01": value = Bedienung.Command X2; param BMZ "01", Group "00000012", Detector "03" (decimal, zero-padded), Type X4 DeviceType.
-//     01 ABSCHALTEN (adds a disablement event, code 19) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
+//     01 ABSCHALTEN (adds a disablement event, code 19; group 0 = the whole panel's device of that Type) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
 //     04 ZENTRALENSUMMER_AUS (buzzer off) / 12,13 TESTBETRIEB_EIN/AUS (group test mode: adds/removes a test event, code 38) / 14…21 FBF keys; others accepted, no state.
 //   name "BEF_<CODE NAME>" (e.g. BEF_TESTBETRIEB_EIN "0C", BEF_ZENTRALE_RUECKSETZEN "03"): param BMZ, GRUPPE (8 digits), MELDER (2 digits), TYPE (hex) — same effect.
 //   Unknown name/value, or an address the panel lacks (except 0 = whole panel/group) → {"result":false}.
@@ -68,7 +68,8 @@
 //                 false unless FbfElevated on=1 was sent before)
 //               GET  API+"FbfElevated=1&on=1|0" → {"result":true}  (StartElevatedFBFActivity / Stop…)
 // Rev. activity GET  API+"RevisionActivity=1&on=1|0" → {"result":true}
-// Round         GET  API+"Revision=1&action=start|pause|continue|stop[&name=<text>]" → {"result":b,"revisionID":<id>}   (state → revisionState in the poll)
+// Round         GET  API+"Revision=1&action=start|pause|continue|stop[&name=<text>]" → {"result":b,"revisionID":<id>}   (state → revisionState in the poll;
+//                 start ends an unfinished round first)
 // Rev. data     GET  API+"RevisionData=1&revId=<id, 0 = current>&fromID=<last item id>" → JSONRevisionRequestData {"revModeVersion":"1",
 //                 "revItems":[{"id","isOutGoing":"0|1","dateTime":"dd.MM.yyyy HH:mm:ss","eventCodeName","text","mapKey","setedFlags":[int],"gruppe","melder","bmzNr","typ",
 //                 "FoxTagState":"","FoxTagErrorText":""}],"revTestMode":[{"bmz","gruppe","melder","typ"}],"FoxTagCount":n,"FoxTagSendState":0|1}
@@ -80,6 +81,7 @@
 //                 last entry all-zero address = complete
 // Note get      GET  API+"Note=1&bmz=1&gruppe=12&melder=3&typ=199&revId=<id>" → {"id":n(0 = none),"bmz","gruppe","melder","text","Flags":[int],"DeviceType"}
 // Note set      POST API+"SetNote=1"  form bmz, gruppe, melder, typ, text, flags (JSON int array), id, revId → the stored note (same shape); empty text + no flags deletes
+//                 (answer: the deleted note's id, empty text, no flags)
 // Test state    GET  API+"SetTestState=1&mapKey=<k>&revId=<id>" → {"result":b}  (element marked tested: a revision item "Prüfung erfolgreich")
 // Checklist     GET  API+"Checklist=1&revId=<id>&sign=0|1&history=0|1" → {"Header":[…],"Footer":[…],"Table":[…],"Options":[…]} (the saved one if any)
 //               POST API+"SaveChecklist=1"  form revId, data (the checklist JSON) → {"result":b}  (false: unknown round or not JSON)
@@ -97,10 +99,11 @@
 // Cam URL       GET  API+"CamUrl=1&key=<camLink>" → {"url":"<CAM with step=1>"}
 // Box cam (P13) GET  CAM step=1 → {"urlempty":false,"error":""} (unknown key: {"urlempty":true,"error":"unknown camera"}); step=2 → {"result":true}; step=3 → image/jpeg bytes
 // WartungsBox   GET  API+"WBData=1" → {"projects":[{"ID","name","changingDate","beschr","configFile"}],"box":{"mac","config","actprojid","wbname","connectstate","timeout"}}
-//                 (without --wartungsbox → `[]`);  GET API+"WBProjActivate=1&id=<ID, -1 = none>" → {"result":b}
+//                 (without --wartungsbox → `[]`; connectstate 0 until the console's connect 1);  GET API+"WBProjActivate=1&id=<ID, -1 = none>" → {"result":b}
+//                 (the project becomes actprojid)
 // Beacon (P14)  with --beacon: UDP datagram "ServerBox <BoxIdentifier> <port>" to 127.0.0.1:8513 every 3 s.
 // Any other api.php call → `[]` with HTTP 400.
-// Console (stdin): alarm|fault|disable BMZ GROUP DETECTOR · clear ID · reset · events · help · quit
+// Console (stdin): alarm|fault|disable BMZ GROUP DETECTOR · clear ID · reset · connect 0|1 (WartungsBox connectstate) · events · help · quit
 // Start: dotnet run --project stubs/ServerBox -- [--port 8080] [--https] [--wartungsbox] [--beacon] [--panel FILE]
 // In-process (tests): var box = ServerBoxStandIn.ServerBoxHost.Start(port /*0 = free*/, https, wartungsbox, panelFile, beacon, output);
 //   box.Port, box.BaseUrl, box.ServerUrl ("127.0.0.1:PORT"), box.Console("alarm 1 12 3") → output text, box.Stop().
