@@ -69,7 +69,8 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => project.GreenOn);
             box.Console("alarm 1 12 3");
             string printed = "";
-            m_app.WaitFor(() => (printed += m_app.Do("wait 0.5")).Contains("neue Ereignisse eingetroffen"));
+            for (int i = 0; i < 40 && !printed.Contains("neue Ereignisse eingetroffen"); i++)
+                printed += m_app.Do("wait 0.5");
             Assert.Contains("neue Ereignisse eingetroffen", printed);
 
             // The language change logs in again.
