@@ -582,8 +582,8 @@ namespace ServerBoxStandIn
                 case 13: return gruppe != 0 && SetTestMode(bmz, gruppe, melder, false);
                 case 16: FbfUeAb = true; return true;
                 case 17: FbfUeAb = false; return true;
-                case 18: FbfBfsAb = true; return true;
-                case 19: FbfBfsAb = false; return true;
+                case 18: FbfBfsAb = true; return typ == 0 || DisableType(bmz, typ, true);
+                case 19: FbfBfsAb = false; return typ == 0 || DisableType(bmz, typ, false);
                 case 20: FbfUePruefen = true; return true;
                 default: return true; // 7-11: accepted, no state kept
             }

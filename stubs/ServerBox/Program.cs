@@ -55,7 +55,8 @@
 // Command (P8)  POST API+"Command=1"  form name, value, param (JSON object of strings) → {"result":b}
 //   name "C01": value = Bedienung.Command X2; param BMZ "01", Group "00000012", Detector "03" (decimal, zero-padded), Type X4 DeviceType.
 //     01 ABSCHALTEN (adds a disablement event, code 19; group 0 = the whole panel's device of that Type) / 02 EINSCHALTEN (removes it) / 03 ZENTRALE_RUECKSETZEN (clears fire+fault events) /
-//     04 ZENTRALENSUMMER_AUS (buzzer off) / 12,13 TESTBETRIEB_EIN/AUS (group test mode: adds/removes a test event, code 38) / 14…21 FBF keys; others accepted, no state.
+//     04 ZENTRALENSUMMER_AUS (buzzer off) / 12,13 TESTBETRIEB_EIN/AUS (group test mode: adds/removes a test event, code 38) / 14…21 FBF keys (18/19 FBF_BFS_AB/EIN with a Type: also the disablement
+//     of that Type, as 01/02 with group 0); others accepted, no state.
 //   name "BEF_<CODE NAME>" (e.g. BEF_TESTBETRIEB_EIN "0C", BEF_ZENTRALE_RUECKSETZEN "03"): param BMZ, GRUPPE (8 digits), MELDER (2 digits), TYPE (hex) — same effect.
 //   Unknown name/value, or an address the panel lacks (except 0 = whole panel/group) → {"result":false}.
 // FoxTag cmd    POST API+"FoxTagCommand=1"  form name (SENDE_FOXTAG_REVEVENTS), value (FD), param ({}) → {"result":b}  (round's revision items get FoxTagState "success")

@@ -26,7 +26,7 @@ namespace XamarinTest.Tests
             m_app.Do("tap Revision");
             m_app.Do("tap Neue Wartung");
             m_app.Do("answer Ja");
-            m_app.WaitFor(() => project.Api.GetRevisionState() == RevisionState.Running);
+            m_app.WaitFor(() => project.Api.GetRevisionState() == RevisionState.Running && m_app.Do("screen").Contains("Wartung läuft"));
             Assert.Contains("Wartung läuft", m_app.Do("screen"));
 
             box.Console("alarm 1 12 3");
