@@ -264,14 +264,14 @@ namespace ZenteRen
 
             // The poll brings only new items; a changed FoxTag count reloads the listed ones with
             // their new FoxTag state.
-            if (m_lastRevItemID != 0 && data.FoxTagCount != m_foxTagCount)
+            bool foxTagChanged = m_lastRevItemID != 0 && data.FoxTagCount != m_foxTagCount;
+            m_foxTagCount = data.FoxTagCount;
+            if (foxTagChanged)
             {
-                m_foxTagCount = data.FoxTagCount;
                 resetRevisionItems();
                 await PollRevisionData();
                 return;
             }
-            m_foxTagCount = data.FoxTagCount;
 
             var newitems = (data.revItems ?? new List<JSONRevisionEvent>()).Where(x => x.id > m_lastRevItemID).OrderBy(x => x.id).ToList();
             if (newitems.Count > 0)

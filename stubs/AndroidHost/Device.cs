@@ -249,9 +249,10 @@ namespace AndroidHost
             string line = prefix == null ? text : prefix + ": " + text;
             lock (s_lock)
             {
-                if (EchoLog || prefix != "log")
+                bool shown = EchoLog || prefix != "log";
+                if (shown)
                     s_capture?.AppendLine(line);
-                if (Echo && (EchoLog || prefix != "log"))
+                if (Echo && shown)
                     Console.WriteLine(line);
             }
         }
