@@ -402,7 +402,6 @@ namespace ZenteRen
                     m_pollWhenNotSelected.Toggled += M_pollWhenNotSelected_Toggled;
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogProjectAllwaysPoll), XamarinFormCommon.NormalFont, ctextcolor,
                         ref m_allwaysPolling, "switchallwayspoll", gridrowindex++);
-                    m_allwaysPolling.Toggled += M_allwaysPolling_Toggled;
                     XamarinFormCommon.createSeperator(_settingsgrid, gridrowindex++);
                     XamarinFormCommon.addSwitch(_settingsgrid, Txt.Get(Text.DialogCacheProjectMedia), XamarinFormCommon.NormalFont, ctextcolor,
                         ref m_cacheProjectMedia, "switchcachemedia", gridrowindex++);
@@ -471,10 +470,11 @@ namespace ZenteRen
                 case IrasProject.ProjectType_e.ServerBox:
                 case IrasProject.ProjectType_e.WartungsBoxProj:
                 case IrasProject.ProjectType_e.IrasPlus:
-                    // Subscribed only after updateViewFromProject has loaded the stored value.
-                    // Otherwise loading a project with caching on would pop the traffic-cost
-                    // warning.
+                    // Subscribed only after updateViewFromProject has loaded the stored values.
+                    // Otherwise loading a project with caching or always-polling on would pop
+                    // their warnings.
                     m_cacheProjectMedia.Toggled += cacheProjectMedia_Toggled;
+                    m_allwaysPolling.Toggled += M_allwaysPolling_Toggled;
                     break;
                 default:
                     break;

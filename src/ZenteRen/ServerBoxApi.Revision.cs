@@ -259,7 +259,11 @@ namespace ZenteRen
             }
 
             m_revisionDataReceived = true;
-            FoxTagSendState = data.FoxTagSendState != 0;
+            if (FoxTagSendState != (data.FoxTagSendState != 0))
+            {
+                FoxTagSendState = data.FoxTagSendState != 0;
+                NotifyConsumers(c => c.RevisionDateChanged());
+            }
             m_testModeElements = data.revTestMode ?? new List<JSONRevisionElementInTest>();
 
             // The poll brings only new items; a changed FoxTag count reloads the listed ones with

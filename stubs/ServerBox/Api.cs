@@ -721,13 +721,19 @@ namespace ServerBoxStandIn
             var round = P.RoundById(r.Int("revId"));
             int from = r.Int("fromID");
             var items = round == null ? new List<object>() : round.Items.Where(i => i.Id > from).Select(RevItemJson).ToList();
+            // The send is finished once the items are marked: "still sending" is reported on the first poll only.
+            bool sending = round != null && round.FoxTagSent;
+            if (sending)
+            {
+                round.FoxTagSent = false;
+            }
             return Reply.Json(new
             {
                 revModeVersion = "1",
                 revItems = items,
                 revTestMode = P.TestMode.Select(t => new { bmz = P.Cfg.PanelNumber, gruppe = t.Item1, melder = t.Item2, typ = P.FindElement(t.Item1, t.Item2)?.Type ?? 0 }),
                 FoxTagCount = round == null ? 0 : round.Items.Count(i => i.FoxTagState != ""),
-                FoxTagSendState = round != null && round.FoxTagSent ? 1 : 0
+                FoxTagSendState = sending ? 1 : 0
             });
         }
 

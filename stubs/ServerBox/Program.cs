@@ -59,7 +59,7 @@
 //     of that Type, as 01/02 with group 0); others accepted, no state.
 //   name "BEF_<CODE NAME>" (e.g. BEF_TESTBETRIEB_EIN "0C", BEF_ZENTRALE_RUECKSETZEN "03"): param BMZ, GRUPPE (8 digits), MELDER (2 digits), TYPE (hex) — same effect.
 //   Unknown name/value, or an address the panel lacks (except 0 = whole panel/group) → {"result":false}.
-// FoxTag cmd    POST API+"FoxTagCommand=1"  form name (SENDE_FOXTAG_REVEVENTS), value (FD), param ({}) → {"result":b}  (round's revision items get FoxTagState "success")
+// FoxTag cmd    POST API+"FoxTagCommand=1"  form name (SENDE_FOXTAG_REVEVENTS), value (FD), param ({}) → {"result":b}  (round's revision items get FoxTagState "success"; the next RevisionData poll reports FoxTagSendState 1, later ones 0)
 // FAT           GET  API+"FatState=1" → {"Summer":b,"EventId":<id of the shown event or 0>,"Lines":["…","…","…"]}   (first fire event, else first present event)
 //               GET  API+"FatKey=1&key=<FatKey int, 0 = SummerAb>" → {"result":b}  (SummerAb: Summer=false; needs FAT write right)
 // FBF           GET  API+"FbfConfig=1" → FBFConfig (as in login);  GET API+"FbfState=1" → {"IsKeyAkkustischeSignaleAb":b,"IsKeyBmzRueckstellen":b,

@@ -65,12 +65,17 @@ namespace XamarinTest.Tests
             box.Console("alarm 1 12 3");
             m_app.WaitFor(() => m_app.Do("screen").Contains("label \"1-12/3\""));
             // The status bar shows a FoxTag icon of its own; the item's icons follow its address.
-            System.Func<string> item = () => { string s = m_app.Do("screen"); return s.Substring(s.IndexOf("label \"1-12/3\"")); };
+            // While the list reloads, the item is briefly gone.
+            System.Func<string> item = () => { string s = m_app.Do("screen"); int at = s.IndexOf("label \"1-12/3\""); return at < 0 ? "" : s.Substring(at); };
             Assert.DoesNotContain("foxtag_check.png", item());
             m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "foxtag.png"));
             m_app.Do("answer Ja");
-            m_app.WaitFor(() => item().Contains("foxtag_check.png"), 10);
+            m_app.WaitFor(() => item().Contains("foxtag_check.png") && !m_app.Do("screen").Contains("busy"), 10);
             Assert.Contains("foxtag_check.png", item());
+            // The send is over: the button leaves busy and offers a resend.
+            Assert.DoesNotContain("busy", m_app.Do("screen"));
+            Assert.Contains("erneut zu Foxtag", m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "foxtag.png")));
+            m_app.Do("answer Abbrechen");
         }
 
         [Fact]

@@ -78,6 +78,28 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
+        public void AlwaysPollingWarnsWhenSwitchedButNotWhenItsSettingsAreReopened()
+        {
+            using var box = m_app.StartBox();
+            var project = ConnectionTests.AddProject(m_app, box.ServerUrl, "admin", "admin");
+            m_app.WaitFor(() => project.GreenOn);
+            m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "settings.png"));
+            int allwaysPoll = m_app.NumberAfter(m_app.Do("screen"), "label \"Bei geöffneter App immer pollen\"");
+            Assert.Contains("ständig abgefragt", m_app.Do("tap " + allwaysPoll));
+            m_app.Do("answer OK");
+            m_app.Do("tap Speichern");
+            m_app.WaitFor(() => StandIn.DeviceDialogs.Top != null, 10);
+            m_app.Do("answer OK");
+            m_app.WaitFor(() => m_app.Do("screen").StartsWith("page: IRASMainPage") && ConnectionTests.Project(box.ServerUrl).UserSettings.AllwaysPolling, 10);
+
+            string opened = m_app.Do("tap " + m_app.Number(m_app.Do("screen"), "settings.png")) + m_app.Do("wait 1");
+            Assert.DoesNotContain("alert:", opened);
+            Assert.Null(StandIn.DeviceDialogs.Top);
+            Assert.Contains("[" + allwaysPoll + "] switch on", m_app.Do("screen"));
+            m_app.Do("tap Abbrechen");
+        }
+
+        [Fact]
         public void NewProjectPageTakesTheAddressOfADiscoveredBox()
         {
             m_app.RemoveAllProjects();
