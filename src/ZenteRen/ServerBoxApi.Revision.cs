@@ -259,9 +259,10 @@ namespace ZenteRen
             }
 
             m_revisionDataReceived = true;
-            if (FoxTagSendState != (data.FoxTagSendState != 0))
+            bool foxTagSending = data.FoxTagSendState != 0;
+            if (FoxTagSendState != foxTagSending)
             {
-                FoxTagSendState = data.FoxTagSendState != 0;
+                FoxTagSendState = foxTagSending;
                 NotifyConsumers(c => c.RevisionDateChanged());
             }
             m_testModeElements = data.revTestMode ?? new List<JSONRevisionElementInTest>();
