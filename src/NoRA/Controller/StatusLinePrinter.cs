@@ -92,7 +92,7 @@ namespace NoRA.Controller
 			else if (remaining >= lenShortDate) format = "G";
 			else if (remaining >= 8) format = "HH:mm:ss";
 
-			str.Append(dt.ToString(format, culture).PadLeft(remaining));
+			str.Append((format.Length > 0 ? dt.ToString(format, culture) : string.Empty).PadLeft(remaining));
 		}
 	}
 }
