@@ -19,6 +19,7 @@ namespace NoRA.Model
         private ServerBoxApi _serverBoxApi;
 
         private List<NoraEreignis> _ereignisse = new List<NoraEreignis>();
+        private int _updateGeneration;
         private List<NoraAnzeigeEbene> _anzeigeEbenen;
 
         public NotifierBmzModel(ServerBoxApi serverBoxApi)
@@ -180,14 +181,16 @@ namespace NoRA.Model
         /// </summary>
         public async void NewEventsReceived(EventUpdateEventArgs e)
         {
+            int generation;
             lock (_ereignisse)
             {
+                generation = ++_updateGeneration;
                 _ereignisse.Clear();
+                // This bypasses the SammelTest setter, so resetting raises no TestStatusChanged. When
+                // a revision event is found again below, the false-to-true change raises it on every
+                // update.
+                ClearSammelAnzeigen();
             }
-            // This bypasses the SammelTest setter, so resetting raises no TestStatusChanged. When
-            // a revision event is found again below, the false-to-true change raises it on every
-            // update.
-            ClearSammelAnzeigen();
 
             // Levels are reloaded on every update, so level changes on the box reach the UI with
             // the next event batch.
@@ -203,10 +206,14 @@ namespace NoRA.Model
                     NoraEreignis newNoraEreignis = EventInfoEreignisConverter.FromDetails(eventInfo, details);
                     lock (_ereignisse)
                     {
+                        if (generation != _updateGeneration)
+                        {
+                            return;
+                        }
                         _ereignisse.Add(newNoraEreignis);
+                        CheckSammelAnzeigen(newNoraEreignis);
                     }
                     Log.Write(LogCategory.UI, string.Format("Added Event: {0}", newNoraEreignis));
-                    CheckSammelAnzeigen(newNoraEreignis);
                 }
             }
 
