@@ -125,7 +125,12 @@ namespace NoRA.Model
 
         public override int GetHashCode()
         {
-            return path.GetHashCode();
+            int hash = 17;
+            foreach (int index in path)
+            {
+                hash = unchecked(hash * 31 + index);
+            }
+            return hash;
         }
 
 
