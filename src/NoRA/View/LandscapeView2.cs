@@ -445,6 +445,7 @@ namespace NoRA.View
                     SeparatorVisibility = SeparatorVisibility.None
                 };
                 listView.SetBinding(ListView.ItemsSourceProperty, "ListViewItems");
+                listGrid.Children.Add(listView);
 
                 // Pfeiltasten rechts
                 var arrowAspectView = new AspectRatioView
