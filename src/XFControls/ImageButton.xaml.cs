@@ -246,10 +246,10 @@ namespace XFControls
                     theButton.CommandParameter = GetValue(CommandParameterProperty);
                     theGloss.CommandParameter = GetValue(CommandParameterProperty);
                     break;
-                // Only theButton is disabled. The gloss and its Clicked handlers are left
-                // unchanged.
+                // Both theButton and the gloss are disabled so neither raises Clicked.
                 case "IsEnabled":
                     theButton.IsEnabled = (bool)GetValue(IsEnabledProperty);
+                    theGloss.IsEnabled = (bool)GetValue(IsEnabledProperty);
                     break;
             }
         }
