@@ -47,7 +47,7 @@ namespace XFControls
 
 				// The match is by substring, so the first resource name containing the value wins;
 				// with no match the directly converted source is kept.
-				var name = ResourcePaths.FirstOrDefault(x => x.Contains(img));
+				var name = img == null ? null : ResourcePaths.FirstOrDefault(x => x.Contains(img));
 				if (name != null)
 					resouce = ImageSource.FromResource(name, typeof(MyImage));
 				theImage.Source = resouce;
