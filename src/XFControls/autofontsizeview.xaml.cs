@@ -102,9 +102,9 @@ namespace XFControls
                 bool update = false;
                 GroupInfo groupInfo;
                 if (_autoSizeGroups.TryGetValue(control.AutoSizeGroup, out groupInfo)) {
-                    // Only a grown minimum needs a full rescan; a shrunk one is handled by the
+                    // Only a grown or lost minimum needs a full rescan; a shrunk one is handled by the
                     // next branch.
-                    if (groupInfo.minControl == control && groupInfo.minSize < control.PreferredFontSize) {
+                    if (groupInfo.minControl == control && (groupInfo.minSize < control.PreferredFontSize || double.IsNaN(control.PreferredFontSize))) {
                         // If the control with current minimum preferred font size changed, and the new font size is larger, we need to recheck all controls
                         groupInfo.minSize = double.NaN;
                         foreach (IAutoFontSizeControl ctrl in groupInfo.controls) {
