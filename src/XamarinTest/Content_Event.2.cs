@@ -314,7 +314,7 @@ namespace XamarinTest
                     }
                     if ((m_irasproject.AlarmModel.SelectedEvent.Typ == DeviceType.DEV_SENSOR) || (m_irasproject.AlarmModel.SelectedEvent.Typ == DeviceType.DEV_MODUL))
                     {
-                        if (m_irasproject.AlarmModel.Api.BoxFeatures.NORASingleDetectorSupport == true && m_irasproject.AlarmModel.SelectedEvent.DeviceAddress != 0)
+                        if (m_irasproject.AlarmModel.Api.BoxFeatures?.NORASingleDetectorSupport == true && m_irasproject.AlarmModel.SelectedEvent.DeviceAddress != 0)
                             showfingericon = true;
                     }
                 }
