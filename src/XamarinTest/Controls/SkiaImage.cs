@@ -55,9 +55,19 @@ namespace XamarinTest.Controls
 			EnableTouchEvents = true;
 			Touch += SkiaImage_Touch;
 			PaintSurface += WebCamView_PaintSurface;
-			// Starts an endless polling loop for the control's lifetime; it is not awaited, so its
-			// exceptions are caught inside the loop.
+			// Starts the polling loop, which runs until the control is removed from its parent; it
+			// is not awaited, so its exceptions are caught inside the loop.
 			BackgroundTask();
+		}
+
+		bool m_stopped, m_running;
+
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			m_stopped = Parent == null;
+			if (!m_stopped && !m_running)
+				BackgroundTask();
 		}
 
 		private void SkiaImage_SizeChanged(object sender, EventArgs e)
@@ -269,7 +279,8 @@ namespace XamarinTest.Controls
 
 		private async void BackgroundTask()
 		{
-			while (true)
+			m_running = true;
+			while (!m_stopped)
 			{
 				try
 				{
@@ -296,6 +307,7 @@ namespace XamarinTest.Controls
 					System.Console.WriteLine(ex.ToString());
 				}
 			}
+			m_running = false;
 		}
 		public void Clear()
 		{
@@ -332,7 +344,9 @@ namespace XamarinTest.Controls
 					CurrentImgHash = currentimghash;
 					try
 					{
+						var oldImage = m_image;
 						Image = SKBitmap.Decode(ImgBytes);
+						oldImage?.Dispose();
 						InvalidateSurface();
 					}
 					catch (Exception ex)
