@@ -391,13 +391,17 @@ namespace XamarinTest
 						{
 							try
 							{
-								m_logobmp = SKBitmap.Decode(str);
+								var decoded = SKBitmap.Decode(str);
+								if (decoded != null)
+								{
+									m_logobmp = decoded;
+								}
 							}
 							catch (Exception e)
 							{
 								System.Console.WriteLine(e.ToString());
 							}
-							// The ID is recorded even if decoding throws. That failed logo is not
+							// The ID is recorded even if decoding fails. That failed logo is not
 							// retried, and m_logobmp keeps its previous bitmap.
 							m_lastid = m_project.UserSettings.FatLogoID;
 							dbpic = true;
