@@ -169,7 +169,7 @@ namespace XamarinTest
 				// Left and right header items fill rows independently, so a row is added only when
 				// either side reaches a row index not yet defined; rownr counts shown items, not
 				// rows.
-				if (Math.Max(colLeftnr, colRight) > rownr)
+				if (Math.Max(colLeftnr, colRight) > m_keyvaluegrid.RowDefinitions.Count)
 				{
 					m_keyvaluegrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 				}
