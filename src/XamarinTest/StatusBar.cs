@@ -251,8 +251,8 @@ namespace XamarinTest
 
         /// <summary>
         /// Bindable wrappers let the view model's Show*Img properties drive the plain CLR
-        /// properties. The default of false matches the backing fields, so no change callback fires
-        /// for it.
+        /// properties. Each default matches the state the constructor leaves, so no change callback
+        /// fires for it.
         /// </summary>
         public static BindableProperty ShowAkkuProperty = BindableProperty.Create("ShowAkku", typeof(bool), typeof(StatusBar), false, Xamarin.Forms.BindingMode.OneWay, null, ShowAkkuPropertyChanged);
         static void ShowAkkuPropertyChanged(BindableObject bindable, object oldValue, object newValue)
@@ -264,7 +264,7 @@ namespace XamarinTest
         /// Registered under the name "ShowFox", while the CLR property is ShowFoxTag. The callback
         /// forwards to ShowFoxTag.
         /// </summary>
-        public static BindableProperty ShowFoxImgProperty = BindableProperty.Create("ShowFox", typeof(bool), typeof(StatusBar), false, Xamarin.Forms.BindingMode.OneWay, null, ShowFoxImgPropertyChanged);
+        public static BindableProperty ShowFoxImgProperty = BindableProperty.Create("ShowFox", typeof(bool), typeof(StatusBar), true, Xamarin.Forms.BindingMode.OneWay, null, ShowFoxImgPropertyChanged);
         static void ShowFoxImgPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = bindable as StatusBar;

@@ -92,6 +92,8 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => project.LoginIncorrect);
             Assert.True(project.LoginIncorrect);
             Assert.False(project.IsConnected);
+            // No box features without a login, so the status bar shows no FoxTag icon.
+            Assert.DoesNotContain("foxtag", m_app.Do("screen"));
         }
 
         [Fact]
