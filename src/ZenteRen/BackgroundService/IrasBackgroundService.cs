@@ -23,6 +23,7 @@ namespace ZenteRen.BackgroundService
         // Static, so it survives repeated start commands; setup below runs only once per process
         // until OnDestroy clears it.
         private static bool _serviceRunning = false;
+        private static int _loopGeneration = 0;
 
         private static Context m_servicecontext;
         public static Context ServiceContext { get { return m_servicecontext; } }
@@ -114,10 +115,11 @@ namespace ZenteRen.BackgroundService
             // deb records the last step reached and is added to the crash report, so an exception
             // can be traced to its stage.
             int deb = 0;
+            int generation = ++_loopGeneration;
             try
             {
                 #region
-                while (_serviceRunning)
+                while (_serviceRunning && generation == _loopGeneration)
                 {                    
                     deb = 4;
                     // In the background with no project needing polling, the loop waits an extra
@@ -137,6 +139,7 @@ namespace ZenteRen.BackgroundService
 
 
                     deb = 15;
+                    if (generation != _loopGeneration) { break; }
                     Iras.Instance.DoWork();
                     deb = 16;
 
