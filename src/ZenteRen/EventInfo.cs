@@ -946,7 +946,7 @@ namespace ZenteRen
                     line.Append(temp);
                 }
                 // ab V12 kommen die Systemmeldungen per Text aus dem Server
-                else if (this.Typ == DeviceType.DEV_DUAL || this.Typ == DeviceType.DEV_COM)
+                else if ((this.Typ == DeviceType.DEV_DUAL || this.Typ == DeviceType.DEV_COM) && m_fatzeileOben != null)
                 {
                     if (m_fatzeileOben.Length > 21)
                     {
