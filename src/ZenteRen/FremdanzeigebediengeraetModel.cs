@@ -52,6 +52,10 @@ namespace ZenteRen
         /// while the state is half-updated.
         /// </summary>
         bool _suppressViewChange;
+        /// <summary>
+        /// Incremented by each UpdateFat call, so an older call can see that a newer one started.
+        /// </summary>
+        private int m_updategeneration;
 
         internal IFatModelView FatModelView
         {
@@ -168,6 +172,7 @@ namespace ZenteRen
         {
             try
             {
+                int generation = Interlocked.Increment(ref this.m_updategeneration);
                 _suppressViewChange = true;
                 Dictionary<int, List<EventInfo>> eventlist = this._api.GetCurrentEvents();
 
@@ -350,6 +355,8 @@ namespace ZenteRen
                 if (requestitem1 != null)
                 {
                     EventInfoDetail detailsFirst = await this._api.GetEventInfoDetailAsync(requestitem1);
+                    if (generation != Volatile.Read(ref this.m_updategeneration))
+                        return;
                     // Top, middle and bottom detail lines fill the three rows of the upper message
                     // area.
                     this.Zeile1 = detailsFirst.FatZeileOben;
@@ -366,6 +373,8 @@ namespace ZenteRen
                 if (requestitem2 != null)
                 {
                     EventInfoDetail detailsFirst = await this._api.GetEventInfoDetailAsync(requestitem2);
+                    if (generation != Volatile.Read(ref this.m_updategeneration))
+                        return;
                     this.Zeile4 = detailsFirst.FatZeileOben;
                     this.Zeile5 = detailsFirst.FatZeileMitte;
                     this.Zeile6 = detailsFirst.FatZeileUnten;
@@ -719,7 +728,7 @@ namespace ZenteRen
                         newlayer--;
                         if (newlayer < (int)AlarmType_e.Alarm)
                         {
-                            newlayer = maxlevel;
+                            newlayer = Math.Max(maxlevel, lookatlevel);
                         }
                     }
 
