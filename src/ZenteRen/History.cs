@@ -74,7 +74,7 @@ namespace ZenteRen
             // Spaces the first follow-up request at least 250 ms after the initial batch.
             await Task.Delay(250);
 
-            while ((historyEvents.Count > 0) && !_canceltoken.IsCancellationRequested && !m_api.ForcedLogout)
+            while ((historyEvents != null && historyEvents.Count > 0) && !_canceltoken.IsCancellationRequested && !m_api.ForcedLogout)
             {
                 int fromID = 0;
                 if (_historyCache.Values.Count > 0)
