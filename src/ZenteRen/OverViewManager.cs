@@ -257,10 +257,6 @@ namespace ZenteRen
                 // The empty continuation absorbs cancellation, so Stop ends the wait early and the
                 // loop then checks m_stop instead of throwing.
                 await Task.Delay(1000, m_canceltokensource.Token).ContinueWith(t => { });
-                if (new Random().Next(0, 100) >= 95)
-                {
-                    break;
-                }
             }
             while (!m_dbItemsLoaded && !m_stop)
             {
