@@ -850,7 +850,8 @@ namespace ZenteRen
             updateFromView();
             // The scheme comes from the HTTPS switch. updateFromView has already stripped any
             // scheme the user typed.
-            Device.OpenUri(new Uri((_settings.IsHttpsEnabled ? "https://" : "http://") + _settings.ServerUrl));
+            if (Uri.TryCreate((_settings.IsHttpsEnabled ? "https://" : "http://") + _settings.ServerUrl, UriKind.Absolute, out Uri uri))
+                Device.OpenUri(uri);
             
 
         }
@@ -1040,7 +1041,7 @@ namespace ZenteRen
             {
                 _settings.IsHttpsEnabled = m_SwUseSsl.IsToggled;
                 _settings.IsUnknownHttpsEnabled = m_SwUseUnknownSsl.IsToggled;
-                _settings.ServerUrl = m_EntryServer.Text;
+                _settings.ServerUrl = m_EntryServer.Text ?? "";
                 if (_settings.ServerUrl.ToLower().StartsWith("https://"))
                 {
                     _settings.ServerUrl = _settings.ServerUrl.Remove(0, 8);

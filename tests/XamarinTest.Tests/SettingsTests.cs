@@ -112,5 +112,18 @@ namespace XamarinTest.Tests
             Assert.Contains("entry \"127.0.0.1\"", m_app.Do("screen"));
             m_app.Do("back");
         }
+
+        [Fact]
+        public void OpenInBrowserTakesTheTypedServerAndOpensNothingWithoutOne()
+        {
+            m_app.Do("tap Projekt hinzufügen");
+            m_app.Do("tap IRAS ServerBox");
+            string printed = m_app.Do("tap Projekt im Browser öffnen");
+            Assert.DoesNotContain("crash:", printed);
+            Assert.DoesNotContain("open:", printed);
+            m_app.Do("type " + m_app.Number(m_app.Do("screen"), "^entry", 0) + " example.org");
+            Assert.Contains("open: http://example.org", m_app.Do("tap Projekt im Browser öffnen"));
+            m_app.Do("back");
+        }
     }
 }
