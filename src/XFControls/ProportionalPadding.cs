@@ -39,8 +39,7 @@ namespace XFControls
 
         void SetViewPadding()
         {
-            Thickness thickness = GetPaddingFromValue(_view, _proportionalPadding);
-            _view.Padding = thickness;
+            _view.Padding = GetPaddingFromValue(_view, _proportionalPadding);
         }
 
 

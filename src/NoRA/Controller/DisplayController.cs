@@ -204,8 +204,8 @@ namespace NoRA.Controller
                 _view.DisplayShowInput = false;
 
                 // No event list and no level, so the status line is built without event data.
-                StatusLinePrinter _showLogo = new StatusLinePrinter(null, null, 0, false, DisplayColumns);
-                _view.DisplayZeile6 = _showLogo.PrintLine();
+                StatusLinePrinter _statusLinePrinter = new StatusLinePrinter(null, null, 0, false, DisplayColumns);
+                _view.DisplayZeile6 = _statusLinePrinter.PrintLine();
             }
         }
 
@@ -550,14 +550,13 @@ namespace NoRA.Controller
         /// </summary>
         public virtual async Task<bool> SendBedienung(Bedienung.Command befehl, EreignisObject objekt, EreignisObject _objectto = null)
         {
-            EreignisObject _objectfrom = objekt;
             // Without a separate end object, the range covers just the one object.
             EreignisObject _objectTo = _objectto == null ? objekt : _objectto;
 
             var bef = new Bedienung();
             bef.Befehl = befehl;
             bef.Bereich = new ZustandsBereich();
-            bef.Bereich.From = _objectfrom;
+            bef.Bereich.From = objekt;
             bef.Bereich.To = _objectTo;
 
             return await SendBedienung(bef);
@@ -585,14 +584,14 @@ namespace NoRA.Controller
             LogMenuItem(_textMenu.MainMenu, 0);
         }
 
-        private void LogMenuItem(TextMenuItem menu, int v)
+        private void LogMenuItem(TextMenuItem menu, int depth)
         {
             // Four spaces per menu depth, so depth 2 is indented by 8.
-            string _indent = new string(' ', v * 4);
+            string _indent = new string(' ', depth * 4);
             Log.Write(LogCategory.Menu, _indent + menu.Name);
             for (int i = 0; i < menu.Subitems.Count; i++)
             {
-                LogMenuItem(menu.Subitems[i], v + 1);
+                LogMenuItem(menu.Subitems[i], depth + 1);
             }
         }
         #endregion User-Guide?!

@@ -241,7 +241,7 @@ namespace NoRA.Controller
         private void CheckEvents(object data)
         {
             _levelId = FindNextLevelWithEvents(1);
-            if (_levelId >= 1 && _levelId <= 255)
+            if (_levelId >= ZenteRen.Constants.LAYER_MIN_FAT_LAYER && _levelId <= ZenteRen.Constants.LAYER_MAX_FAT_LAYER)
             {
                 _stm.Event(Events.EventExists);
                 return;
@@ -257,7 +257,7 @@ namespace NoRA.Controller
         private void NextEbene(object obj)
         {
             _levelId = FindNextLevelWithEvents(_levelId + 1);
-            if (_levelId >= 1 && _levelId <= 255)
+            if (_levelId >= ZenteRen.Constants.LAYER_MIN_FAT_LAYER && _levelId <= ZenteRen.Constants.LAYER_MAX_FAT_LAYER)
             {
                 _eventIndex = 0;
                 _stm.Event(Events.Update);
@@ -290,7 +290,7 @@ namespace NoRA.Controller
                     }
                 }
             }
-            return 1 << 12;
+            return ZenteRen.Constants.LAYER_UNKNOWN;
         }
 
         class InputData

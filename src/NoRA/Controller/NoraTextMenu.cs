@@ -285,9 +285,7 @@ namespace NoRA.Controller
 					// null, which leaves the group text blank.
 					NoraObjekt gruppenObj = gruppe.MelderListe.Find(elem => elem.Melder == 0);
 
-                    var text = gruppenObj?.MelderText;
-	                
-                    var name = string.Format("Gruppe {0}: {1}", gruppe.Nummer, text);
+                    var name = string.Format("Gruppe {0}: {1}", gruppe.Nummer, gruppenObj?.MelderText);
 
                     // Removing the group object leaves only real detectors in the list shown one
                     // level down.

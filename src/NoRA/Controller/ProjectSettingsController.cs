@@ -91,9 +91,7 @@ namespace NoRA.Controller
             Update();
 
             // Single throws if the new project isn't in the list exactly once after Update.
-            var selectProject = _viewModel.ProjektListe.Where(p => p.OriginalProject == project).Single();
-
-            _viewModel.SelectedProject = selectProject;
+            _viewModel.SelectedProject = _viewModel.ProjektListe.Where(p => p.OriginalProject == project).Single();
         }
 
         public async void RemoveProject(object project)

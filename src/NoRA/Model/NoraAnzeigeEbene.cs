@@ -6,7 +6,7 @@ namespace NoRA.Model
     /// </summary>
     public class NoraAnzeigeEbene
     {
-        public int Id { get; set; } = 4096;
+        public int Id { get; set; } = ZenteRen.Constants.LAYER_UNKNOWN;
         public string Name { get; set; } = string.Empty;
         public ZenteRen.Codes Code { get; set; } = ZenteRen.Codes.code_anzahl;
     }

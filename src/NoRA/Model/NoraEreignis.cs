@@ -20,14 +20,14 @@ namespace NoRA.Model
         public string MelderText;     // Melder-Klartext als Ziel/Ursache
 
         public NoraEreignis(int zentrale, long gruppe, int melder)
-            : this((DeviceType)199, (Codes)103, zentrale, gruppe, melder)
+            : this(DeviceType.DEV_GRPMELD, Codes.code_anzahl, zentrale, gruppe, melder)
         { }
         
         /// <summary>
         /// Uses layer 4096 and the display name looked up for the code.
         /// </summary>
         public NoraEreignis(DeviceType typ, Codes code, int zentrale, long gruppe, int melder)
-            : this(4096, typ, code, Helper.CodeToString.Get(code), zentrale, gruppe, melder, "")
+            : this(Constants.LAYER_UNKNOWN, typ, code, Helper.CodeToString.Get(code), zentrale, gruppe, melder, "")
         { }
         
         /// <summary>
@@ -118,7 +118,7 @@ namespace NoRA.Model
         private static DeviceType GetTyp(int typ, ref int melder)
         {
             if (typ < 147 && typ != 33)
-                typ = 199;
+                typ = (int)DeviceType.DEV_GRPMELD;
             if (typ == 33)
             {
                 typ = melder;
@@ -134,11 +134,11 @@ namespace NoRA.Model
                 return info.Code;
             switch (info.LayerId)
             {
-                case 1:
+                case Constants.LAYER_FIRE:
                     return Codes.feuer;
-                case 2:
+                case Constants.LAYER_FAULT:
                     return Codes.stoe;
-                case 3:
+                case Constants.LAYER_DISABLE:
                     return Codes.absch;
                 default:
                     return Codes.code_anzahl;

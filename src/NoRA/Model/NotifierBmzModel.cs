@@ -146,7 +146,7 @@ namespace NoRA.Model
                     // get an empty text.
                     var text = (details == null) ? "" : details.FreeText ?? details.Details;
                     // Types at or below DEV_EVENT_CODE_MIN are reported as DEV_GRPMELD.
-                    result.Add(new NoraObjekt((DeviceType)eventInfo.Typ > DeviceType.DEV_EVENT_CODE_MIN ? eventInfo.Typ : DeviceType.DEV_GRPMELD,
+                    result.Add(new NoraObjekt(eventInfo.Typ > DeviceType.DEV_EVENT_CODE_MIN ? eventInfo.Typ : DeviceType.DEV_GRPMELD,
                         eventInfo.NotifierBMZNumber, eventInfo.Gruppe, eventInfo.Melder, eventInfo.Loop, eventInfo.DeviceAddress,
                         "", text));
                 }

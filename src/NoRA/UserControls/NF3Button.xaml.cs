@@ -12,7 +12,7 @@ namespace NoRA.UserControls
 		#region Public Properties
 		public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(propertyName: nameof(BackgroundColor), returnType: typeof(Xamarin.Forms.Color), declaringType: typeof(NF3Button), defaultValue: Xamarin.Forms.Color.White);
 		public static readonly BindableProperty ImageProperty = BindableProperty.Create(propertyName: nameof(Image), returnType: typeof(string), declaringType: typeof(NF3Button));
-		public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(propertyName: nameof(InputTransparent), returnType: typeof(bool), declaringType: typeof(NF3Button), defaultValue: (bool)false);
+		public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(propertyName: nameof(InputTransparent), returnType: typeof(bool), declaringType: typeof(NF3Button), defaultValue: false);
 		public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(propertyName: nameof(CornerRadius), returnType: typeof(int), declaringType: typeof(NF3Button), defaultValue: 3);
 		public static readonly BindableProperty ImagePaddingProperty = BindableProperty.Create(propertyName: nameof(ImagePadding), returnType: typeof(string), declaringType: typeof(NF3Button), defaultValue: string.Empty);
 		public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(propertyName: nameof(HasShadow), returnType: typeof(bool), declaringType: typeof(NF3Button), defaultValue: false);
@@ -85,7 +85,7 @@ namespace NoRA.UserControls
 		public object CommandParameter
 		{
 			get { return GetValue(CommandParameterProperty); }
-			set { SetValue(CommandParameterProperty, (object)value); }
+			set { SetValue(CommandParameterProperty, value); }
 		}
         #endregion
 
@@ -151,9 +151,8 @@ namespace NoRA.UserControls
 		{
 			// Half the smaller side of the background button, rounded to the nearest integer,
 			// makes it a circle or pill; an 80×61 button gives 30.5 + 0.5 = 31.
-			int cr = (int)(Math.Min(backgroundBtn.Width, backgroundBtn.Height) / 2.0 + 0.5);
 			// Runs on every resize, so it replaces any CornerRadius set from outside.
-			CornerRadius = cr;
+			CornerRadius = (int)(Math.Min(backgroundBtn.Width, backgroundBtn.Height) / 2.0 + 0.5);
 		}
 
 		/// <summary>
