@@ -227,7 +227,7 @@ namespace XamarinTest.Controls
             {            
                 // Fields are zero-padded: BMZ 3 becomes "03", group 12 becomes "00000012", Melder
                 // 0 becomes "00".
-                Dictionary<string, string> library = new Dictionary<string, string>()
+                Dictionary<string, string> parameters = new Dictionary<string, string>()
                 {
                     {"BMZ", string.Format("{0}",commandlist[i].BMZ.ToString("00")) },
                     {"GRUPPE", string.Format("{0}",commandlist[i].Gruppe.ToString("00000000")) },
@@ -241,11 +241,11 @@ namespace XamarinTest.Controls
                     // quick reply is not missed.
                     commandlist[i].boInTestModeGeschaltetErwarteBestaetigung = true;
                     m_project.Api.TimerWarteAufTestBestaetigung();
-                    await m_project.Api.ExecuteCommand("BEF_TESTBETRIEB_EIN", "0C", library);
+                    await m_project.Api.ExecuteCommand("BEF_TESTBETRIEB_EIN", "0C", parameters);
                 }
                 else
                 {
-                    await m_project.Api.ExecuteCommand("BEF_TESTBETRIEB_AUS", "0D", library);        
+                    await m_project.Api.ExecuteCommand("BEF_TESTBETRIEB_AUS", "0D", parameters);        
                 }
 
                 bool success = false;

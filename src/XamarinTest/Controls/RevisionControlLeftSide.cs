@@ -25,10 +25,10 @@ namespace XamarinTest.Controls
         {
             // Phones use a 12 pt page label instead of 20 pt so the page text fits the narrower
             // middle column.
-            double fonts = 20;
+            double fontSize = 20;
             if (Device.Idiom == TargetIdiom.Phone)
             {
-                fonts = 12;
+                fontSize = 12;
             }
 
 
@@ -124,36 +124,36 @@ namespace XamarinTest.Controls
             pagegrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
 
-            var ofimg = new ImageClassUsed() { Source = App.GetResourceIMG("previous.png") };
-            var offimg = new ImageClassUsed() { Source = App.GetResourceIMG("next.png") };
-            var fimg = new ImageClassUsed() { Source = App.GetResourceIMG("first.png") };
-            var ffimg = new ImageClassUsed() { Source = App.GetResourceIMG("last.png") };
+            var prevImg = new ImageClassUsed() { Source = App.GetResourceIMG("previous.png") };
+            var nextImg = new ImageClassUsed() { Source = App.GetResourceIMG("next.png") };
+            var firstImg = new ImageClassUsed() { Source = App.GetResourceIMG("first.png") };
+            var lastImg = new ImageClassUsed() { Source = App.GetResourceIMG("last.png") };
 
             {
                 TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                 tapGestureRecognizer.Tapped += TapPrevGestureRecognizer_Tapped;
-                ofimg.GestureRecognizers.Add(tapGestureRecognizer);
+                prevImg.GestureRecognizers.Add(tapGestureRecognizer);
 
                 TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
                 tapGestureRecognizer2.Tapped += TapNextGestureRecognizer_Tapped;
-                offimg.GestureRecognizers.Add(tapGestureRecognizer2);
+                nextImg.GestureRecognizers.Add(tapGestureRecognizer2);
 
                 TapGestureRecognizer tapGestureRecognizer3 = new TapGestureRecognizer();
                 tapGestureRecognizer3.Tapped += TapFirstGestureRecognizer_Tapped;
-                fimg.GestureRecognizers.Add(tapGestureRecognizer3);
+                firstImg.GestureRecognizers.Add(tapGestureRecognizer3);
 
                 TapGestureRecognizer tapGestureRecognizer4 = new TapGestureRecognizer();
                 tapGestureRecognizer4.Tapped += TapLastGestureRecognizer_Tapped;
-                ffimg.GestureRecognizers.Add(tapGestureRecognizer4);
+                lastImg.GestureRecognizers.Add(tapGestureRecognizer4);
             }
 
             // Five equal columns: first, previous, page label in the middle, next, last.
-            pagegrid.Children.Add(fimg, 0, 0);
-            pagegrid.Children.Add(ofimg, 1, 0);
-            pagegrid.Children.Add(offimg, 3, 0);
-            pagegrid.Children.Add(ffimg, 4, 0);
+            pagegrid.Children.Add(firstImg, 0, 0);
+            pagegrid.Children.Add(prevImg, 1, 0);
+            pagegrid.Children.Add(nextImg, 3, 0);
+            pagegrid.Children.Add(lastImg, 4, 0);
 
-            m_page = new Label { BackgroundColor = IrasColors.GliederungselementBackground, TextColor = IrasColors.GliederungselementTextcolor, FontSize = fonts, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center };
+            m_page = new Label { BackgroundColor = IrasColors.GliederungselementBackground, TextColor = IrasColors.GliederungselementTextcolor, FontSize = fontSize, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center };
             m_page.SetBinding(Label.TextProperty, "PageText");
 
             pagegrid.Children.Add(m_page, 2, 0);

@@ -191,8 +191,7 @@ namespace XamarinTest.Controls
                             checklist = await currentproject.Api.GetChecklist(currentproject.Api.RevisionPollID.ToString(), currentproject.Api.BoxFeatures.ChecklistSign, true);
                         }
                     }
-                    Page p = new PrueflistenPage(checklist, currentproject.Api, currentproject.Api.RevisionPollID.ToString());
-                    await IRASMainPage.Instance.Navigation.PushAsync(p);
+                    await IRASMainPage.Instance.Navigation.PushAsync(new PrueflistenPage(checklist, currentproject.Api, currentproject.Api.RevisionPollID.ToString()));
                 }
                 catch (Exception ex)
                 {
@@ -510,8 +509,7 @@ namespace XamarinTest.Controls
 
                         if (results.Count > 0)
                         {
-                            EventInfo nextTarget = results[0];
-                            m_parent.LeftSide.ShowSearch(nextTarget);
+                            m_parent.LeftSide.ShowSearch(results[0]);
                         }
                     }
                 }

@@ -72,7 +72,7 @@ namespace XamarinTest.Controls
                     // The mode is set before the tab is activated so that the tab opens already in
                     // event mode.
                     Content_Event.Instance.ContentMode = Content_Event.ContentMode_e.Events;
-                    m_proj.AlarmModel.ActivateTab(2000, true);
+                    m_proj.AlarmModel.ActivateTab(Constants.LAYER_OVERVIEW, true);
                 }
             }
 

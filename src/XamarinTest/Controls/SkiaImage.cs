@@ -54,7 +54,7 @@ namespace XamarinTest.Controls
 
 			EnableTouchEvents = true;
 			Touch += SkiaImage_Touch;
-			PaintSurface += WebCamView_PaintSurface;
+			PaintSurface += SkiaImage_PaintSurface;
 			// Starts the polling loop, which runs until the control is removed from its parent; it
 			// is not awaited, so its exceptions are caught inside the loop.
 			BackgroundTask();
@@ -98,8 +98,8 @@ namespace XamarinTest.Controls
 			double w = (Image.Width / maxscale);
 			double h = (Image.Height / maxscale);
 
-			m_currentrect.Left = (float)((double)(CanvasSize.Width - w) / (double)2);
-			m_currentrect.Top = (float)((double)(CanvasSize.Height - h) / (double)2);
+			m_currentrect.Left = (float)((CanvasSize.Width - w) / 2);
+			m_currentrect.Top = (float)((CanvasSize.Height - h) / 2);
 			m_currentrect.Right = (float)(m_currentrect.Left + w);
 			m_currentrect.Bottom = (float)(m_currentrect.Top + h);
 
@@ -211,7 +211,7 @@ namespace XamarinTest.Controls
 
 		#endregion Touch
 
-		private void WebCamView_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
+		private void SkiaImage_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
 		{
 			// Identity matrix is not restored before drawing, so SetMatrix replaces whatever the
 			// canvas held.

@@ -170,7 +170,7 @@ namespace XamarinTest.Droid
             Systemtools.ConsoleWriteLine("Download finished: " + dl.Exportname + " (" + dl.MimeType + ")");
         }
 
-        readonly string[] PermissionsLocation =
+        readonly string[] PermissionsStorage =
            {
                   Manifest.Permission.WriteExternalStorage,
                   Manifest.Permission.ReadExternalStorage
@@ -179,13 +179,13 @@ namespace XamarinTest.Droid
            {
                  Manifest.Permission.ReceiveBootCompleted};
 
-        TaskCompletionSource<bool> m_tcslocation;
+        TaskCompletionSource<bool> m_tcsstorage;
         TaskCompletionSource<bool> m_tcsboot;
         /// <summary>
         /// These request codes tell the two permission requests apart in
         /// OnRequestPermissionsResult.
         /// </summary>
-        const int RequestLocationId = 0;
+        const int RequestStorageId = 0;
         const int BootCompletedId = 1;
         async void StartPollTaskAsync()
         {
@@ -218,9 +218,9 @@ namespace XamarinTest.Droid
         /// </summary>
         public TaskCompletionSource<bool> createPermissionRequestStorage()
         {
-            m_tcslocation = new TaskCompletionSource<bool>();
-            Instance.RequestPermissions(PermissionsLocation, RequestLocationId);
-            return m_tcslocation;
+            m_tcsstorage = new TaskCompletionSource<bool>();
+            Instance.RequestPermissions(PermissionsStorage, RequestStorageId);
+            return m_tcsstorage;
         }
         public TaskCompletionSource<bool> createPermissionRequestBoot()
         {
@@ -232,21 +232,21 @@ namespace XamarinTest.Droid
         {
             switch (requestCode)
             {
-                case RequestLocationId:
+                case RequestStorageId:
                     {
                         // A result that arrives with no pending request is ignored.
-                        if (m_tcslocation == null)
+                        if (m_tcsstorage == null)
                             break;
 
                         // Only the first permission's result is checked. An empty result, as from
                         // a cancelled dialog, counts as denied.
                         if (grantResults.Length > 0 && grantResults[0] == global::Android.Content.PM.Permission.Granted)
                         {
-                            m_tcslocation.TrySetResult(true);
+                            m_tcsstorage.TrySetResult(true);
                         }
                         else
                         {
-                            m_tcslocation.TrySetResult(false);
+                            m_tcsstorage.TrySetResult(false);
                         }
                     }
                     break;
@@ -337,7 +337,7 @@ namespace XamarinTest.Droid
                     await Task.Delay(2500);
 
                     var notificationManager = (NotificationManager)MainActivity.Instance.ApplicationContext.GetSystemService(Context.NotificationService);
-                    notificationManager.Cancel(1000);
+                    notificationManager.Cancel(IrasBasicApp.NOTIFICATION_BACKGROUND_SERVICE);
                     notificationManager.Cancel(1001);
                     notificationManager.CancelAll();
                 });
