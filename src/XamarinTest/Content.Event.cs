@@ -431,11 +431,11 @@ namespace XamarinTest
 			{
 				lock (Iras.Instance.ProjectLock)
 				{
-					IrasProject iprojjojtttt = Iras.Instance.GetProjects().Where(x => x.UserSettings.PartentUniqueID == _proj.UserSettings.UniqueID &&
-						x.UserSettings.ProjectType == 2 && x.UserSettings.WBProject == _proj.Api.ActiveWBProjID).FirstOrDefault();
-					if (iprojjojtttt != null)
+					IrasProject activeChildProject = Iras.Instance.GetProjects().Where(x => x.UserSettings.PartentUniqueID == _proj.UserSettings.UniqueID &&
+						x.UserSettings.ProjectType == (int)ProjectType_e.WartungsBoxProj && x.UserSettings.WBProject == _proj.Api.ActiveWBProjID).FirstOrDefault();
+					if (activeChildProject != null)
 					{
-						m_irasproject = iprojjojtttt;
+						m_irasproject = activeChildProject;
 					}
 				}
 

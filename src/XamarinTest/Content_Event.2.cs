@@ -199,7 +199,7 @@ namespace XamarinTest
                  * dann Übersicht beibehalten
                  * 
                  * */
-                case 2000:
+                case Constants.LAYER_OVERVIEW:
                     // Toggle chooses control groups over plain groups; m_overviewlistsource is
                     // kept so the selection below goes to the list that is shown.
                     if (m_irasproject.AlarmModel.OverViewManager.Toggle)
@@ -231,7 +231,7 @@ namespace XamarinTest
                     m_naviGrid.IsVisible = false;
                     m_searchgrid.IsVisible = false;
                     // Tab 2002 shows the event list but leaves OverviewShown as it was.
-                    if (m_irasproject.AlarmModel.CurrentTab != 2002)
+                    if (m_irasproject.AlarmModel.CurrentTab != Constants.LAYER_REVISION)
                         m_irasproject.AlarmModel.OverViewManager.OverviewShown = false;
                     break;
             }
@@ -252,7 +252,7 @@ namespace XamarinTest
             {
                 // In the overview the matching entry is also selected there; m_overviewlistsource
                 // was set by the switch above in the same call.
-                if (m_irasproject.AlarmModel.CurrentTab == 2000)
+                if (m_irasproject.AlarmModel.CurrentTab == Constants.LAYER_OVERVIEW)
                     m_overviewlistsource.SelectItem(m_irasproject.AlarmModel.SelectedEvent,false);
 
                 // An entry matches on BMZ, Gruppe, Melder and Typ; if several match, the first is

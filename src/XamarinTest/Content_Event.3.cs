@@ -17,13 +17,13 @@ namespace XamarinTest
         {
             // Font size for the search box, level label and page label. Phones get 12 instead of
             // 20 so the narrow 25% left column still fits the text.
-            double u = 20;
+            double fontSize = 20;
             if (Device.Idiom == TargetIdiom.Phone)
-                u = 12;
+                fontSize = 12;
 
             // Outer split: 25 star units for the left pane and 75 for the right, which is a
             // quarter and three quarters of the width.
-            Grid gmh = new Grid
+            Grid outerGrid = new Grid
             {
                 IsVisible = false,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -42,7 +42,7 @@ namespace XamarinTest
             // Left pane rows: the level header, the search row, the list area and the page
             // navigation. The three fixed rows reuse the event cell height so they line up with
             // the list rows.
-            Grid gml = new Grid
+            Grid leftGrid = new Grid
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -109,7 +109,7 @@ namespace XamarinTest
             m_searchtext = new Entry
             {
                 Margin = new Thickness(6,1,1,1),
-                FontSize = u,
+                FontSize = fontSize,
                 TextColor = IrasColors.TextBoxText,
                 BackgroundColor = IrasColors.TextBoxBackground,
             };
@@ -126,7 +126,7 @@ namespace XamarinTest
                 TextColor = IrasColors.GliederungselementTextcolor,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontSize = u,
+                FontSize = fontSize,
                 Text = "",
             };
 
@@ -168,15 +168,15 @@ namespace XamarinTest
 
             Help.CreateHelper(ebenegrid, m_ebene, "ContentEvent_ebene", 0, 0, 1, 1);
 
-            gml.Children.Add(ebenegrid, 0, 0);
+            leftGrid.Children.Add(ebenegrid, 0, 0);
             // The background BoxView goes into row 1 before the search grid, so it is drawn
             // underneath it.
-            gml.Children.Add(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 0, 1);
-            gml.Children.Add(m_searchgrid, 0, 1);
+            leftGrid.Children.Add(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 0, 1);
+            leftGrid.Children.Add(m_searchgrid, 0, 1);
             // The event list and the overview share row 2. Only one of them should be visible at a
             // time, or they overlap.
-            gml.Children.Add(m_listviewEvents, 0, 2);
-            Help.CreateHelper(gml, m_listviewOverview, "ContentEventListe", 0, 2, 1, 1);
+            leftGrid.Children.Add(m_listviewEvents, 0, 2);
+            Help.CreateHelper(leftGrid, m_listviewOverview, "ContentEventListe", 0, 2, 1, 1);
 
             // Navigation columns split 1:1:2:1:1. First and previous sit on the left, the page
             // label in the wider middle, and next and last on the right.
@@ -231,7 +231,7 @@ namespace XamarinTest
             {
                 BackgroundColor = IrasColors.GliederungselementBackground,
                 TextColor = IrasColors.GliederungselementTextcolor,
-                FontSize = u,
+                FontSize = fontSize,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
             };
@@ -248,8 +248,8 @@ namespace XamarinTest
 
             m_naviGrid.Children.Add(m_page, 2, 0);
 
-            gml.Children.Add(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 0, 3);
-            Help.CreateHelper(gml, m_naviGrid, "ContentEventNavi", 0, 3, 1, 1);
+            leftGrid.Children.Add(new BoxView() { BackgroundColor = IrasColors.GliederungselementBackground }, 0, 3);
+            Help.CreateHelper(leftGrid, m_naviGrid, "ContentEventNavi", 0, 3, 1, 1);
 
             // Right pane. Row 0 is the button bar, at the same fixed height as the list rows. Rows
             // 1 and 2 split the rest 5:60. Column 0 takes 8 of 12 width parts, and the four button
@@ -368,10 +368,10 @@ namespace XamarinTest
 
             // The right pane is added before the left pane. The two panes sit in separate columns,
             // so the order does not change the layout.
-            gmh.Children.Add(m_rightgrid, 1, 0);
-            gmh.Children.Add(gml, 0, 0);
+            outerGrid.Children.Add(m_rightgrid, 1, 0);
+            outerGrid.Children.Add(leftGrid, 0, 0);
 
-            return (gmh);
+            return (outerGrid);
         }
 
         /// <summary>

@@ -30,21 +30,21 @@ namespace XamarinTest
 
 
 
-                Label l1 = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
+                Label timeLabel = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
                 BindingMode bm = BindingMode.Default;
-                l1.SetBinding(Label.TextProperty, "Time", bm, null, null);
+                timeLabel.SetBinding(Label.TextProperty, "Time", bm, null, null);
 
 
-                Label l2 = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
+                Label addressLabel = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
 
                 bm = BindingMode.Default;
-                l2.SetBinding(Label.TextProperty, "Text", bm, null, null);
+                addressLabel.SetBinding(Label.TextProperty, "Text", bm, null, null);
 
 
 
-                Label l3 = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
+                Label valueLabel = new Label { FontSize = fontsize, VerticalTextAlignment = TextAlignment.Start, Margin = new Thickness(3), TextColor = IrasColors.ListItemTextColor };
                 bm = BindingMode.Default;
-                l3.SetBinding(Label.TextProperty, "ValueText", bm, null, null);
+                valueLabel.SetBinding(Label.TextProperty, "ValueText", bm, null, null);
 
 
 
@@ -60,9 +60,9 @@ namespace XamarinTest
 
                 // Children.Add takes column then row, so these fill columns 1 to 3 of the single
                 // row.
-                mg.Children.Add(l1, 1, 0);
-                mg.Children.Add(l2, 2, 0);
-                mg.Children.Add(l3, 3, 0);
+                mg.Children.Add(timeLabel, 1, 0);
+                mg.Children.Add(addressLabel, 2, 0);
+                mg.Children.Add(valueLabel, 3, 0);
 
 
                 this.View = mg;

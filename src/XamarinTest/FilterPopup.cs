@@ -100,15 +100,15 @@ namespace XamarinTest
             {
                 // Fallback content if building the dialog throws. Result may already be Pending,
                 // and Filter is set if the failure came after that assignment.
-                var grid = new StackLayout()
+                var fallbackLayout = new StackLayout()
                 {
                     BackgroundColor = IrasColors.GliederungselementBackground,
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center,
                     Padding = 20,
                 };
-                grid.Children.Add(new Label { TextColor = IrasColors.GliederungselementTextcolor, Text=Txt.Get(Text.HelpPopupError)});
-                this.Content = grid;
+                fallbackLayout.Children.Add(new Label { TextColor = IrasColors.GliederungselementTextcolor, Text=Txt.Get(Text.HelpPopupError)});
+                this.Content = fallbackLayout;
             }
             
         }

@@ -199,7 +199,7 @@ namespace XamarinTest
 
             List<string> exporttypes = Download.getExportOptionItems(m_project.Api.ExportoptionsHistory );
 
-            var action = await ((Page)IRASMainPage.Instance).DisplayActionSheet(Txt.Get(Text.ExportiereHistDoc), Txt.Get(Text.Abbrechen), null, exporttypes.ToArray());
+            var action = await IRASMainPage.Instance.DisplayActionSheet(Txt.Get(Text.ExportiereHistDoc), Txt.Get(Text.Abbrechen), null, exporttypes.ToArray());
 
             if (exporttypes.Contains(action))
             {

@@ -220,14 +220,12 @@ namespace XamarinTest
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			Thickness safeInsets = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
-			Padding = safeInsets;
+			Padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
 		}
 
 		private void Buttonneu_Clicked(object sender, EventArgs e)
 		{
-			var settingsPage = new ProjectSettingsPage(this, null);
-			Navigation.PushAsync(settingsPage);
+			Navigation.PushAsync(new ProjectSettingsPage(this, null));
 		}
 
 		private void SelectIrasProject(IrasProject _proj)

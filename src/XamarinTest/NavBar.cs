@@ -21,8 +21,7 @@ namespace XamarinTest
 		public static NavBar Instance;
 		private List<INavBarItem> m_navbaritems;
 		/// <summary>
-		/// Column indexes of the icons inside m_icongrid. ShowFat and ShowFbf pass 1 and 2
-		/// directly, so those literals must stay in step with FAT and FBF here.
+		/// Column indexes of the icons inside m_icongrid.
 		/// </summary>
 		private enum IconPos_e
 		{
@@ -63,7 +62,7 @@ namespace XamarinTest
 		private bool m_showFbf;
 		private string m_lastlogohash;
 		private string logourl;
-		private object lockdictopy = new object();
+		private object m_lockdictcopy = new object();
 		/// <summary>
 		/// Shared by all instances. It only numbers UiChanged runs so their start log lines can be
 		/// told apart.
@@ -169,13 +168,12 @@ namespace XamarinTest
 			};
 			m_docsimg = new ImgSpinCointainer() { Source = App.GetResourceIMG("document_map_down.png"), HeightRequest = Sizes.NavBarElementsHeight, WidthRequest = Sizes.NavBarElementsHeight };
 			m_docsimg.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnDocuments()), NumberOfTapsRequired = 1 });
-			double scale = 8.0;
 			m_doccount = new Xamarin.Forms.Label
 			{
 				HorizontalTextAlignment = TextAlignment.Center,
 				VerticalTextAlignment = TextAlignment.Center,
 				TextColor = Xamarin.Forms.Color.White,
-				FontSize = scale,
+				FontSize = 8.0,
 			};
 			m_doccountframe = new Xamarin.Forms.Frame()
 			{
@@ -474,7 +472,7 @@ namespace XamarinTest
 					m_showFat = value;
 					if (m_showFat)
 					{
-						m_helperfatview = Help.CreateHelper(m_icongrid, m_fatimg, "NavBarFatIcon", 1, 0, 1, 1);
+						m_helperfatview = Help.CreateHelper(m_icongrid, m_fatimg, "NavBarFatIcon", (int)IconPos_e.FAT, 0, 1, 1);
 					}
 					else
 					{
@@ -499,7 +497,7 @@ namespace XamarinTest
 					m_showFbf = value;
 					if (m_showFbf)
 					{
-						m_helperfbfview = Help.CreateHelper(m_icongrid, m_fbfimg, "NavBarFbfIcon", 2, 0, 1, 1);
+						m_helperfbfview = Help.CreateHelper(m_icongrid, m_fbfimg, "NavBarFbfIcon", (int)IconPos_e.FBF, 0, 1, 1);
 					}
 					else
 					{
@@ -523,8 +521,7 @@ namespace XamarinTest
 				try
 				{
 					m_settingsimg.IsBusy = true;
-					var s = new SettingsPage();
-					await IRASMainPage.Instance.Navigation.PushAsync(s);
+					await IRASMainPage.Instance.Navigation.PushAsync(new SettingsPage());
 				}
 				catch (Exception ex)
 				{
@@ -569,7 +566,7 @@ namespace XamarinTest
 				Systemtools.ConsoleWriteLine("[" + uicid + "]Start NavBarUiChanged " + m_irasproject);
 				// The lock covers only the tab rebuild. The button and logo updates run outside
 				// it.
-				lock (lockdictopy)
+				lock (m_lockdictcopy)
 				{
 					int i = 0;
 					// Wir machen von dem verdammten Ding hier erstmal eine Kopie, wenn wir voll im reingriff sind, um Änderungen rein und raus zu bekommen bei dem in der GUI Erstellung
@@ -594,10 +591,10 @@ namespace XamarinTest
 							// Key 2000 always goes to position 0. Any other key goes after the
 							// existing items with a smaller ID, skipping 2000, plus one. Example:
 							// existing IDs 2000, 3 and 7 with new key 5 gives 1 + 1 = 2.
-							if (tabkey != 2000)
+							if (tabkey != Constants.LAYER_OVERVIEW)
 							{
 								/// CODE CONTRACT! We assume the keys are already ordered!
-								insertpos = m_navbaritems.Count(x => tabkey > x.ID && x.ID != 2000) + 1;
+								insertpos = m_navbaritems.Count(x => tabkey > x.ID && x.ID != Constants.LAYER_OVERVIEW) + 1;
 							}
 							// Keys at or above FatView get no text item. Only lower keys appear as
 							// tabs.
@@ -886,8 +883,7 @@ namespace XamarinTest
 		{
 			// Only items that are INavBarItem carry this recognizer, so the sender is the tapped
 			// tab.
-			INavBarItem thistab = sender as INavBarItem;
-			SelectNavBarItem(thistab, true);
+			SelectNavBarItem(sender as INavBarItem, true);
 		}
 
 		private void InsertNavTextElement(TapGestureRecognizer _gr, string _text, StackLayout _sl, int _tabid, int pos, bool _selectable)
@@ -911,8 +907,7 @@ namespace XamarinTest
 			get
 			{
 				// Returns -1 when no item has the LightBlue background.
-				INavBarItem item = m_navbaritems.Where(x => x.BackColor == Color.LightBlue).FirstOrDefault();
-				return m_navbaritems.IndexOf(item);
+				return m_navbaritems.IndexOf(m_navbaritems.Where(x => x.BackColor == Color.LightBlue).FirstOrDefault());
 			}
 		}
 	}

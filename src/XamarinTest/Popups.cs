@@ -77,7 +77,7 @@ namespace XamarinTest
             }
             catch
             {
-                var content = new StackLayout
+                Content = new StackLayout
                 {
                     BackgroundColor = Color.White,
                     VerticalOptions = LayoutOptions.Center,
@@ -91,8 +91,6 @@ namespace XamarinTest
                         },
                     }
                 };
-
-                Content = content;
             }
         }
 
@@ -177,7 +175,7 @@ namespace XamarinTest
             }
             catch
             {
-                var content = new StackLayout
+                Content = new StackLayout
                 {
                     BackgroundColor = Color.White,
                     VerticalOptions = LayoutOptions.Center,
@@ -191,8 +189,6 @@ namespace XamarinTest
                         },
                     }
                 };
-
-                Content = content;
             }
         }
 
@@ -237,7 +233,7 @@ namespace XamarinTest
             }
             catch
             {
-                var content = new StackLayout
+                Content = new StackLayout
                 {
                     BackgroundColor = IrasColors.GliederungselementBackground,
                     VerticalOptions = LayoutOptions.Center,
@@ -253,8 +249,6 @@ namespace XamarinTest
                         },
                     }
                 };
-
-                Content = content;
             }
         }
 
@@ -399,7 +393,7 @@ namespace XamarinTest
             }
             catch
             {
-                var content = new StackLayout
+                Content = new StackLayout
                 {
                     BackgroundColor = IrasColors.GliederungselementBackground,
                     VerticalOptions = LayoutOptions.Center,
@@ -415,8 +409,6 @@ namespace XamarinTest
                         },
                     }
                 };
-
-                Content = content;
             }
         }
 
@@ -605,7 +597,7 @@ namespace XamarinTest
             }
             catch
             {
-                var content = new StackLayout
+                Content = new StackLayout
                 {
                     BackgroundColor = IrasColors.GliederungselementBackground,
                     VerticalOptions = LayoutOptions.Center,
@@ -621,8 +613,6 @@ namespace XamarinTest
                         },
                     }
                 };
-
-                Content = content;
             }
         }
 

@@ -58,25 +58,25 @@ namespace XamarinTest
             // The grid and the three status icons bind the same BackgroundColor so the icons blend
             // with the row background.
             g.SetBinding(Grid.BackgroundColorProperty, "BackgroundColor");
-            var imgGreen = new ImageClassUsed();
-            imgGreen.SetBinding(ImageClassUsed.SourceProperty, "ExpandstateImg");
+            var imgExpandState = new ImageClassUsed();
+            imgExpandState.SetBinding(ImageClassUsed.SourceProperty, "ExpandstateImg");
             var imgRed = new ImageClassUsed { Margin = new Thickness(0) };
             imgRed.SetBinding(ImageClassUsed.SourceProperty, "RedImg");
             var imgYellow = new ImageClassUsed { Margin = new Thickness(0) };
             imgYellow.SetBinding(ImageClassUsed.SourceProperty, "YellowImg");
-            var imgGreen2 = new ImageClassUsed { Margin = new Thickness(0) };
-            imgGreen2.SetBinding(ImageClassUsed.SourceProperty, "GreenImg");
+            var imgGreen = new ImageClassUsed { Margin = new Thickness(0) };
+            imgGreen.SetBinding(ImageClassUsed.SourceProperty, "GreenImg");
 
             imgRed.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
             imgYellow.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
-            imgGreen2.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
+            imgGreen.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
             // Layout: row 0 holds the expand image across three columns; row 1 the settings icon
             // and the focus switch; rows 1 to 3 the name in column 0 and the red, yellow, green
             // icons in column 1; the focus label sits in column 2 spanning rows 1 to 3.
             int row = 0;
 
-            g.CreateHelper(imgGreen, "ProjSettingsImgBox", row++, 0, 1, 3);
+            g.CreateHelper(imgExpandState, "ProjSettingsImgBox", row++, 0, 1, 3);
             g.CreateHelper(m_projsettings, "projSettingsIcon", row, 0, 1, 2);
             g.CreateHelper(control, "projSettingsFocusOnAlarm", row, 2, 1, 1);
             // Settings icon and switch share row 1, so row is advanced only after both are placed.
@@ -85,7 +85,7 @@ namespace XamarinTest
             g.CreateHelper(name, "projSettingsName", row, 0, 3, 1);
             g.CreateHelper(imgRed, "projSettingsImgRed", row++, 1, 1, 1);
             g.CreateHelper(imgYellow, "ProjSettingsImgYellow", row++, 1, 1, 1);
-            g.CreateHelper(imgGreen2, "ProjSettingsImgGreen", row++, 1, 1, 1);
+            g.CreateHelper(imgGreen, "ProjSettingsImgGreen", row++, 1, 1, 1);
             this.View = g;
         }
 

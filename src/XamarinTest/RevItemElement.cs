@@ -249,7 +249,7 @@ namespace XamarinTest
             get
             {
                 // typ 242 gets the second image, and every other typ gets the first.
-                if (m_baseitem.typ != 242)
+                if (m_baseitem.typ != (int)DeviceType.DEV_AE)
                     return App.GetResourceIMG("Autom_Melder_grau_.png");
                 return App.GetResourceIMG("Steuerungen_grau_.png");
             }

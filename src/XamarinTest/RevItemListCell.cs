@@ -33,7 +33,7 @@ namespace XamarinTest
                 double size = 15;
                 if (Device.Idiom == TargetIdiom.Phone)
                     size = 10;
-                Label newType = new Label
+                Label newText = new Label
                 {
 
                     FontSize = size,
@@ -41,7 +41,7 @@ namespace XamarinTest
                     Margin = new Thickness(5),
                     TextColor = IrasColors.ListItemTextColor
                 };
-                newType.SetBinding(Label.TextProperty, "Text");
+                newText.SetBinding(Label.TextProperty, "Text");
                 Label newTyp = new Label
                 {
                     FontSize = size,
@@ -73,7 +73,7 @@ namespace XamarinTest
 
                 // The star widths 3,30,40,7,30,40,10,10,10 add up to 180. Column 0 gets 3/180 of
                 // the width and is left empty as a leading indent.
-                Grid newGrid0 = new Grid()
+                Grid rowGrid = new Grid()
                 {
                     Margin = new Thickness(1),
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -92,59 +92,59 @@ namespace XamarinTest
                 }
                 };
 
-                var image = new ImageClassUsed();
-                image.SetBinding(Image.SourceProperty, "ImgType");
+                var typeImage = new ImageClassUsed();
+                typeImage.SetBinding(Image.SourceProperty, "ImgType");
                 Grid newGridImg = getImgGrid();
 
                 // Row 1 is the fixed 35-unit row, so the image sits vertically centred between the
                 // two equal star rows.
-                newGridImg.Children.Add(image, 0, 1);
+                newGridImg.Children.Add(typeImage, 0, 1);
                 RowDefinition newRowDefinition = new RowDefinition();
                 // Row height comes from RevItemElement.Height. That property never raises
                 // PropertyChanged, so it is read only when the binding context is set.
                 newRowDefinition.SetBinding(RowDefinition.HeightProperty, "Height");
-                newGrid0.RowDefinitions.Add(newRowDefinition);
-                newGrid0.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
+                rowGrid.RowDefinitions.Add(newRowDefinition);
+                rowGrid.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
-                var image0 = new ImageClassUsed();
-                image0.SetBinding(Image.SourceProperty, "ImgFoxSymbol");
+                var foxSymbolImage = new ImageClassUsed();
+                foxSymbolImage.SetBinding(Image.SourceProperty, "ImgFoxSymbol");
                 Grid newGridFoxsymbol = getImgGrid();
 
-                newGridFoxsymbol.Children.Add(image0, 0, 1);
+                newGridFoxsymbol.Children.Add(foxSymbolImage, 0, 1);
                 var tapGestureRecognizerFoxSymbol = new TapGestureRecognizer();
                 tapGestureRecognizerFoxSymbol.Tapped += TapGestureRecognizerFoxSymbol_Tapped;
-                image0.GestureRecognizers.Add(tapGestureRecognizerFoxSymbol);
+                foxSymbolImage.GestureRecognizers.Add(tapGestureRecognizerFoxSymbol);
 
-                var image1 = new ImageClassUsed();
-                image1.SetBinding(Image.SourceProperty, "ImgNoteSymbol");
+                var noteSymbolImage = new ImageClassUsed();
+                noteSymbolImage.SetBinding(Image.SourceProperty, "ImgNoteSymbol");
                 Grid newGridNoteSymbol = getImgGrid();
 
-                newGridNoteSymbol.Children.Add(image1, 0, 1);
+                newGridNoteSymbol.Children.Add(noteSymbolImage, 0, 1);
                 var tapGestureRecognizerNote = new TapGestureRecognizer();
                 tapGestureRecognizerNote.Tapped += TapGestureRecognizerNote_Tapped;
-                image1.GestureRecognizers.Add(tapGestureRecognizerNote);
+                noteSymbolImage.GestureRecognizers.Add(tapGestureRecognizerNote);
 
-                var image3 = new ImageClassUsed();
-                image3.SetBinding(Image.SourceProperty, "RouteCardSymbol");
+                var routeCardImage = new ImageClassUsed();
+                routeCardImage.SetBinding(Image.SourceProperty, "RouteCardSymbol");
                 Grid newGridRouteCardSymbol = getImgGrid();
 
-                newGridRouteCardSymbol.Children.Add(image3, 0, 1);
+                newGridRouteCardSymbol.Children.Add(routeCardImage, 0, 1);
                 var tapGestureRecognizerRouteCard = new TapGestureRecognizer();
                 tapGestureRecognizerRouteCard.Tapped += TapGestureRecognizerRouteCard_Tapped;
-                image3.GestureRecognizers.Add(tapGestureRecognizerRouteCard);
+                routeCardImage.GestureRecognizers.Add(tapGestureRecognizerRouteCard);
                 // Numbering starts at 1 to skip the indent column. Each Add takes the next column,
                 // so reordering these lines pairs views with different widths.
                 int column = 1;
 
-                newGrid0.Children.Add(newTyp, column++, 0);
-                newGrid0.Children.Add(newDate, column++, 0);
-                newGrid0.Children.Add(newGridImg, column++, 0);
-                newGrid0.Children.Add(newGruppeMelder, column++, 0);
-                newGrid0.Children.Add(newType, column++, 0);
-                newGrid0.Children.Add(newGridFoxsymbol, column++, 0);
-                newGrid0.Children.Add(newGridNoteSymbol, column++, 0);
-                newGrid0.Children.Add(newGridRouteCardSymbol, column++, 0);
-                View = newGrid0;
+                rowGrid.Children.Add(newTyp, column++, 0);
+                rowGrid.Children.Add(newDate, column++, 0);
+                rowGrid.Children.Add(newGridImg, column++, 0);
+                rowGrid.Children.Add(newGruppeMelder, column++, 0);
+                rowGrid.Children.Add(newText, column++, 0);
+                rowGrid.Children.Add(newGridFoxsymbol, column++, 0);
+                rowGrid.Children.Add(newGridNoteSymbol, column++, 0);
+                rowGrid.Children.Add(newGridRouteCardSymbol, column++, 0);
+                View = rowGrid;
                 m_createcount++;
             }
             catch (Exception)

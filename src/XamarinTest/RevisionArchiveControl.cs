@@ -99,11 +99,11 @@ namespace XamarinTest
             }
 
 
-            var w = await IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Achtung),
+            var answer = await IRASMainPage.Instance.DisplayAlert(Txt.Get(Text.Achtung),
                         warnung,
                         Txt.Get(Text.DialogButtonJa), Txt.Get(Text.DialogButtonNein));
             // The round is started only after the user confirms with yes.
-            if (w)
+            if (answer)
             {
                 m_project.AlarmModel.revisionStart();
             }

@@ -26,9 +26,8 @@ namespace XamarinTest
 			RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
 			VerticalOptions = LayoutOptions.Start;
-			Grid g = this;
-			g.Children.Add(new Label() { Text = _txtoben, FontAttributes=FontAttributes.Bold, TextColor = ZenteRen.IrasColors.GliederungselementTextcolor, Margin = new Thickness(5, 0, 0, 0) }, 0, 0);
-			g.Children.Add(new Label() { Text = _txtunten, TextColor = ZenteRen.IrasColors.SubTextColor, Margin = new Thickness(5, 0, 0, 0) }, 0, 1);
+			Children.Add(new Label() { Text = _txtoben, FontAttributes=FontAttributes.Bold, TextColor = ZenteRen.IrasColors.GliederungselementTextcolor, Margin = new Thickness(5, 0, 0, 0) }, 0, 0);
+			Children.Add(new Label() { Text = _txtunten, TextColor = ZenteRen.IrasColors.SubTextColor, Margin = new Thickness(5, 0, 0, 0) }, 0, 1);
 			m_switch = new Switch() { IsToggled=_val, Margin = new Thickness(5, 0, 0, 0) };
 			// The switch sits in column 1, row 1, so it lines up with the subtitle, not the title.
 			Children.Add(m_switch, 1, 1);

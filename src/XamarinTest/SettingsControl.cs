@@ -192,10 +192,9 @@ namespace XamarinTest
 
                 case SettingButton.SettingButton_e.Lizenzen:
                     {
-                        Page p = new LicencesPage();
                         // The licences page is pushed on the main page's navigation stack, not
                         // shown in the pane.
-                        IRASMainPage.Instance.Navigation.PushAsync(p);
+                        IRASMainPage.Instance.Navigation.PushAsync(new LicencesPage());
                         break;
                     }
 
@@ -260,8 +259,8 @@ namespace XamarinTest
             Children.Add(idletimer);
 
             // The overview step size can range from 1 to 1000.
-            IntSettingField files = new IntSettingField("Übersichtselemente pro Schritt", Settings.OverviewItemsPerStep, Settings.SettingVal_e.OverwieStepCount, 1, 1000);
-            Children.Add(files);
+            IntSettingField overviewItemsPerStep = new IntSettingField("Übersichtselemente pro Schritt", Settings.OverviewItemsPerStep, Settings.SettingVal_e.OverwieStepCount, 1, 1000);
+            Children.Add(overviewItemsPerStep);
 
             BoolSettingField projectpopout = new BoolSettingField(Txt.Get(Text.AndroidStr_projectpopout), Txt.Get(Text.AndroidStr_projectpopoutDetail),Settings.ProjectPopout, Settings.SettingVal_e.ProjectPopout);
             Children.Add(projectpopout);
@@ -269,8 +268,8 @@ namespace XamarinTest
             // The FAT start-level option is offered only on devices that are not phones.
             if (Device.Idiom != TargetIdiom.Phone)
             {
-                var FatLabelateStart = new BoolSettingField("FAT als Standardebene", "Die App springt nach Inaktivität und beim Start auf das FAT als Standardebene.", Settings.ShowFAT, Settings.SettingVal_e.ShowFAT);
-                Children.Add(FatLabelateStart);
+                var showFatAtStart = new BoolSettingField("FAT als Standardebene", "Die App springt nach Inaktivität und beim Start auf das FAT als Standardebene.", Settings.ShowFAT, Settings.SettingVal_e.ShowFAT);
+                Children.Add(showFatAtStart);
             }
 
 

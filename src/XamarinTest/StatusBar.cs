@@ -107,9 +107,9 @@ namespace XamarinTest
             m_foximg.GestureRecognizers.Add(tapfox_gestureRecognizer);
            
 
-            var tapststusar_gestureRecognizer = new TapGestureRecognizer();
-            tapststusar_gestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
-            drawerimg.GestureRecognizers.Add(tapststusar_gestureRecognizer);
+            var tapdrawer_gestureRecognizer = new TapGestureRecognizer();
+            tapdrawer_gestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
+            drawerimg.GestureRecognizers.Add(tapdrawer_gestureRecognizer);
 
             // Bindings are only attached once a BindingContext arrives. See
             // StatusBar_BindingContextChanged.

@@ -10,12 +10,12 @@ namespace XamarinTest
         /// </summary>
         public static IRASMainPage GetMainpage(this Element view)
         {
-            Element ropotilicus = view;
-            while (ropotilicus != null)
+            Element element = view;
+            while (element != null)
             {
-                if (ropotilicus is IRASMainPage)
-                    return ropotilicus as IRASMainPage;
-                ropotilicus = ropotilicus.Parent;
+                if (element is IRASMainPage)
+                    return element as IRASMainPage;
+                element = element.Parent;
             }
 
             return null;
