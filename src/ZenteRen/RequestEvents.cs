@@ -17,7 +17,7 @@ namespace ZenteRen
         {
             var diffs = new Dictionary<uint, Api.ServerBoxIsNewEvent>();
 
-            var diff2 = _ev2.PresentEvents;
+            var ev2PresentEvents = _ev2.PresentEvents;
 
             
             foreach (var ev1 in _ev1.PresentEvents.Values)
@@ -25,9 +25,9 @@ namespace ZenteRen
                 
                 if(ev1.id<=_ev2lastid)
                 {
-                    if (diff2.ContainsKey(Convert.ToUInt32(ev1.id)))
+                    if (ev2PresentEvents.ContainsKey(Convert.ToUInt32(ev1.id)))
                     {
-                        if(!diffServerBoxIsNewEvent(api,_ev2.PresentEvents[Convert.ToUInt32(ev1.id)], ev1))
+                        if(!sameServerBoxIsNewEvent(api,_ev2.PresentEvents[Convert.ToUInt32(ev1.id)], ev1))
                         {
                             diffs.Add(Convert.ToUInt32(ev1.id), ev1);
                            
@@ -47,7 +47,7 @@ namespace ZenteRen
         /// <summary>
         /// Equal means same ebene, id and name. The api parameter plays no part in the comparison.
         /// </summary>
-        static bool diffServerBoxIsNewEvent(ServerBoxApi api,Api.ServerBoxIsNewEvent _boxInNewEvent1, Api.ServerBoxIsNewEvent _boxInNewEvent2)
+        static bool sameServerBoxIsNewEvent(ServerBoxApi api,Api.ServerBoxIsNewEvent _boxInNewEvent1, Api.ServerBoxIsNewEvent _boxInNewEvent2)
         {
 
             bool ret = false;
@@ -139,7 +139,7 @@ namespace ZenteRen
         {
             LastKnownEventID = 0;
             m_ereignisLog1RequestDone = false;
-            m_lowestLayer = 4096;
+            m_lowestLayer = Constants.LAYER_UNKNOWN;
             _presentEvents = new Dictionary<uint, Api.ServerBoxIsNewEvent>();
             _currentEvents = new Dictionary<int, List<EventInfo>>();
             _lastEvents = new Dictionary<int, List<EventInfo>>();
@@ -150,7 +150,7 @@ namespace ZenteRen
         /// One poll cycle. Once ReceivedEnd is set, this method never leaves that state by itself;
         /// only Pause resets and resumes.
         /// </summary>
-        public async Task RequestNewEvents2()
+        public async Task RequestNewEvents()
         {
             if(m_workstate== workstate_e.ReceivedEnd)
             {
@@ -193,8 +193,8 @@ namespace ZenteRen
                 {
 
                     // Capped at 2 so the box never receives a check version higher than 2.
-                    var isnew = Math.Min(m_apiinstance.BoxFeatures.isNewEventAndPresentCheckVersion, 2);
-                    var isneweadpresentVers = isnew.ToString();
+                    var checkVersion = Math.Min(m_apiinstance.BoxFeatures.isNewEventAndPresentCheckVersion, 2);
+                    var isneweadpresentVers = checkVersion.ToString();
                     if (m_apiinstance.ApiVersion < 3)
                     {
                         // Older api versions put the present ids in the query string, so the count
@@ -312,7 +312,7 @@ namespace ZenteRen
                                     //configVersion kann auch einen Wert '#' zurückgeben leere string.
                                     //Dann soll der Request InconnectionError kontert werden.
                                     _connectionErrors++;
-                                    if (_connectionErrors >= 3)
+                                    if (_connectionErrors >= Constants.CONNECTION_ERROR_THRESHOLD)
                                     {
                                         OnConnectionError();
                                     }
@@ -367,7 +367,7 @@ namespace ZenteRen
                         // After three bad replies in a row, this branch also sends a final
                         // notification and ends the pass. The empty-reply and exception paths only
                         // raise the error.
-                        if (++_connectionErrors >= 3)
+                        if (++_connectionErrors >= Constants.CONNECTION_ERROR_THRESHOLD)
                         {
                             OnConnectionError();
                             _connectionErrors = 0;
@@ -381,7 +381,7 @@ namespace ZenteRen
                 else
                 {
                     Log.Write(LogCategory.Api, "_connectionErrors++ (" + (_connectionErrors + 1) + ") Result empty");
-                    if (++_connectionErrors >= 3)
+                    if (++_connectionErrors >= Constants.CONNECTION_ERROR_THRESHOLD)
                     {
                         OnConnectionError();
                     }
@@ -390,7 +390,7 @@ namespace ZenteRen
             catch (Exception e)
             {
                 Log.Write(LogCategory.Api, "_connectionErrors++ (" + (_connectionErrors + 1) + ") Exception: " + e.Message + "\n" + e.StackTrace);
-                if (++_connectionErrors >= 3)
+                if (++_connectionErrors >= Constants.CONNECTION_ERROR_THRESHOLD)
                 {
                     OnConnectionError();
                 }
@@ -739,7 +739,7 @@ namespace ZenteRen
             Api.JsonAPIRequestData levelInfoResponse = Json.ConvertAndValidate<Api.JsonAPIRequestData>(result, out valid);
             if (!valid)
             {
-                if (++_connectionErrors >= 3)
+                if (++_connectionErrors >= Constants.CONNECTION_ERROR_THRESHOLD)
                 {
                     OnConnectionError();
                 }
@@ -769,7 +769,7 @@ namespace ZenteRen
                     }
 
                     _eventLayerDefinitions.Clear();
-                    m_lowestLayer = 4096;
+                    m_lowestLayer = Constants.LAYER_UNKNOWN;
 
                     foreach (var level in levels)
                     {

@@ -311,7 +311,7 @@ namespace ZenteRen
                 await SendTokenAsync(PushToken);
             }
 
-            await m_requestEvents.RequestNewEvents2();
+            await m_requestEvents.RequestNewEvents();
 
             if (!IsConnected)
             {
