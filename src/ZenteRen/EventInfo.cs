@@ -149,7 +149,7 @@ namespace ZenteRen
             string groupName;
             string detectorName;
             // For _typ 242 fixed labels replace the translated group and detector texts.
-            if (_typ == 242)
+            if (_typ == (int)DeviceType.DEV_AE)
             {
                 groupName = "Steuergruppe";
                 detectorName = "Ausgang";
@@ -286,7 +286,7 @@ namespace ZenteRen
         /// Returns the current value and then increments it, so the first id handed out is 0. The
         /// counter is shared by every instance.
         /// </summary>
-        public static int hpp()
+        public static int NextId()
         {
             return id++;
         }
@@ -418,7 +418,7 @@ namespace ZenteRen
         public Codes Code = Codes.code_anzahl;
 
         /// <summary>
-        /// The copy gets a fresh id from helper.hpp instead of the source id. Notificationstate,
+        /// The copy gets a fresh id from helper.NextId instead of the source id. Notificationstate,
         /// FirstLine and the codes are not copied.
         /// </summary>
         public EventInfo(EventInfo _baseobj)
@@ -443,7 +443,7 @@ namespace ZenteRen
             Details = _baseobj.Details;
             NotifierBMZNumber = _baseobj.NotifierBMZNumber;
             RouteCardPresent = _baseobj.RouteCardPresent;
-            id= helper.hpp();
+            id= helper.NextId();
         }
 
 
@@ -494,7 +494,7 @@ namespace ZenteRen
                 default: Notificationstate = Notificationstate_e.Allways; break;
             }
             boIsCollapsed = true;
-            id = helper.hpp();
+            id = helper.NextId();
         }
 
         /// <summary>
@@ -548,8 +548,7 @@ namespace ZenteRen
                         adressStr.Append(BMZ.ToString() + "-" + Gruppe.ToString());
                     else
                     {
-                        string temp = String.Format("{0,2}", BMZ) + "-" + String.Format("{0,2}", Gruppe) + "/" + Melder.ToString().PadRight(2);
-                        adressStr.Append(temp);
+                        adressStr.Append(String.Format("{0,2}", BMZ) + "-" + String.Format("{0,2}", Gruppe) + "/" + Melder.ToString().PadRight(2));
                     }
 
                 }
@@ -558,8 +557,7 @@ namespace ZenteRen
                     // ohne BMZ 
                     if (Melder == 0 && Gruppe != 0)
                     {
-                        String temp = String.Format("{0,5}",Gruppe) + "   ";
-                        adressStr.Append(temp);
+                        adressStr.Append(String.Format("{0,5}",Gruppe) + "   ");
                     }
                     if (Melder != 0 && Gruppe != 0)
                     {
@@ -567,13 +565,11 @@ namespace ZenteRen
                         // Gruppe padded to four digits. Example: 42 becomes "0042".
                         if (Melder == 174 || Melder == 263)
                         {
-                            String temp = Txt.Get(Text.Ltg) + ": " + String.Format("{0:0000}", Gruppe) ;
-                            adressStr.Append(temp);
+                            adressStr.Append(Txt.Get(Text.Ltg) + ": " + String.Format("{0:0000}", Gruppe));
                         }
                         else
                         {
-                            String temp = String.Format("{0,5}", Gruppe) + "/" + Melder.ToString().PadRight(2);
-                            adressStr.Append(temp);
+                            adressStr.Append(String.Format("{0,5}", Gruppe) + "/" + Melder.ToString().PadRight(2));
                         }
                     }
                 }
@@ -744,7 +740,7 @@ namespace ZenteRen
         public EventInfoDetail(JSONEventDetails details, ServerBoxApi _api, EventInfo _EventInfo)
             : base(0, 0, details.systemText, 0) // Die Eventliste stellt die fehlenden Werte bereit
         {
-            bool textErrorHappend = false;
+            bool textAssigned = false;
             EventId = _EventInfo.EventId;
             SummaryText = details.systemText;
             BMZ = _EventInfo.BMZ;
@@ -843,22 +839,22 @@ namespace ZenteRen
                                 Text += " ";
 
                             Text += text;
-                            textErrorHappend = true;
+                            textAssigned = true;
                         }
                     }
                 }
                 else
                 {
                     Text = string.Empty;
-                    textErrorHappend = true;
+                    textAssigned = true;
                 }
             }
             else
             {
                 Text = string.Empty;
-                textErrorHappend = true;
+                textAssigned = true;
             }
-            if (textErrorHappend== false)
+            if (textAssigned== false)
             {
                 updateText();
             }
@@ -942,8 +938,7 @@ namespace ZenteRen
                 {
                     line.Append(Txt.Get(ZenteRen.Text.Primaerleitung));
                     // Gruppe is shown as at least three hex digits. Example: 300 gives "12C".
-                    string temp = string.Format(" {0:X3}", Gruppe);
-                    line.Append(temp);
+                    line.Append(string.Format(" {0:X3}", Gruppe));
                 }
                 // ab V12 kommen die Systemmeldungen per Text aus dem Server
                 else if ((this.Typ == DeviceType.DEV_DUAL || this.Typ == DeviceType.DEV_COM) && m_fatzeileOben != null)

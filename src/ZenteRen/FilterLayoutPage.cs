@@ -188,7 +188,7 @@ namespace ZenteRen
             m_ebenengrid.Children.Add(new Label { Text = "Sonstige", FontFamily = headerfont.FontFamily, FontSize = headerfont.FontSize, TextColor = headertextcolor }, 0, currentlayerrowindex);
             // The "Sonstige" row is not among the event layer definitions, so it is added by hand
             // with id 2003; it is saved and restored like any other row through m_layerswitches.
-            LayerSwitches ownitLayerSwitches = new LayerSwitches() { Layerid = 2003, Comming = new Switch(), Going = new Switch() };
+            LayerSwitches ownitLayerSwitches = new LayerSwitches() { Layerid = Constants.LAYER_COMMON, Comming = new Switch(), Going = new Switch() };
             m_layerswitches.Add(ownitLayerSwitches);
             m_ebenengrid.Children.Add(ownitLayerSwitches.Comming, 1, currentlayerrowindex);
 

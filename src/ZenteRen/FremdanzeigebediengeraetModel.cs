@@ -372,12 +372,12 @@ namespace ZenteRen
 
                 if (requestitem2 != null)
                 {
-                    EventInfoDetail detailsFirst = await this._api.GetEventInfoDetailAsync(requestitem2);
+                    EventInfoDetail detailsSecond = await this._api.GetEventInfoDetailAsync(requestitem2);
                     if (generation != Volatile.Read(ref this.m_updategeneration))
                         return;
-                    this.Zeile4 = detailsFirst.FatZeileOben;
-                    this.Zeile5 = detailsFirst.FatZeileMitte;
-                    this.Zeile6 = detailsFirst.FatZeileUnten;
+                    this.Zeile4 = detailsSecond.FatZeileOben;
+                    this.Zeile5 = detailsSecond.FatZeileMitte;
+                    this.Zeile6 = detailsSecond.FatZeileUnten;
                 }
                 else
                 {
@@ -703,7 +703,7 @@ namespace ZenteRen
             lock (m_sync)
             {
                 Dictionary<int, List<EventInfo>> eventlist = (from x in this._api.GetCurrentEvents()
-                                                              where x.Key >= (int)AlarmType_e.Alarm && x.Key <= 255
+                                                              where x.Key >= (int)AlarmType_e.Alarm && x.Key <= Constants.LAYER_MAX_FAT_LAYER
                                                               select x).ToDictionary(x => x.Key, x => x.Value);
 
                 if (eventlist.Count > 0)
@@ -871,7 +871,7 @@ namespace ZenteRen
         /// Shared lock object. All view callbacks run under it, so they never overlap with each
         /// other or with other holders of this lock.
         /// </summary>
-        public object DisposeRequested = new object();
+        public object ViewLock = new object();
 
         internal FBFConfig Config
         {
@@ -1129,7 +1129,7 @@ namespace ZenteRen
         {
             try
             {
-                lock (DisposeRequested)
+                lock (ViewLock)
                 {
                     if (FbfModelView != null)
                         FbfModelView.TextsChanged();
@@ -1145,7 +1145,7 @@ namespace ZenteRen
         {
             try
             {   // version für IOS und android
-                lock (DisposeRequested)
+                lock (ViewLock)
                 {
                     if (FbfModelView != null)
                         FbfModelView.KeyChanged();
@@ -1161,7 +1161,7 @@ namespace ZenteRen
         {
             try
             {   // version für IOS und android
-                lock (DisposeRequested)
+                lock (ViewLock)
                 {
                     if (FbfModelView != null)
                         FbfModelView.LedChanged();
@@ -1180,7 +1180,7 @@ namespace ZenteRen
         {
             try
             {   // version für IOS und android
-                lock (DisposeRequested)
+                lock (ViewLock)
                 {
                     if (FbfModelView != null)
                         FbfModelView.ForceClose();

@@ -157,10 +157,10 @@ namespace ZenteRen
             // response's own list is returned.
             List<ServerBoxHistoryEvent> _events = new List<ServerBoxHistoryEvent>();
 
-            JsonAPIRequestData loginInfo = Json.ConvertAndValidate<JsonAPIRequestData>(response);
-            if (loginInfo != null && loginInfo.history != null)
+            JsonAPIRequestData historyResponse = Json.ConvertAndValidate<JsonAPIRequestData>(response);
+            if (historyResponse != null && historyResponse.history != null)
             {
-                _events = loginInfo.history;
+                _events = historyResponse.history;
             }
 
             return _events;

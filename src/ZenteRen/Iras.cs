@@ -442,7 +442,7 @@ namespace ZenteRen
             Log.Write(LogCategory.Test, " Iras.Instance NewEventsReceived");
             if (e != null)
             {
-                Boolean oNlyNew = e.Project.UserSettings.NofifyOnlyFire;
+                Boolean onlyFire = e.Project.UserSettings.NofifyOnlyFire;
                 Boolean onlyComing = e.Project.UserSettings.NotifyOnlyComming;
                 Boolean mustshow = false;
                 if (e.CommingFire != 0)
@@ -453,11 +453,11 @@ namespace ZenteRen
                 {
                     mustshow = true;
                 }
-                if (e.CommingOthers != 0 && oNlyNew == false)
+                if (e.CommingOthers != 0 && onlyFire == false)
                 {
                     mustshow = true;
                 }
-                if (e.GoingOthers != 0 && oNlyNew == false && onlyComing == false)
+                if (e.GoingOthers != 0 && onlyFire == false && onlyComing == false)
                 {
                     mustshow = true;
                 }
@@ -502,7 +502,7 @@ namespace ZenteRen
 
                                 lock (Iras.Instance.ProjectLock)
                                 {
-                                    IrasProject pr = Iras.Instance.GetProjects().Where(x => x.UserSettings.UniqueID == e.Project.UserSettings.PartentUniqueID && x.UserSettings.ProjectType == 1).FirstOrDefault();
+                                    IrasProject pr = Iras.Instance.GetProjects().Where(x => x.UserSettings.UniqueID == e.Project.UserSettings.PartentUniqueID && x.UserSettings.ProjectType == (int)IrasProject.ProjectType_e.WartungsBox).FirstOrDefault();
                                     if (pr != null && pr.FocusOnAlarm)
                                     {
                                         ActiveProject = pr;
@@ -623,8 +623,7 @@ namespace ZenteRen
             lock (_syncRoot)
             {
                 {
-                    IrasProject obj = _projects.FirstOrDefault(p => p.BoxIdentifier == _mac);
-                    return obj;
+                    return _projects.FirstOrDefault(p => p.BoxIdentifier == _mac);
                 }
             }
         }
@@ -638,8 +637,7 @@ namespace ZenteRen
             lock (_syncRoot)
             {
                 {
-                    IrasProject obj = _projects.FirstOrDefault(p => p.UniqueUrl == _url);
-                    return obj;
+                    return _projects.FirstOrDefault(p => p.UniqueUrl == _url);
                 }
             }
         }
@@ -653,8 +651,7 @@ namespace ZenteRen
             lock (_syncRoot)
             {
                 {
-                    IrasProject obj = _projects.FirstOrDefault(p => p.UserSettings.UniqueID == _id);
-                    return obj;
+                    return _projects.FirstOrDefault(p => p.UserSettings.UniqueID == _id);
                 }
             }
         }
@@ -688,7 +685,7 @@ namespace ZenteRen
                 {
                     _projects = new ObservableCollection<IrasProject>();
 
-                    List<IrasProjectUserSettingsWB> wbsWithOutUnique = l.Where(x => x.ProjectType != 2 && (x.UniqueID == "" || x.UniqueID == null)).ToList();
+                    List<IrasProjectUserSettingsWB> wbsWithOutUnique = l.Where(x => x.ProjectType != (int)IrasProject.ProjectType_e.WartungsBoxProj && (x.UniqueID == "" || x.UniqueID == null)).ToList();
                     for (int i = 0; i < wbsWithOutUnique.Count; i++)
                     {
                         wbsWithOutUnique[i].UniqueID = Guid.NewGuid().ToString();

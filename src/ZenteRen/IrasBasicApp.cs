@@ -422,13 +422,13 @@ namespace ZenteRen
             // The channel must exist before Notify; re-creating an existing one keeps its original
             // sound.
             notificationManager.CreateNotificationChannel(channel);
-            NotificationManager sw = (NotificationManager)context.GetSystemService(Context.NotificationService);
+            NotificationManager manager = (NotificationManager)context.GetSystemService(Context.NotificationService);
             var notification = builder.Build();
             if (id == NOTIFICATION_EVENT && _proj != null)
             {
                 id += _proj.NotificationID;
             }
-            sw.Notify(id, notification);
+            manager.Notify(id, notification);
 
         }
     }

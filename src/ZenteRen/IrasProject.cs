@@ -154,7 +154,7 @@ namespace ZenteRen
 		/// </summary>
 		public bool NeedsPolling()
 		{
-			if (Api == null || (string)Api.PushToken == "" || (string)Api.PushToken == "old")
+			if (Api == null || Api.PushToken == "" || Api.PushToken == "old")
 				return true;
 
 			return false;
@@ -518,7 +518,7 @@ namespace ZenteRen
 						{
 							List<string> exporttypes = _ev.AddDocumentsStringList;
 
-							string selectedFormat = await ((Page)IRASMainPage.Instance).DisplayActionSheet("Öffne", "Cancel", null, exporttypes.ToArray());
+							string selectedFormat = await IRASMainPage.Instance.DisplayActionSheet("Öffne", "Cancel", null, exporttypes.ToArray());
 							if (exporttypes.Contains(selectedFormat))
 							{
 								// AddDocumentsStringList and AddDocuments are used as parallel
@@ -537,7 +537,7 @@ namespace ZenteRen
 		{
 			List<string> exporttypes = Download.getExportOptionItems(Api.ExportoptionsRevision);
 
-			string selectedFormat = await ((Page)IRASMainPage.Instance).DisplayActionSheet(Txt.Get(ZenteRen.Text.ExportiereRevDoc), Txt.Get(ZenteRen.Text.Abbrechen), null, exporttypes.ToArray());
+			string selectedFormat = await IRASMainPage.Instance.DisplayActionSheet(Txt.Get(ZenteRen.Text.ExportiereRevDoc), Txt.Get(ZenteRen.Text.Abbrechen), null, exporttypes.ToArray());
 			// The index is also used for ExportoptionsRevision, so the option items must keep its
 			// order. Cancel gives -1 and nothing is exported.
 			int index = exporttypes.IndexOf(selectedFormat);
@@ -661,7 +661,7 @@ namespace ZenteRen
 				if (events.Keys.Count > 0)
 				{
 					int smallestLayer = events.Keys.Min();
-					foreach (int i in events.Keys.Where(x =>  x < 2000 && x != smallestLayer).ToList())
+					foreach (int i in events.Keys.Where(x =>  x < Constants.LAYER_OVERVIEW && x != smallestLayer).ToList())
 					{
 						if (events[i].Count > 0)
 							return true;
@@ -723,7 +723,7 @@ namespace ZenteRen
 					// Layers 2001 and 2002 are left out, matching the 2000+ exclusion in
 					// IsOtherEvent. The output looks like "Name: 3 Name2: 0 ", with a trailing
 					// space.
-					if(key == 2001 || key == 2002)
+					if(key == Constants.LAYER_HISTORY || key == Constants.LAYER_REVISION)
 					{ }
 					else
 					sb.Append(lo.Name + ": " + lo.Objects.Count.ToString() + " ");

@@ -65,7 +65,7 @@ namespace ZenteRen
             NotificationSound = "IRAS";
             SprachAusgabeBeiRevision = true;
             SprachAusgabeSteuergruppen = false;
-            ProjectType = 255;
+            ProjectType = (int)IrasProject.ProjectType_e.Undef;
 
             DINFeuerSound = false;
         }

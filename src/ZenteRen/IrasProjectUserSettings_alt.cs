@@ -182,7 +182,7 @@ namespace ZenteRen
 			NotificationSound = "IRAS";
 			SprachAusgabeBeiRevision = true;
 			// 0xFF = 255 maps to ProjectType_e.Undef.
-			ProjectType = 0xFF;
+			ProjectType = (int)IrasProject.ProjectType_e.Undef;
 			DINFeuerSound = false;
 		}
 

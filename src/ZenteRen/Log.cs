@@ -253,7 +253,7 @@ namespace ZenteRen
             {
                 // True for 0xCF, 0xEF and 0xFF alike, so all three control bytes and any other
                 // byte with those bits set get escaped.
-                if ((((byte)_rawFrame[i]) & ((byte)ControlBytes.StartOfFrame)) == ((byte)ControlBytes.StartOfFrame))
+                if ((_rawFrame[i] & ((byte)ControlBytes.StartOfFrame)) == ((byte)ControlBytes.StartOfFrame))
                 {
                     codedFrame[write_ptr++] = (byte)ControlBytes.Escape;
                     // Keeps only the bits outside the mask, e.g. 0xEF becomes 0x20 after the
@@ -262,7 +262,7 @@ namespace ZenteRen
                 }
                 else
                 {
-                    codedFrame[write_ptr++] = (byte)_rawFrame[i];
+                    codedFrame[write_ptr++] = _rawFrame[i];
                 }
             }
             codedFrame[write_ptr++] = (byte)ControlBytes.EndOfFrame;
@@ -280,8 +280,7 @@ namespace ZenteRen
             {
                 // Layout is 1 command byte, 8 bytes of local tick time, 4 bytes of category, then
                 // the payload, in the platform's byte order.
-                var res = Combine(new byte[] { (byte)cmd }, BitConverter.GetBytes(DateTime.Now.Ticks), BitConverter.GetBytes(category), data);
-                return res;
+                return Combine(new byte[] { (byte)cmd }, BitConverter.GetBytes(DateTime.Now.Ticks), BitConverter.GetBytes(category), data);
             }
             else
             {

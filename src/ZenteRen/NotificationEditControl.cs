@@ -119,7 +119,7 @@ namespace ZenteRen
             // Rows 2 to 5 are separator, two flag switches and separator. The three extra rows for
             // a zone (det 0) on a maintenance box hold the test mode line. Only one of them is
             // filled, which the Auto height makes collapse.
-            if (_typ != 242)
+            if (_typ != (int)DeviceType.DEV_AE)
             {
                 m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
                 m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Auto) });
@@ -167,7 +167,7 @@ namespace ZenteRen
             XamarinFormCommon.addLine(this.m_notificationgrid, Txt.Get(Text.DialogRevisionNotiz), "NoteEdit_editornote", XamarinFormCommon.NormalFont, textcolor, ref this.m_notiz, c++);
 
             XamarinFormCommon.createSeperator(this.m_notificationgrid, c++);
-            if (_typ != 242)
+            if (_typ != (int)DeviceType.DEV_AE)
             {
                 XamarinFormCommon.addSwitch(this.m_notificationgrid, Txt.Get(Text.DialogRevisionKonnteNichtGeprueftWerden), XamarinFormCommon.NormalFont, textcolor, ref this.m_konnteNichtGeprueftWerden, "NoteEdit_switchflag", c++);
                 XamarinFormCommon.addSwitch(this.m_notificationgrid, Txt.Get(Text.DialogRevisionLaufkarteAktualisieren), XamarinFormCommon.NormalFont, textcolor, ref this.m_laufkarteAktualisieren, "NoteEdit_switchflag", c++);
@@ -403,7 +403,7 @@ namespace ZenteRen
 
                 // The flag switches exist only for non-242 types, matching the constructor's
                 // layout.
-                if (m_note.DeviceType != 242)
+                if (m_note.DeviceType != (int)DeviceType.DEV_AE)
                 {
                     var flags = new List<int>(m_note.Flags);
                     m_konnteNichtGeprueftWerden.IsToggled = flags.Contains(1);

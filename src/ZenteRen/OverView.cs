@@ -191,7 +191,7 @@ namespace ZenteRen
                         EventInfo _groupInfo;
                         if (ev.BMZ == 0)
                         {
-                            _groupInfo = new EventInfoDetail(new EventInfo(0, 0, (ev.TypDB == 242 ? "Steuergruppe" : Txt.Get(Text.Gruppe)) + " " + ev.Gruppe.ToString(), 0)
+                            _groupInfo = new EventInfoDetail(new EventInfo(0, 0, (ev.TypDB == (int)DeviceType.DEV_AE ? "Steuergruppe" : Txt.Get(Text.Gruppe)) + " " + ev.Gruppe.ToString(), 0)
                             {
                                 Melder = 0,
                                 Gruppe = ev.Gruppe,
@@ -200,7 +200,7 @@ namespace ZenteRen
                         }
                         else
                         {
-                            _groupInfo = new EventInfoDetail(new EventInfo(0, 0,   (ev.TypDB == 242 ? "Steuergruppe" : Txt.Get(Text.Gruppe)) + " " + ev.BMZ.ToString() + "-" + ev.Gruppe.ToString(), 0)
+                            _groupInfo = new EventInfoDetail(new EventInfo(0, 0,   (ev.TypDB == (int)DeviceType.DEV_AE ? "Steuergruppe" : Txt.Get(Text.Gruppe)) + " " + ev.BMZ.ToString() + "-" + ev.Gruppe.ToString(), 0)
                             {
                                 Melder = 0,
                                 Gruppe = ev.Gruppe,

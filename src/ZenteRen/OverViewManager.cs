@@ -212,8 +212,7 @@ namespace ZenteRen
             List<EventInfo> infoevents = new List<EventInfo>();            
             foreach (ServerBoxOverviewElement e in _ovlist)
             {
-                EventInfoDetail eInfo = new EventInfoDetail(e);
-                infoevents.Add(eInfo);                
+                infoevents.Add(new EventInfoDetail(e));                
             }
             // With no server box identifier the entries are only shown, not stored in the
             // database.
@@ -263,8 +262,8 @@ namespace ZenteRen
                 int step = Settings.OverviewItemsPerStep;
                 List<EventInfo> overviewlist = await Database.GetBoxOverviewAsync(m_proj.BoxIdentifier, m_maxorderid, step);
                 // Type 242 entries go to SteuerGruppen; all others go to Gruppen.
-                List<EventInfo> gruppenlist = overviewlist.Where(x => x.TypDB != 242).ToList();
-                List<EventInfo> steuergruppenlist = overviewlist.Where(x => x.TypDB == 242).ToList();                                    
+                List<EventInfo> gruppenlist = overviewlist.Where(x => x.TypDB != (int)DeviceType.DEV_AE).ToList();
+                List<EventInfo> steuergruppenlist = overviewlist.Where(x => x.TypDB == (int)DeviceType.DEV_AE).ToList();                                    
                 await Gruppen.insertEventInfoList(gruppenlist);
                 Gruppen.UpdateShownGruppen();
                 await SteuerGruppen.insertEventInfoList(steuergruppenlist);
@@ -351,7 +350,7 @@ namespace ZenteRen
                                             {
                                                 switch (g.DeviceType)
                                                 {
-                                                    case 242: //Steuergruppe
+                                                    case (int)DeviceType.DEV_AE: //Steuergruppe
                                                         if (g.bmz != 0)
                                                         {
                                                             summarytext = "Steuergruppe" + " " + g.bmz.ToString() + "-" + (g.gruppe).ToString();
@@ -361,8 +360,8 @@ namespace ZenteRen
                                                             summarytext = "Steuergruppe" + " " + g.gruppe.ToString();
                                                         }
                                                         break;
-                                                    case 174:
-                                                    case 263: //Taster/Hauptlinien-Taster
+                                                    case (int)DeviceType.DEV_PRLTG:
+                                                    case (int)DeviceType.DEV_PRLTG_H: //Taster/Hauptlinien-Taster
                                                         // Bits 8–13 of gruppe print as two digits, bits 4–7
                                                         // and 0–3 as plain decimals. For example, gruppe
                                                         // 0x1A5 gives "01", then 10, then 5, so the text is
@@ -384,7 +383,7 @@ namespace ZenteRen
                                             }
                                             else //Erst ein Melder des Gruppentyps ist alarmiert (kein Wandler).
                                             {
-                                                if (g.DeviceType == 174 || g.DeviceType == 263) //Taster/Hauptlinien-Taster
+                                                if (g.DeviceType == (int)DeviceType.DEV_PRLTG || g.DeviceType == (int)DeviceType.DEV_PRLTG_H) //Taster/Hauptlinien-Taster
                                                 {
                                                     summarytext = Txt.Get(Text.Primaerleitung) + " "
                                                         + ((g.gruppe >> 8) & 0x3f).ToString("00") + ((g.gruppe >> 4) & 0x0f).ToString() + ((g.gruppe) & 0x0f).ToString();
@@ -421,7 +420,7 @@ namespace ZenteRen
                                             OrderID = ++m_maxorderid
                                         };
 
-										if (g.DeviceType != 242)
+										if (g.DeviceType != (int)DeviceType.DEV_AE)
 										{
 											eventinfosgruppen.Add(e);
 										}
@@ -508,15 +507,15 @@ namespace ZenteRen
         private string GetMelderTxt(JSONAllGroupsElement _item)
         {
             string melder = Txt.Get(Text.Melder);
-            if (_item.DeviceType == 242)
+            if (_item.DeviceType == (int)DeviceType.DEV_AE)
             {
                 melder = "Ausgang";
             }
-            else if (_item.DeviceType == 208)
+            else if (_item.DeviceType == (int)DeviceType.DEV_MODUL)
             {
                 melder = "Modul";
             }
-            else if (_item.DeviceType == 268)
+            else if (_item.DeviceType == (int)DeviceType.DEV_SENSOR)
             {
                 melder = "Sensor";
             }

@@ -281,12 +281,12 @@ namespace ZenteRen
             {
                 // Only on a _boIsWartungsBox project. Types 242 and 65535 get no test-mode icon;
                 // 242 shows the control icon instead, and only while ControlActivated.
-                if (m_parent.Project.Api._boIsWartungsBox && (Typ != 242) && (Typ != 65535))
+                if (m_parent.Project.Api._boIsWartungsBox && (Typ != (int)DeviceType.DEV_AE) && (Typ != (int)DeviceType.DEV_ANYTYPE))
                 {
                     if (TestModeActive) return App.GetResourceIMG("operatorDis2.png");
                     return App.GetResourceIMG("operator2.png");
                 }
-                else if (m_parent.Project.Api._boIsWartungsBox && (Typ == 242) && ControlActivated)
+                else if (m_parent.Project.Api._boIsWartungsBox && (Typ == (int)DeviceType.DEV_AE) && ControlActivated)
                 {
                     return App.GetResourceIMG("Steuerungen_gelb_.png");
                 }

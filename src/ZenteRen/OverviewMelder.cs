@@ -288,7 +288,7 @@ namespace ZenteRen
             {
                 // The null check lets the parentless placeholder ask for this icon without
                 // failing.
-                if ((m_parent != null) && m_parent.Project.Api._boIsWartungsBox && (Typ == 242) && ControlActivated)
+                if ((m_parent != null) && m_parent.Project.Api._boIsWartungsBox && (Typ == (int)DeviceType.DEV_AE) && ControlActivated)
                 {
                     return App.GetResourceIMG("Steuerungen_gelb_.png");
                 }

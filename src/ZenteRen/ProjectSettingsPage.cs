@@ -776,15 +776,15 @@ namespace ZenteRen
         {
             try
             {
-                var dom = new List<string>();
+                var soundNames = new List<string>();
                 // The sheet lists names without extensions. PrepearPlaySound maps the choice back
                 // to the full file name.
                 foreach (var item in Systemtools.NotificationSounds)
                 {
                     var soundfile = item.Key;
-                    dom.Add(soundfile.NameWithoutExt);
+                    soundNames.Add(soundfile.NameWithoutExt);
                 }
-                var selectsound = await DisplayActionSheet(Txt.Get(Text.DialogProjektSound), Txt.Get(Text.Abbrechen), null, dom.ToArray());
+                var selectsound = await DisplayActionSheet(Txt.Get(Text.DialogProjektSound), Txt.Get(Text.Abbrechen), null, soundNames.ToArray());
 
                 PrepearPlaySound(selectsound);
 
@@ -973,8 +973,7 @@ namespace ZenteRen
                 // empty.
                 if (m_project != null)
                 {
-                    long size = m_project.CachedMediaFileSize;
-                    m_cachesize.Text = getSizeString(size);
+                    m_cachesize.Text = getSizeString(m_project.CachedMediaFileSize);
                 }
             }
         }
@@ -1075,8 +1074,7 @@ namespace ZenteRen
 
                     if (m_project != null)
                     {
-                        long size = m_project.CachedMediaFileSize;
-                        m_cachesize.Text = getSizeString(size);
+                        m_cachesize.Text = getSizeString(m_project.CachedMediaFileSize);
                     }
                 }
             }

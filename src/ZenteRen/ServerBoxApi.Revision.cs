@@ -344,7 +344,7 @@ namespace ZenteRen
 
                 foreach (var item in items.Where(x => x.Melder == 0))
                 {
-                    if (item.Typ == 242)
+                    if (item.Typ == (int)DeviceType.DEV_AE)
                     {
                         item.ControlActivated = coming.Any(x => x.bmzNr == item.BMZ && x.gruppe == item.Gruppe);
                         continue;

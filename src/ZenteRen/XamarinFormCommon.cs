@@ -16,12 +16,10 @@ namespace ZenteRen
         {
             get
             {
-                ImageClassUsed img = new ImageClassUsed()
+                return new ImageClassUsed()
                 {
                     Source = App.GetResourceIMG("diskette.png")
                 };
-
-                return img;
             }
         }
 
@@ -29,12 +27,10 @@ namespace ZenteRen
         {
             get
             {
-                ImageClassUsed img = new ImageClassUsed()
+                return new ImageClassUsed()
                 {
                     Source = App.GetResourceIMG("trash_can.png")
                 };
-
-                return img;
             }
         }
 
@@ -42,12 +38,10 @@ namespace ZenteRen
         {
             get
             {
-                ImageClassUsed img = new ImageClassUsed()
+                return new ImageClassUsed()
                 {
                     Source = App.GetResourceIMG("close.png")
                 };
-
-                return img;
             }
         }
 
@@ -55,12 +49,10 @@ namespace ZenteRen
         {
             get
             {
-                ImageClassUsed img = new ImageClassUsed()
+                return new ImageClassUsed()
                 {
                     Source = App.GetResourceIMG("help.png")
                 };
-
-                return img;
             }
         }
 
@@ -68,12 +60,10 @@ namespace ZenteRen
         {
             get
             {
-                ImageClassUsed img = new ImageClassUsed()
+                return new ImageClassUsed()
                 {
                     Source = App.GetResourceIMG("papers.png")
                 };
-
-                return img;
             }
         }
 
@@ -96,18 +86,18 @@ namespace ZenteRen
                 {
                     case Device.iOS:
                         if (Device.Idiom == TargetIdiom.Phone)
-                            fnt = Font.OfSize("Helvetica", (double)(sizeMedium * 0.33));
+                            fnt = Font.OfSize("Helvetica", sizeMedium * 0.33);
                         else
-                            fnt = Font.OfSize("Helvetica", (double)(sizeMedium * 0.75));
+                            fnt = Font.OfSize("Helvetica", sizeMedium * 0.75);
                         break;
                     case Device.Android:
                         if (Device.Idiom == TargetIdiom.Phone)
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 0.33));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 0.33);
                         else
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 0.75));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 0.75);
                         break;
                     default:
-                        fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall));
+                        fnt = Font.OfSize("Droid Sans Mono", sizeSmall);
                         break;
                 }
 
@@ -130,18 +120,18 @@ namespace ZenteRen
                 {
                     case Device.iOS:
                         if (Device.Idiom == TargetIdiom.Phone)
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeMedium * 0.5));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeMedium * 0.5);
                         else
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeMedium));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeMedium);
                         break;
                     case Device.Android:
                         if (Device.Idiom == TargetIdiom.Phone)
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 0.5));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 0.5);
                         else
-                            fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall));
+                            fnt = Font.OfSize("Droid Sans Mono", sizeSmall);
                         break;
                     default:
-                        fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall));
+                        fnt = Font.OfSize("Droid Sans Mono", sizeSmall);
                         break;
                 }
 
@@ -164,16 +154,16 @@ namespace ZenteRen
                 switch (Device.RuntimePlatform)
                 {
                 case Device.iOS:
-                    fnt = Font.OfSize("Helvetica", (double)(sizeSmall));
+                    fnt = Font.OfSize("Helvetica", sizeSmall);
                     break;
                 case Device.Android:
                     if (Device.Idiom == TargetIdiom.Phone)
-                        fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 0.75));
+                        fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 0.75);
                     else
-                        fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 1.5));
+                        fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 1.5);
                     break;
                 default:
-                    fnt = Font.OfSize("Droid Sans Mono", (double)(sizeSmall * 1.5));
+                    fnt = Font.OfSize("Droid Sans Mono", sizeSmall * 1.5);
                     break;
                 }
 

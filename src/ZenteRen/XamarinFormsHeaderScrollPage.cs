@@ -268,15 +268,15 @@ namespace ZenteRen
                     // Height are not positive, so nothing is changed.
                     if (text != null && text.Length > 0 && label != null && label.Width > 0 && label.Height > 0)
                     {
-                        double potenz = 1.2;          // Zeilenabstand
+                        double zeilenabstand = 1.2;          // Zeilenabstand
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
                             case Device.Android:
-                                potenz = 1.2;           // Zeilenabstand
+                                zeilenabstand = 1.2;           // Zeilenabstand
                                 break;
                             case Device.UWP:
-                                potenz = 1.3;           // Zeilenabstand
+                                zeilenabstand = 1.3;           // Zeilenabstand
                                 break;
                         }
 
@@ -287,12 +287,12 @@ namespace ZenteRen
                         var longestLine = split.Where(s => s.Length == charsPerLine).FirstOrDefault();
                         int uppercase = longestLine.Count(c => char.IsUpper(c) || char.IsDigit(c));
                         int lowercase = longestLine.Count(c => char.IsLower(c));
-                        int numbers = longestLine.Count(c => char.IsPunctuation(c));
+                        int punctuation = longestLine.Count(c => char.IsPunctuation(c));
                         // Estimated width per character in font-size units: capitals and digits
                         // 0.8, lowercase 0.4, punctuation 0.2. A line of 2 capitals and 3
                         // lowercase gives (1.6 + 1.2) / 5 = 0.56. The divisor is 0 when the
                         // longest line has none of these kinds, such as only spaces.
-                        double average_width_factor = (uppercase * 0.8 + lowercase * 0.4 + numbers * 0.2) / (uppercase + lowercase + numbers);
+                        double average_width_factor = (uppercase * 0.8 + lowercase * 0.4 + punctuation * 0.2) / (uppercase + lowercase + punctuation);
                         double i_nol = 0;
                         // i_nol is always 0 here, so the line count is always the number of split
                         // lines.
@@ -301,7 +301,7 @@ namespace ZenteRen
                         double width = label.Width - padding.HorizontalThickness;
                         // Size from height: 100 high with 2 lines at 1.2 spacing gives 100 / 2.4 -
                         // 0.5 = about 41.2.
-                        double fontSizeH = height / (nol * potenz) - 0.5;
+                        double fontSizeH = height / (nol * zeilenabstand) - 0.5;
                         double fontSizeW = width / (charsPerLine * average_width_factor) - 2.2;
                         // The smaller of the height-based and width-based sizes is used so the
                         // text fits both ways, then reduced by 1 more as margin.

@@ -82,9 +82,9 @@ namespace ZenteRen.Api
             // Level 1 maps to feuer, 2 to stoe and 3 to absch; any other level gives code_anzahl.
             switch (ebene)
             {
-                case 1: return Codes.feuer;
-                case 2: return Codes.stoe;
-                case 3: return Codes.absch;
+                case Constants.LAYER_FIRE: return Codes.feuer;
+                case Constants.LAYER_FAULT: return Codes.stoe;
+                case Constants.LAYER_DISABLE: return Codes.absch;
                 default: return Codes.code_anzahl;
             }
         }

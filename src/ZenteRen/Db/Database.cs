@@ -606,8 +606,7 @@ namespace ZenteRen.Db
                                 query += " AND OrderID > " + _start.ToString() + " Order by OrderID LIMIT " + _count.ToString();
                             }
 
-                            var tmpOverviewElementList = DBConnection.connection.Query<OverviewElement>(query, _BoxMac, Systemtools.GetLangCode());
-                            ret.AddRange(tmpOverviewElementList);
+                            ret.AddRange(DBConnection.connection.Query<OverviewElement>(query, _BoxMac, Systemtools.GetLangCode()));
                         }
                         catch ( Exception ex)
                         {
