@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 // The ids of the app's R that the three generated Resource pieces leave out: the layouts and raw
-// sounds the code names, and the Styleable arrays whose values Resource.3.designer.cs assigns.
+// sounds the code names, and the Styleable arrays whose values Resource.Styleable.Designer.cs assigns.
 namespace XamarinTest.Droid {
 
 	public partial class Resource {
