@@ -181,7 +181,6 @@ namespace ZenteRen
 			Os = IrasOperatingSystem.Undef;
 			NotificationSound = "IRAS";
 			SprachAusgabeBeiRevision = true;
-			// 0xFF = 255 maps to ProjectType_e.Undef.
 			ProjectType = (int)IrasProject.ProjectType_e.Undef;
 			DINFeuerSound = false;
 		}
