@@ -103,10 +103,7 @@ namespace XFControls
         public int LineCount
         {
             get => (int) GetValue(LineCountProperty);
-            set {
-                SetValue(LineCountProperty, value);
-                UpdatePreferredSize(this);
-            }
+            set => SetValue(LineCountProperty, value);
         }
 
         public Color TextColor
@@ -162,15 +159,15 @@ namespace XFControls
         }
 
         /// <summary>
-        /// Estimates the largest font size that fits. Empty text or a zero-sized view yields NaN,
-        /// which the container ignores.
+        /// Estimates the largest font size that fits. Empty text, text of line breaks only or a
+        /// zero-sized view yields NaN, which the container ignores.
         /// </summary>
         void UpdatePreferredSize(View view)
         {
             Thickness padding = new Thickness(0);
             string txt = Text;
             double fs = double.NaN;
-            if (txt != null && txt.Length > 0 && view != null && view.Width > 0 && view.Height > 0){
+            if (txt != null && txt.Trim('\n', '\r').Length > 0 && view != null && view.Width > 0 && view.Height > 0){
                 if (view is ContentView)
                     padding = (view as ContentView).Padding;
                    
@@ -235,6 +232,9 @@ namespace XFControls
                 case "Text":
                     // Also reached through bindings; the size is calculated from the new text.
                     _label.Text = Text;
+                    UpdatePreferredSize(this);
+                    break;
+                case "LineCount":
                     UpdatePreferredSize(this);
                     break;
                 case "Style":

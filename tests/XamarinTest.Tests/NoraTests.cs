@@ -42,6 +42,19 @@ namespace XamarinTest.Tests
         }
 
         [Fact]
+        public void DisplayLabelFitsItsFontToALineCountFromABindingAndTakesBlankText()
+        {
+            var label = new XFControls.AutoSizeLabel { Text = "Hello" };
+            label.Layout(new Xamarin.Forms.Rectangle(0, 0, 200, 60));
+            double oneLine = label.PreferredFontSize;
+            // A binding or style sets the property, not the CLR setter.
+            label.SetValue(XFControls.AutoSizeLabel.LineCountProperty, 2);
+            Assert.True(label.PreferredFontSize < oneLine);
+            label.Text = "\r\n";
+            Assert.True(double.IsNaN(label.PreferredFontSize));
+        }
+
+        [Fact]
         public async Task OperationsStayLockedWithoutLicenceAndTheSenderSwitchesEachGroupOfTheRange()
         {
             using var box = m_app.StartBox();
