@@ -868,7 +868,10 @@ namespace ZenteRen
                             break;
                     }
 
-                    _activeProject = (_projects.Count > 0) ? _projects[0] : IrasProject.Empty;
+                    if (reselectActiveProject)
+                    {
+                        _activeProject = (_projects.Count > 0) ? _projects[0] : IrasProject.Empty;
+                    }
                 }
             }
 

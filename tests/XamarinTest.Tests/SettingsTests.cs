@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using ServerBoxStandIn;
 using Xunit;
 using ZenteRen;
@@ -75,6 +76,17 @@ namespace XamarinTest.Tests
             m_app.WaitFor(() => ConnectionTests.Project(box.ServerUrl) == null && m_app.Do("screen").StartsWith("page: IRASMainPage"), 5);
             Assert.Null(ConnectionTests.Project(box.ServerUrl));
             Assert.StartsWith("page: IRASMainPage", m_app.Do("screen"));
+
+            // Removing a project other than the selected one leaves the selection where it is.
+            using var wbBox = m_app.StartBox(wartungsbox: true);
+            ConnectionTests.AddProject(m_app, wbBox.ServerUrl, "admin", "admin", boxType: "IRAS Wartungsbox");
+            m_app.WaitFor(() => Iras.Instance.GetProjects().Count == 3);
+            var children = Iras.Instance.GetProjects().Where(p => p.ProjectType == IrasProject.ProjectType_e.WartungsBoxProj).ToList();
+            m_app.Select(children[1]);
+            m_app.WaitFor(() => Iras.Instance.ActiveProject == children[1], 5);
+            AndroidHost.Device.Current.Looper.Run(() => { _ = Iras.Instance.RemoveProject(children[0]); });
+            m_app.WaitFor(() => !Iras.Instance.GetProjects().Contains(children[0]), 5);
+            Assert.Same(children[1], Iras.Instance.ActiveProject);
         }
 
         [Fact]
