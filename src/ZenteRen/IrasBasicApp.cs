@@ -114,7 +114,7 @@ namespace ZenteRen
 
         /// <summary>
         /// IsFinishing is set before any Finish call, so code running during shutdown can check it.
-        /// Entries are taken from the head and removed only after Finish returns.
+        /// Entries are taken from the head and removed after Finish, also when it throws.
         /// </summary>
         internal void FinishAllActivitys()
         {
@@ -125,9 +125,9 @@ namespace ZenteRen
                 try
                 {
                     _runningActivitys[0].Finish();
-                    _runningActivitys.RemoveAt(0);
                 }
                 catch { }
+                _runningActivitys.RemoveAt(0);
             }
         }
 
