@@ -117,8 +117,8 @@ namespace ZenteRen
             m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(100.0, GridUnitType.Absolute) });
 
             // Rows 2 to 5 are separator, two flag switches and separator. The three extra rows for
-            // a zone (det 0) on a maintenance box hold the test mode line. Only one of them is
-            // filled, which the Auto height makes collapse.
+            // a zone (det 0) on a maintenance box, or in secure state, hold the test mode line or
+            // its warning. Only one of them is filled, which the Auto height makes collapse.
             if (_typ != (int)DeviceType.DEV_AE)
             {
                 m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
@@ -126,7 +126,7 @@ namespace ZenteRen
                 m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Auto) });
                 m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
 
-                if (_det == 0 && m_project.Api._boIsWartungsBox)
+                if ((_det == 0 && m_project.Api._boIsWartungsBox) || m_project.Api.SecureState)
                 {
                     m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Auto) });
                     m_notificationgrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
@@ -181,7 +181,7 @@ namespace ZenteRen
                     // While the zone is already in test mode and the element is in fire, the
                     // switch is replaced by a warning when TestModeEndWith is nonzero. The wording
                     // depends on whether single test mode acts on all zones.
-                    if (_revitem.boTestModeAktiv)
+                    if (m_revitem != null && m_revitem.boTestModeAktiv)
                     {
                         //Cleared sa if a detector 0 is dected to be in fire, can't be cleared via indicator
                         if (!_elemtnInFeuer || m_project.Api._EndState == null || m_project.Api._EndState.TestModeEndWith == 0)
