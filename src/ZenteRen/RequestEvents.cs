@@ -232,15 +232,18 @@ namespace ZenteRen
                 {
                     bool jsonValid;
                     var newEventsResponse = Json.ConvertAndValidate<Api.JsonAPIRequestData>(result, out jsonValid);
-                    // These status fields are read before the null and jsonValid check. A reply
-                    // that fails validation must still deserialize far enough for this to work.
-                    m_apiinstance.IsRevsionInBoxActiv = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState == (int)RevisionState_e.Activ;
-                    m_apiinstance.BoxRevisionState = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState;
-                    m_apiinstance.SecureState = newEventsResponse.isNewEventAndPresentCheck.secureState.Secure;
-                    m_apiinstance.FoxState = newEventsResponse.isNewEventAndPresentCheck.FoxTagState;
-                    m_apiinstance.GenDocsCount = newEventsResponse.isNewEventAndPresentCheck.GenDocs.count;
+                    // These status fields are read before the jsonValid check, from any reply that
+                    // deserializes; a null reply goes on to the bad-reply branch below.
+                    if (newEventsResponse != null)
+                    {
+                        m_apiinstance.IsRevsionInBoxActiv = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState == (int)RevisionState_e.Activ;
+                        m_apiinstance.BoxRevisionState = newEventsResponse.isNewEventAndPresentCheck.revisionState.revisionState;
+                        m_apiinstance.SecureState = newEventsResponse.isNewEventAndPresentCheck.secureState.Secure;
+                        m_apiinstance.FoxState = newEventsResponse.isNewEventAndPresentCheck.FoxTagState;
+                        m_apiinstance.GenDocsCount = newEventsResponse.isNewEventAndPresentCheck.GenDocs.count;
 
-                    m_apiinstance.SysState = newEventsResponse.isNewEventAndPresentCheck.sysState;
+                        m_apiinstance.SysState = newEventsResponse.isNewEventAndPresentCheck.sysState;
+                    }
 
                     if ((newEventsResponse != null && newEventsResponse.ServerConnection != 0) & jsonValid)
                     {
