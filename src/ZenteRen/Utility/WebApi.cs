@@ -51,15 +51,12 @@ namespace ZenteRen.Utility
             {
                 Log.Write(LogCategory.Network, "WebRequest:" + webApiCommand + Environment.NewLine + "Exception: " + ex.Message);
 
-                // Only a trust failure wrapped in an AggregateException sets IsTrustFailure; a
-                // bare WebException only counts as an error.
-                if (ex is AggregateException)
-                {
-                    var ae = ex as AggregateException;
-                    if ((ae.InnerException is WebException) && (ae.InnerException as WebException).Status == WebExceptionStatus.TrustFailure)
-                    {                        
-                        Project.Api.IsTrustFailure = true;
-                    }
+                // A trust failure sets IsTrustFailure, whether it comes as a bare WebException or
+                // wrapped in an AggregateException.
+                var we = (ex as AggregateException)?.InnerException as WebException ?? ex as WebException;
+                if (we != null && we.Status == WebExceptionStatus.TrustFailure)
+                {                        
+                    Project.Api.IsTrustFailure = true;
                 }
 
                 if (_api != null)
